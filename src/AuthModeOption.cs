@@ -1,0 +1,9 @@
+public enum AuthModeOption
+{
+	/// <summary>
+	/// Implicit values, with Auth as 0 and therefore the default.
+	/// </summary>
+	Auth,
+	AuthOnce,
+	AuthOnceWss
+}

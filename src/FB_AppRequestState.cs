@@ -1,0 +1,5 @@
+public enum FB_AppRequestState
+{
+	Pending = 0,
+	Deleted = 1
+}
