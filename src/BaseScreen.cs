@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using System.Linq;
 using System;
 using System.Diagnostics;
-using SimpleUI;
 
 [RequireComponent(typeof(RectTransform))]
 [RequireComponent(typeof(CanvasGroup))]

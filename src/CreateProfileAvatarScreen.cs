@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine.UI;
+using DG.Tweening;
 
 public class CreateProfileAvatarScreen : BaseScreen {
 	CreateProfileAvatarItem cardPrefab;

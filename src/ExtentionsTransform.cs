@@ -1,4 +1,3 @@
-using Photon;
 using System;
 using System.Linq;
 using System.Linq.Expressions;

@@ -1,5 +1,4 @@
 using TMPro;
-using UiExtensions;
 using UnityEngine;
 using UnityEngine.UI;
 

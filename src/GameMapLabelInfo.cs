@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using UiExtensions;
 
 /**
 * This defines a country label and it's contents

@@ -3,7 +3,6 @@ using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using UiExtensions;
 
 /**
 * This module manages the pause state of the game

@@ -1,4 +1,4 @@
-using Data;
+using static Data;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using System;
 using DG.Tweening;
-using IOS;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,10 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using System.Linq;
-using RSG;
-using myUtilityClipper;
-using LitJson;
-using UnityEngine.Rendering;
 using TMPro;
 
 public class HoverGlow

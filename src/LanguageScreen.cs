@@ -1,9 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
 using TMPro;
-#if UNITY_5_0 || UNITY_5_1 || UNITY_5_2 || UNITY_5_3_OR_NEWER
-using UnityEngine.SceneManagement;
-#endif
 
 //============================================================//
 //============================================================//

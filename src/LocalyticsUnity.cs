@@ -1,6 +1,4 @@
 using UnityEngine;
-using SA.Common.Util;
-using SA.Common.Data;
 using System.Collections.Generic;
 
 /**

@@ -1,4 +1,3 @@
-using Tactile;
 using UnityEngine;
 using System.Collections.Generic;
 

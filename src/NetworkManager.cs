@@ -2,8 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using MergeFunctions;
-using AI;
+using static AI;
 
 public class NetworkManager
 {

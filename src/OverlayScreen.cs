@@ -1,11 +1,9 @@
-using Ext;
 using PhotonHashtable = ExitGames.Client.Photon.Hashtable;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using UnityButton = UnityEngine.UI.Button;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 
 ////////////////////////////////////////////////////////
 // This class is a Monobehavior that represents the front overlay UI

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using TMPro;
-using Fabric;
-using PDollarGestureRecognizer;
 using DG.Tweening;
 
 /// <summary>

@@ -1,10 +1,8 @@
 using DG.Tweening;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Rendering;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using UnityEngine.Playables;
 
 /// <summary>
 /// One lobby slot. It is in one of three states: empty (hidden), waiting (spinner) or active

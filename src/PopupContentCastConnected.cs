@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Fabric;
 
 public class PopupContentCastConnected : PopupContent
 {

@@ -3,7 +3,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
 using DG.Tweening;
-using RiskApi;
 
 /// <summary>
 /// Profile and statistics screen; section objects are looked up once in Init and refreshed from

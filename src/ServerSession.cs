@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
+using Object = System.Object;
 using MiniJSON;
 using System.Threading;
 using System.Linq;

@@ -2,7 +2,6 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using RiskApi;
 using UnityEngine.Events;
 
 public class SettingsLogin : TextEntryErrorModule

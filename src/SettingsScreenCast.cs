@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using System;
 using System.Linq;
 using TMPro;
-using static DataTypes;
+using DataTypes;
 
 /// <summary>
 /// Base for cast screens that show match settings on the TV, with labels resolved once in Init and

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using SimpleEvent;
 
 /// <summary>
 /// Help icon that opens the overlay tooltip when clicked and shows the active sprite until

@@ -25,4 +25,12 @@ public static class TweenerExtentions {
 		}
 		return tweener;
 	}
+
+	/// <summary>
+	/// Applies the first curve of the data, with its delay, as the ease.
+	/// </summary>
+	public static Tweener SetCurve (this Tweener tweener, DAnimationCurve curveData){
+		if(curveData.labels.Length == 0) return tweener;
+		return tweener.SetCurve(curveData, curveData.labels[0]);
+	}
 }

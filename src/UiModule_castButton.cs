@@ -2,10 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 
-using MyUtils;
-
-using Google.Cast;
-
 /// <summary>
 /// Reflects the cast session state on the button icon and opens the matching cast dialog when
 /// tapped.

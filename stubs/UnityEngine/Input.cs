@@ -1,0 +1,79 @@
+// Stand-in for UnityEngine.Input (with Touch, TouchPhase and KeyCode): there is no keyboard,
+// controller or touch screen here. The only pointer is the host's tap (EngineHost.Tap): the
+// mouse button goes down on one frame at the screen centre and up on the next.
+namespace UnityEngine
+{
+	public enum KeyCode
+	{
+		None = 0,
+		Escape = 27,
+		E = 101,
+		K = 107,
+		L = 108,
+		P = 112,
+		T = 116,
+		Y = 121,
+		UpArrow = 273,
+		DownArrow = 274,
+		RightArrow = 275,
+		LeftArrow = 276,
+	}
+
+	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+	public struct Touch
+	{
+		public Vector2 position { get { return Vector2.zero; } }
+		public Vector2 deltaPosition { get { return Vector2.zero; } }
+		public float deltaTime { get { return 0f; } }
+		public TouchPhase phase { get { return TouchPhase.Began; } }
+	}
+
+	public static class Input
+	{
+		enum Tap { None, Pending, Down, Up }
+
+		static Tap s_Tap;
+		static GameObject s_TapTarget;
+		static Vector3 s_MousePosition;
+
+		public static Vector3 mousePosition { get { return s_MousePosition; } }
+		public static int touchCount { get { return 0; } }
+		public static Touch[] touches { get { return new Touch[0]; } }
+
+		public static bool GetMouseButton(int button) { return button == 0 && s_Tap == Tap.Down; }
+		public static bool GetMouseButtonDown(int button) { return button == 0 && s_Tap == Tap.Down; }
+		public static bool GetMouseButtonUp(int button) { return button == 0 && s_Tap == Tap.Up; }
+		public static bool GetKeyDown(KeyCode key) { return false; }
+		public static float GetAxis(string axisName) { return 0f; }
+		public static bool GetButtonDown(string buttonName) { return false; }
+		public static bool GetButtonUp(string buttonName) { return false; }
+
+		/// <summary>The object that the pointer's ray hits while a tap is on, else null.</summary>
+		internal static GameObject TapTarget { get { return s_Tap == Tap.Down || s_Tap == Tap.Up ? s_TapTarget : null; } }
+
+		internal static void QueueTap(GameObject target)
+		{
+			s_TapTarget = target;
+			s_Tap = Tap.Pending;
+		}
+
+		internal static void BeginFrame()
+		{
+			switch (s_Tap)
+			{
+				case Tap.Pending:
+					s_Tap = Tap.Down;
+					s_MousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+					break;
+				case Tap.Down:
+					s_Tap = Tap.Up;
+					break;
+				case Tap.Up:
+					s_Tap = Tap.None;
+					s_TapTarget = null;
+					break;
+			}
+		}
+	}
+}
