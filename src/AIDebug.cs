@@ -76,6 +76,13 @@ public class AIDebug {
 		return svg;
 	}
 
+	public static string RemoveAll(string svg, string[] keys) {
+		foreach (string key in keys) {
+			svg = RemoveAll(svg, key);
+		}
+		return svg;
+	}
+
 	public static int GetCount(string svg, string key) {
 		return svg.Split(new string[] {key}, System.StringSplitOptions.None).Length - 1;
 	}

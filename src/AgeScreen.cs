@@ -67,7 +67,7 @@ public class AgeScreen : BaseScreen
 		}
 		else
 		{
-			UIManager.Goto(eState.createProfile, doAnimation:true, animR:true);
+			UIManager.Goto(eState.createProfile);
 		}
 	}
 

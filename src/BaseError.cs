@@ -16,7 +16,7 @@ public class BaseError : BaseCore
 					Data.copy.error_serverFailedConnectDatabase,
 					errorCode);
 
-				UIManager.overlay.popup.SetLinkCallback(OnSupportLinkPressed);
+				UIManager.overlay.popup.SetLinkCallback(() => { OnSupportLinkPressed(); });
 
 			} else {
 
@@ -82,7 +82,7 @@ public class BaseError : BaseCore
 			    Data.copy.error_unhandled,
 			    errorCode);
 
-			UIManager.overlay.popup.SetLinkCallback(OnSupportLinkPressed);
+			UIManager.overlay.popup.SetLinkCallback(() => { OnSupportLinkPressed(); });
 	}
 
 

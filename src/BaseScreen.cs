@@ -313,7 +313,7 @@ public class BaseScreen : BaseTray {
 		// hidden and closed aborts; a hidden but open room falls through to the search below.
 		if (autoJoinGameId != string.Empty) {
 
-			RoomInfo[] rooms = NetworkManager.GetRooms(autoJoinGameIsFriendInvite ? NetworkManager.eHostType.FriendsOnly : NetworkManager.eHostType.Normal);
+			RoomInfo[] rooms = NetworkManager.GetRooms(autoJoinGameIsFriendInvite ? NetworkManager.eHostType.friends : NetworkManager.eHostType.others);
 
 			for (int i = 0; i < rooms.Length; i++) {
 				if (rooms[i].name == autoJoinGameId) {
@@ -341,7 +341,7 @@ public class BaseScreen : BaseTray {
 			// The room list did not contain the game, so a join by id is attempted with the host
 			// type taken from Config.SetupIsFriends, which may differ from
 			// autoJoinGameIsFriendInvite.
-			NetworkManager.Join(true, Config.SetupIsFriends ? NetworkManager.eHostType.FriendsOnly : NetworkManager.eHostType.Normal, autoJoinGameId);
+			NetworkManager.Join(true, Config.SetupIsFriends ? NetworkManager.eHostType.friends : NetworkManager.eHostType.others, autoJoinGameId);
 			AutoConnect_UpdateExit(true, string.Empty);
 			yield break;
 		}
@@ -515,7 +515,7 @@ public class BaseScreen : BaseTray {
 		} else {
 			if (UIManager.overlay.tokens.GetTokens () >= tokensRequired) {
 				UIManager.overlay.popup.Open (OverlayPopup.eType.attention, true, true, (response) => {
-					if (response == OverlayPopup.eResponse.ok) {
+					if (response == OverlayPopup.eResponse.confirm) {
 						OnResponse (true);
 					} else {
 						OnResponse (false);
@@ -526,7 +526,7 @@ public class BaseScreen : BaseTray {
                 Coroutine countdownCoroutine = null;
                 if (RiskUser.IsAdult) {
 					UIManager.overlay.popup.Open (OverlayPopup.eType.attention, true, true, (response) => {
-						if (response == OverlayPopup.eResponse.ok) {
+						if (response == OverlayPopup.eResponse.confirm) {
 							UIManager.Goto(eState.store);
                             if (countdownCoroutine != null)
                                 StopCoroutine(countdownCoroutine);
@@ -574,7 +574,7 @@ public class BaseScreen : BaseTray {
 
 	void OnConfirmQuitApp(OverlayPopup.eResponse response){ 
 
-		if(response == OverlayPopup.eResponse.ok){
+		if(response == OverlayPopup.eResponse.confirm){
 			// Every thread of the process is disposed and then the process is killed.
 			foreach(ProcessThread thread in Process.GetCurrentProcess().Threads)
 				thread.Dispose();

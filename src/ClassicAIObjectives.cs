@@ -6,8 +6,8 @@ public class ClassicAIObjectives : AIObjectives {
     public ClassicAIObjectives(Player player) : base(player) {}
 
     public override AIObjective GetObjective() {
-        // Quick play and easy or medium AI never get an objective.
-        if (GameManager.game.mode == Game.Mode.QuickPlay) {
+        // Rapid round and easy or medium AI never get an objective.
+        if (GameManager.gameMode == GameManager.eGameMode.rapidRound) {
             return null;
         }
 

@@ -49,7 +49,7 @@ public class ClassicGameControl : GameControl
 
     // Units are handed out and the AI objectives are reset only outside setup, so claiming rounds
     // never get a turn bonus.
-    if(mode != eMode.setup)
+    if(mode != eMode.claim)
     {
       // Show "Next Player" notification
       if(Config.setupGameType == Config.eGameSetupType.localGroup && !NetworkManager.isConnected)
@@ -335,11 +335,11 @@ public class ClassicGameControl : GameControl
               NetworkRisk.SyncTime();
               _cards.StartForceTradeCards();
 
-              UIManager.game.announcement.AddQueue(GameAnnouncement.eType.cardsSeizedLimit, playerBase, countCards);
+              UIManager.game.announcement.AddQueue(GameAnnouncement.eType.cardsSeizedLimit, playerBase, countCards, null);
             }
             else
             {
-              UIManager.game.announcement.AddQueue(GameAnnouncement.eType.cardsSeized, playerBase, countCards);
+              UIManager.game.announcement.AddQueue(GameAnnouncement.eType.cardsSeized, playerBase, countCards, null);
             }
           }
           else if(playerBase.isAi && countCards > 0)
@@ -371,7 +371,7 @@ public class ClassicGameControl : GameControl
         if(countUnitsMoveAi != 0)
         {
           countUnitsMoveAi = Mathf.Min(countUnitsMoveAi, countryBase.units - 1);
-          OnConfirmUnitsIfWin(countUnitsMoveAi, new []{countryBase, countryTarget});
+          OnConfirmUnitsIfWin(countUnitsMoveAi, new []{countryBase, countryTarget}, true);
         }
         else
         {
@@ -934,7 +934,7 @@ public class ClassicGameControl : GameControl
     NewsStatistics.ResetNewsStats();
 
     // Switch player to next
-    if(mode == eMode.setup)
+    if(mode == eMode.claim)
     {
       // Setup passes turns counter-clockwise, e.g. with 4 players index 0 goes to (0 - 1 + 4) % 4
       // = 3. Adding the length keeps the index from going negative.

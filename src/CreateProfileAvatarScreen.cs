@@ -348,7 +348,7 @@ public class CreateProfileAvatarScreen : BaseScreen {
 		// On shake, play a random animation
 
 		if(selectedAnimatedAvatar != null && selectedAnimatedAvatar.ani.AnimationName == "idle") {
-			selectedAnimatedAvatar.PlayRandomAnimation((Random.value > 0.5f)? DAvatar.AvatarAnimationType.SingleAdjust : DAvatar.AvatarAnimationType.IdleOneShot);
+			selectedAnimatedAvatar.PlayRandomAnimation((Random.value > 0.5f)? DAvatar.AvatarAnimationType.talk : DAvatar.AvatarAnimationType.idle);
 		}
 	}
 

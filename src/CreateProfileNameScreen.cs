@@ -270,7 +270,7 @@ public class CreateProfileNameScreen : BaseScreen
 				if(error == -1)
 				{
 					UIManager.overlay.popup.Open(OverlayPopup.eType.error, Data.copy.error_serverFailedConnectDatabase, error);
-					UIManager.overlay.popup.SetLinkCallback(OnSupportLinkPressed);
+					UIManager.overlay.popup.SetLinkCallback(() => { OnSupportLinkPressed(); });
 					this.ResetScreen();
 					return;
 				}

@@ -10,7 +10,7 @@ public class CreditsScreen : BaseScreen
     Button twitterButton;
     Button calvavexButton;
 
-    public CreditsScreen() : base (eState.credits)
+    public CreditsScreen() : base (eState.credits, true, false)
     {
     }
 

@@ -174,7 +174,7 @@ public class DIap
 
     public static bool IsPackPurchased(DPack.ePack pack)
     {
-        if (pack == DPack.ePack.AntiRadar)
+        if (pack == DPack.ePack.classic)
             return true;
 
 		for (int i = 0; i < Data.packs.Length; i++) {
@@ -420,7 +420,7 @@ public class DIap
 		}
 
 		Debug.Log("Attempting to make purchase: " + iap.id);
-		Data.tracking.t_IAP_purchase_begin.LogEvent(sInfo: iap.sku);
+		Data.tracking.t_IAP_purchase_begin.LogEvent(label: iap.sku);
 
 		pendingPurchase = iap.id;
 		OnPurchasedCallback = purchasedCallback;
@@ -545,7 +545,7 @@ public class DIap
 
 			Facebook.Unity.FB.LogPurchase((float)item.GetRawPriceD(), item.GetCurrencyCode(), fbParm);
 		}
-		Data.tracking.t_IAP_purchase_end.LogEvent(sInfo: item.sku + ": " + success.ToString() + "[" + response.ToString() + "]");
+		Data.tracking.t_IAP_purchase_end.LogEvent(label: item.sku + ": " + success.ToString() + "[" + response.ToString() + "]");
 	}
 
 	public enum PurchaseState

@@ -45,7 +45,7 @@ public class DPlayerRating {
 
 	// this is the code to get the LARGE medal - only used sometimes
 	// by preference it uses the lobby medal
-	public UnityEngine.Sprite GetMedal(bool largeIcon) {
+	public UnityEngine.Sprite GetMedal(bool largeIcon = false) {
 		if (largeIcon) {
 			return Assets.Get<UnityEngine.Sprite>("medal_" + Enum.GetName(typeof(eMedal), this.medal));
 		} else {

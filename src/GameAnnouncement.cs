@@ -840,7 +840,7 @@ public class GameAnnouncement : BaseModule
 		TranslationComponent trans = txtTitle.GetComponent<TranslationComponent>();
 		if (trans != null)
 		{
-			Destroy(trans);
+			Object.Destroy(trans);
 		}
 		txtTitle.text = Data.copy.ui_game_unitsReceived_title.Vars(new object[] { call.player.name});
 
@@ -1113,7 +1113,7 @@ public class GameAnnouncement : BaseModule
 			Settings.gameInProgress = false;
 			UIManager.overlay.popup.Close();
 			UIManager.overlay.popup.Open(OverlayPopup.eType.attention, true, false, null, Data.copy.popup_gameHostLeftBeforeStart);
-			NetworkManager.Leave(usingScreen: true);
+			NetworkManager.Leave(forceLeave: true);
 			UIManager.Goto(BaseScreen.eState.multiplayerGames);
 		}
 	}

@@ -618,7 +618,7 @@ public class GameAttackDice : BaseModule
 
 			// Trigger explosions.
 
-			UIManager.game.action.TriggerExplosion (finalExplosionForPlayer, countryPos, playerColor);
+			UIManager.game.action.TriggerExplosion (finalExplosionForPlayer, countryPos, playerColor, false);
 
 			if (finalExplosionForPlayer)
 			{
@@ -658,7 +658,7 @@ public class GameAttackDice : BaseModule
 			// Clear buttons.
 
 			NetworkRisk.TriggerSelection (new Country[0]);
-			NetworkRisk.TriggerArrows (true);
+			NetworkRisk.TriggerArrows (true, new Country[0][]);
 			NetworkRisk.RefreshState ();
 		}
 	}

@@ -533,7 +533,7 @@ public class GameAttackTray : BaseModule
         if (_diceMode == eDiceMode.blitz)
         {
             UIManager.game.attackPlayers.SetupFigures(maxDiceAttack, maxDiceDefend);
-            _dices.SetDiceCount(maxDiceAttack, isRandomPosition: true);
+            _dices.SetDiceCount(maxDiceAttack, isBlitz: true);
             // The blitz tutorial is shown only when at least one die can be rolled.
             if (maxDiceAttack > 0)
             {
@@ -660,7 +660,7 @@ public class GameAttackTray : BaseModule
             Country.activeCountries = new Country[2] { countryAttacker, countryDefendent };
             Vector3 position = countryAttacker.position;
             Vector3 position2 = countryDefendent.position;
-            UIManager.game.action.TriggerExplosion(useRandomPos: true, Vector3.Lerp(position, position2, 0.5f), Color.white, isFocused: true);
+            UIManager.game.action.TriggerExplosion(isMaster: true, Vector3.Lerp(position, position2, 0.5f), Color.white, isBig: true);
             Data.audio.sfx_GameBattleDiceBlitz.Play();
             _ = countryAttacker.player;
             _ = countryDefendent.player;
@@ -740,7 +740,7 @@ public class GameAttackTray : BaseModule
         if (_diceMode == eDiceMode.dice1x)
         {
             Data.audio.sfx_GameBattleDice1.Play();
-            if (GameManager.game.Attack(countryAttacker, countryDefendent, 1, maxDiceDefend, isAutoExecute: true, OnConfirmUnitsIfWin))
+            if (GameManager.game.Attack(countryAttacker, countryDefendent, 1, maxDiceDefend, isShowDice: true, OnConfirmUnitsIfWin))
             {
                 NetworkRisk.AttackPreUnitsMoved(countryAttacker, countryDefendent, countryAttacker.units - 1);
             }
@@ -754,7 +754,7 @@ public class GameAttackTray : BaseModule
         else if (_diceMode == eDiceMode.dice2x)
         {
             Data.audio.sfx_GameBattleDice2.Play();
-            if (GameManager.game.Attack(countryAttacker, countryDefendent, 2, maxDiceDefend, isAutoExecute: true, OnConfirmUnitsIfWin))
+            if (GameManager.game.Attack(countryAttacker, countryDefendent, 2, maxDiceDefend, isShowDice: true, OnConfirmUnitsIfWin))
             {
                 NetworkRisk.AttackPreUnitsMoved(countryAttacker, countryDefendent, countryAttacker.units - 1);
             }
@@ -766,7 +766,7 @@ public class GameAttackTray : BaseModule
         else if (_diceMode == eDiceMode.dice3x)
         {
             Data.audio.sfx_GameBattleDice3.Play();
-            if (GameManager.game.Attack(countryAttacker, countryDefendent, 3, maxDiceDefend, isAutoExecute: true, OnConfirmUnitsIfWin))
+            if (GameManager.game.Attack(countryAttacker, countryDefendent, 3, maxDiceDefend, isShowDice: true, OnConfirmUnitsIfWin))
             {
                 NetworkRisk.AttackPreUnitsMoved(countryAttacker, countryDefendent, countryAttacker.units - 1);
             }

@@ -95,8 +95,8 @@ public class GameAttackTrayDice
 		float[] idleDurationsRot = new float[]{1.5f*idleFactor,1.56f*idleFactor,1.7f*idleFactor};
 		float[] idleFrequenciesRot = new float[]{1.5f*idleFactor,1.56f*idleFactor,1.7f*idleFactor};
 
-		// Roll mode runs the bob six times faster so the dice look agitated while rolling.
-		float factor = (_attackTray.diceMode == GameAttackTray.DiceMode.roll) ? 6 : 1;
+		// Blitz mode runs the bob six times faster so the dice look agitated while rolling.
+		float factor = (_attackTray.diceMode == GameAttackTray.eDiceMode.blitz) ? 6 : 1;
 
 		for(var i = 0; i<3 ;i++){
 

@@ -115,7 +115,7 @@ public class GameCamera : BaseModule
 			showLabels = true;
 		} else if (_camera.transform.localPosition.z - (-SAFE_DISTANCE_INITIAL) == 0){
 			showLabels = false;
-		} else if (showLabels && UIManager.current.currentTray == GameUIManager.eTray.units){
+		} else if (showLabels && UIManager.game.units.isOpen){
 			showLabels = false;
 		}
 		labelOpacity = Mathf.Clamp((_camera.transform.localPosition.z - (-SAFE_DISTANCE_INITIAL))/(260f),0,1);

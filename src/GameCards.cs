@@ -387,7 +387,7 @@ public class GameCards : BaseModule {
 		// player.
 		imgCircle.enabled = false;
 		txtBonus.enabled = false;
-		if(card.country != null && card.type != Card.eType.joker){
+		if(card.country != null && card.type != Card.eCard.joker){
 
 			//Set country name based on language
 			if(RiskUser.language == DTranslation.eLanguage.de){
@@ -419,7 +419,7 @@ public class GameCards : BaseModule {
 
 		}
 
-		if(card.type == Card.eType.joker){
+		if(card.type == Card.eCard.joker){
 			imgUnit.enabled = false;
 			txtCountry.text = string.Empty;
 			imgCountry.enabled = false;

@@ -184,7 +184,7 @@ public class GameControlDice
 			// Simulates the whole battle at once with all available units instead of one dice
 			// round.
 			Outcome outcome = _attackProbability.DetermineOutcomeBattle(GameManager.game.isDevicePlayer, GameManager.game.player, countryAttack, countryDefense, unitsAttack, ref dummy, unitsDefend, ref dummy2, ref _dice);
-			if (outcome.result == Outcome.eResult.win)
+			if (outcome.result == Outcome.OutcomeResult.Win)
 			{
 				lossAttacker = outcome.attackersLost;
 				lossDefender = outcome.defendersLost;

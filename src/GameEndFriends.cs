@@ -66,7 +66,7 @@ public class GameEndFriends : BaseModule
             });
 
             // The glow child is destroyed on every card, including the template.
-            Destroy(Get<Image>(goCard, "bkgGlow").gameObject);
+            Object.Destroy(Get<Image>(goCard, "bkgGlow").gameObject);
         }
 
         var btnExit = Get<DepressButton>(go, "btnExit");
@@ -76,7 +76,7 @@ public class GameEndFriends : BaseModule
         {
             // Exit quits the game first, then returns to the home screen.
             GameManager.Quit();
-            UIManager.Goto(eState.home);
+            UIManager.Goto(BaseScreen.eState.home);
         });
     }
 
@@ -319,7 +319,7 @@ public class GameEndFriends : BaseModule
         {
             // These two errors show an invalid-name popup; any other error goes to the current
             // screen's handler.
-            if (error == (int)DServerApi.Error.mp_profanity || error == (int)DServerApi.Error.mp_email_found)
+            if (error == 320 || error == 321)
             {
                 UIManager.overlay.popup.Open(OverlayPopup.eType.error, Data.copy.popup_friendsInvalidName, friend.Name, error);
             }

@@ -73,7 +73,7 @@ public class GameEndScreen : BaseScreen
 	private bool _gameEnded;
 	int _sessionEndCount = 0;
 
-	public GameEndScreen() : base(eState.gameEnd)
+	public GameEndScreen() : base(eState.gameEnd, true, false)
 	{
 	}
 
@@ -148,7 +148,7 @@ public class GameEndScreen : BaseScreen
 
 
 		endFriends = CreateModule<GameEndFriends>("moduleEndFriends");
-		AddTray(eTray.endFriends, endFriends, false, false, eTray.none, endFriends.go);
+		AddTray(eTray.endFriends, endFriends, false, false, eTray.none, endFriends.go, true);
 
 	}
 

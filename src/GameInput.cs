@@ -359,7 +359,7 @@ public class GameInput : BaseModule
 			return;
         }
 
-		if (GameManager.game.mode == GameControl.eMode.start) 
+		if (GameManager.game.mode == GameControl.eMode.claim) 
 		{
 			if (country == null) return;
 			if (GameManager.game.Claim(country)) 
@@ -414,12 +414,12 @@ public class GameInput : BaseModule
 				if(selectedCountries.Count == 2) 
 				{ 
 					UIManager.game.attackPlayers.ForceClose();
-					UIManager.game.action.TriggerArrowsClear();
+					UIManager.game.action.TriggerArrowsClear(true);
 				}
 
 				Clear();
 				
-				UIManager.game.action.TriggerSelectionClear();
+				UIManager.game.action.TriggerSelectionClear(true);
 				UIManager.game.OnUpdateState();
 				UIManager.game.attackTray.CheckIfCloseTray();
 
@@ -514,7 +514,7 @@ public class GameInput : BaseModule
 			{
 				Clear();
                 UIManager.game.OnUpdateState();
-				UIManager.game.action.TriggerSelectionClear();
+				UIManager.game.action.TriggerSelectionClear(true);
 				return;
 			}
 

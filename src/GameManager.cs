@@ -5,6 +5,8 @@ using System.Linq;
 
 public class GameManager 
 {
+	public const int PLAYERS_MAX = 6;
+
 	public enum eTurnTime
 	{
 		seconds60 = 0,

@@ -268,7 +268,7 @@ public class GamePause : BaseModule
 
 	private void OnQuitConfirm(OverlayPopup.eResponse response)
 	{
-		if (response == OverlayPopup.eResponse.confirmOk)
+		if (response == OverlayPopup.eResponse.confirm)
 			GameManager.Quit();
 	}
 }

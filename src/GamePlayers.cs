@@ -77,7 +77,7 @@ public class GamePlayers : BaseModule
             if (i == 0)
                 goRef = goTemplate;
             else
-                goRef = Instantiate(goTemplate, goTemplate.transform.position, Quaternion.identity);
+                goRef = Object.Instantiate(goTemplate, goTemplate.transform.position, Quaternion.identity);
 
             // Re-parent clones under the template's parent so they scroll with the content;
             // localScale is then forced to one because a re-parented clone can pick up a different
@@ -789,7 +789,7 @@ public class GamePlayers : BaseModule
     /// </summary>
     void OnCloseBlockPlayerMessage(OverlayPopup.eResponse response)
     {
-        if (response == OverlayPopup.eResponse.accept)
+        if (response == OverlayPopup.eResponse.confirm)
         {
             ignoreToggles[idxSpammer].isOn = true;
             OnIgnoreSettingsChanged(idxSpammer, true);
@@ -850,9 +850,9 @@ public class GamePlayers : BaseModule
             string playerColorName = Data.copy.ui_game_annoucement_getReadyColour.ToArray()[player.idxColor];
             // The notification's accept and reject buttons run the same handlers as the card's own
             // panel buttons.
-            UIManager.overlay.popup.content_friendsMessage.OpenNotificationInfo(player.avatarIdx, player.avatarUrl, player.name, player.idxColor, Data.notifications.gameNotification_allianceRequested.Vars(playerColor, playerColorName), hasResponse:true, hasInteractableButton: true, (response) =>
+            UIManager.overlay.popup.content_friendsMessage.OpenNotificationInfo(player.avatarIdx, player.avatarUrl, player.name, player.idxColor, Data.notifications.gameNotification_allianceRequested.Vars(playerColor, playerColorName), showTick: true, showCross: true, (response) =>
             {
-                if (response == OverlayPopup.eResponse.accept)
+                if (response == OverlayPopup.eResponse.confirm)
                 {
                     OnClickAcceptAlliance(idxCard);
                 }
@@ -879,7 +879,7 @@ public class GamePlayers : BaseModule
         var player = GameManager.players[idxCard];
         string playerColor = Config.hexPlayerColorTooltip[player.idxColor];
         string playerColorName = Data.copy.ui_game_annoucement_getReadyColour.ToArray()[player.idxColor];
-        UIManager.overlay.popup.content_friendsMessage.OpenNotificationInfo(player.avatarIdx, player.avatarUrl, player.name, player.idxColor, Data.notifications.gameNotification_allianceAccepted.Vars(playerColor, playerColorName), hasResponse:false, hasInteractableButton:false);
+        UIManager.overlay.popup.content_friendsMessage.OpenNotificationInfo(player.avatarIdx, player.avatarUrl, player.name, player.idxColor, Data.notifications.gameNotification_allianceAccepted.Vars(playerColor, playerColorName), showTick: false, showCross: false, callback: null);
         ToggleRequestBG(idxCard, false);
         if (allianceExists[idxCard])
         {
@@ -900,7 +900,7 @@ public class GamePlayers : BaseModule
         var player = GameManager.players[idxCard];
         string playerColor = Config.hexPlayerColorTooltip[player.idxColor];
         string playerColorName = Data.copy.ui_game_annoucement_getReadyColour.ToArray()[player.idxColor];
-        UIManager.overlay.popup.content_friendsMessage.OpenNotificationInfo(player.avatarIdx, player.avatarUrl, player.name, player.idxColor, Data.notifications.gameNotification_allianceRejected.Vars(playerColor, playerColorName), hasResponse: false, hasInteractableButton: false);
+        UIManager.overlay.popup.content_friendsMessage.OpenNotificationInfo(player.avatarIdx, player.avatarUrl, player.name, player.idxColor, Data.notifications.gameNotification_allianceRejected.Vars(playerColor, playerColorName), showTick: false, showCross: false, callback: null);
         UpdateAllianceButtons(idxCard);
     }
 
@@ -928,7 +928,7 @@ public class GamePlayers : BaseModule
             var player = GameManager.players[idxPlayer];
             string playerColor = Config.hexPlayerColorTooltip[player.idxColor];
             string playerColorName = Data.copy.ui_game_annoucement_getReadyColour.ToArray()[player.idxColor];
-            UIManager.overlay.popup.content_friendsMessage.OpenNotificationInfo(GameManager.players[idxPlayer].avatarIdx, GameManager.players[idxPlayer].avatarUrl, GameManager.players[idxPlayer].name, GameManager.players[idxPlayer].idxColor, Data.notifications.gameNotification_allianceBroken.Vars(playerColor, playerColorName), hasResponse: false, hasInteractableButton: false);
+            UIManager.overlay.popup.content_friendsMessage.OpenNotificationInfo(GameManager.players[idxPlayer].avatarIdx, GameManager.players[idxPlayer].avatarUrl, GameManager.players[idxPlayer].name, GameManager.players[idxPlayer].idxColor, Data.notifications.gameNotification_allianceBroken.Vars(playerColor, playerColorName), showTick: false, showCross: false, callback: null);
             OnAllianceBroken(idxPlayer);
         }
     }
@@ -983,7 +983,7 @@ public class GamePlayers : BaseModule
         var player2 = GameManager.players[idxAttackPlayer];
         string player2Color = Config.hexPlayerColorTooltip[player2.idxColor];
         string player2ColorName = Data.copy.ui_game_annoucement_getReadyColour.ToArray()[player2.idxColor];
-        UIManager.overlay.popup.content_friendsMessage.OpenNotificationInfo(player1.avatarIdx, player1.avatarUrl, player1.name, player1.idxColor, player2.avatarIdx, player2.avatarUrl, player2.name, player2.idxColor, Data.notifications.gameNotification_attackRequested.Vars(player1Color, player1ColorName, player2.name, player2Color, player2ColorName), hasResponse: false, hasInteractableButton: false);
+        UIManager.overlay.popup.content_friendsMessage.OpenNotificationInfo(player1.avatarIdx, player1.avatarUrl, player1.name, player1.idxColor, player2.avatarIdx, player2.avatarUrl, player2.name, player2.idxColor, Data.notifications.gameNotification_attackRequested.Vars(player1Color, player1ColorName, player2.name, player2Color, player2ColorName), showTick: false, showCross: false, callback: null);
     }
 
     /// <summary>
@@ -1036,7 +1036,7 @@ public class GamePlayers : BaseModule
         {
             string playerColor = Config.hexPlayerColorTooltip[player.idxColor];
             string playerColorName = Data.copy.ui_game_annoucement_getReadyColour.ToArray()[player.idxColor];
-            UIManager.overlay.popup.content_friendsMessage.OpenNotificationInfo(player.avatarIdx, player.avatarUrl, player.name, player.idxColor, Data.notifications.gameNotification_cardsTraded.Vars(playerColor, playerColorName, bonusTroops), hasResponse: false, hasInteractableButton: false);
+            UIManager.overlay.popup.content_friendsMessage.OpenNotificationInfo(player.avatarIdx, player.avatarUrl, player.name, player.idxColor, Data.notifications.gameNotification_cardsTraded.Vars(playerColor, playerColorName, bonusTroops), showTick: false, showCross: false, callback: null);
         }
     }
         #endregion

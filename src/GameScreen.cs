@@ -60,7 +60,7 @@ public class GameScreen : BaseScreen
 
     #region Base
 
-    public GameScreen() : base(BaseScreen.eState.game, excludeBackstack:false, homePage: true) { }
+    public GameScreen() : base(BaseScreen.eState.game, false, true) { }
 
     public GameInput input { get { return _input; } }
     public GameUnits units { get { return _units; } }
@@ -136,13 +136,13 @@ public class GameScreen : BaseScreen
      
         // Status is the home tray the other trays return to; settings, cards, attack and the rest
         // name it as their parent.
-        AddTray(BaseTray.eTray.gameStatus, _status, false, false, BaseTray.eTray.none, _status.go, homePage:true);
+        AddTray(BaseTray.eTray.gameStatus, _status, false, false, BaseTray.eTray.none, _status.go, isMoveVertical: true);
         AddTray(BaseTray.eTray.gameSettings, _settings, true, BaseTray.eTray.gameStatus, _settings.go);
         AddTray(BaseTray.eTray.gameCards, _cards, true, BaseTray.eTray.gameStatus, _cards.go);
         AddTray(BaseTray.eTray.gameAttackTray, _attackTray, false, BaseTray.eTray.gameStatus, _attackTray.go);
-        AddTray(BaseTray.eTray.gamePlayers, _players, true, false, BaseTray.eTray.gameStatus, _players.go, homePage: true);
-        AddTray(BaseTray.eTray.gameAnnouncement, _announcement, true, false, BaseTray.eTray.gameStatus, _announcement.go, homePage: false);
-        AddTray(BaseTray.eTray.gamePause, _pause, true, true, BaseTray.eTray.gameStatus, _pause.go, homePage: false);
+        AddTray(BaseTray.eTray.gamePlayers, _players, true, false, BaseTray.eTray.gameStatus, _players.go, isMoveVertical: true);
+        AddTray(BaseTray.eTray.gameAnnouncement, _announcement, true, false, BaseTray.eTray.gameStatus, _announcement.go, isMoveVertical: false);
+        AddTray(BaseTray.eTray.gamePause, _pause, true, true, BaseTray.eTray.gameStatus, _pause.go, isMoveVertical: false);
     }
 
     public override void OnNextButtonPressed()

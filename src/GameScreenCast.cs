@@ -396,12 +396,12 @@ public class GameScreenCast : BaseScreenCast
 
         for (int i = 0; i < GameManager.players.Length; i++)
         {
-            players[i].Setup(i, GameManager.players[i]);
+            players[i].Setup(i, GameManager.players[i], false);
             uiPlayers.Add(players[i]);
         }
         for (int i = GameManager.players.Length; i < players.Length; i++)
         {
-            players[i].Setup(i, null);
+            players[i].Setup(i, null, false);
         }
         turnTimer.gameObject.SetActive(GameManager.turnTime != GameManager.eTurnTime.unlimited);
     }

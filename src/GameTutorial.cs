@@ -150,7 +150,7 @@ public class GameTutorial : BaseModule
 		IsTransitioning = true;
 
 		IsOpen = false;
-		UIManager.current.DoFade(_background, false, Data.ani.trayOpen);
+		UIManager.current.DoFade(_background, false, Data.ani.trayOpen, "fade");
 		_ring.DOAnchorPos(new Vector2(_ring.anchoredPosition.x, _ring.anchoredPosition.y - 100), Data.ani.tutorial_Avatar_Hide.duration).SetCurve(Data.ani.tutorial_Avatar_Hide);
 		_ring.DOScaleX(0, Data.ani.tutorial_Avatar_Hide.duration).SetCurve(Data.ani.tutorial_Avatar_Hide, "scaleX");
 		_ring.DOScaleY(0, Data.ani.tutorial_Avatar_Hide.duration).SetCurve(Data.ani.tutorial_Avatar_Hide, "scaleY");

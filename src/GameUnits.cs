@@ -331,7 +331,7 @@ public class GameUnits : BaseModule
 
         // Brings back the status tray only when no other tray is shown and no announcements are
         // queued.
-        if (UIManager.game.currentTray == BaseTray.eTray.gameEmpty && UIManager.game.announcement.countQueue == 0)
+        if (UIManager.game.currentTray == BaseTray.eTray.none && UIManager.game.announcement.countQueue == 0)
             UIManager.game.OpenTray(BaseTray.eTray.gameStatus);
 
         // Closing can finish an action, so forced card trades are checked here.

@@ -47,7 +47,7 @@ public class HomePremiumAd : BaseModule
       tracking.t_PremiumAd.LogEvent("Modal: Premium Ad", "Button", "Buy Now", null, null);
       Close(true);
       // Close runs first so the overlays are restored before switching to the store screen.
-      UIManager.Goto(BaseScreen.eState.store, autoOpenSubscription: true);
+      UIManager.Goto(BaseScreen.eState.store);
     });
     Get<Button>(go, "premiumMessage/bkg/btnPremium").enabled = false;
 

@@ -343,7 +343,7 @@ public class HomeScreen : BaseScreen
 				else
 				if(!DIap.isInited)
 				{
-					DIap.InitPlugins();
+					DIap.InitPlugins(null);
 				}
 			}
 			else
@@ -362,7 +362,7 @@ public class HomeScreen : BaseScreen
 				else
 				if(!DIap.isInited)
 				{
-					DIap.InitPlugins();
+					DIap.InitPlugins(null);
 				}
 			}
 		}

@@ -18,9 +18,9 @@ public class HoverButtonGameMap : Button
     {
         get
         {
-            // True only at the very start of a deploy or choose phase, before the player has moved
+            // True only at the very start of a deploy or claim phase, before the player has moved
             // or played time.
-            return (GameManager.game.mode == GameControl.eMode.deploy || GameManager.game.mode == GameControl.eMode.choose)
+            return (GameManager.game.mode == GameControl.eMode.deploy || GameManager.game.mode == GameControl.eMode.claim)
                 && ((GameManager.game.player.statsMoved <= 1) && (GameManager.game.player.statsTimePlayed <= 1));
         }
     }

@@ -248,6 +248,11 @@ public class DTracking {
 		GoogleAnalyticsV4.instance.LogScreen(screenViewBuilder);
 	}
 
+	public void LogScreen(params Dimension[] dimensions)
+	{
+		LogScreen(dimensions, null);
+	}
+
 
 
 	/// <summary>
@@ -281,6 +286,11 @@ public class DTracking {
 		}
 
 		GoogleAnalyticsV4.instance.LogEvent(eventBuilder);
+	}
+
+	public void LogEvent(string category, string action, string label, params Dimension[] dimensions)
+	{
+		LogEvent(category, action, label, dimensions, null);
 	}
 
 

@@ -213,7 +213,7 @@ public class LeaderboardScreen : BaseScreen
             }
             else
             {
-                leaderboardEntries[i] = entries[i];
+                leaderboardEntries[i + (loadingPage * entriesPerPage)] = entries[i];
             }
         }
 

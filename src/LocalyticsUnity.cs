@@ -35,7 +35,7 @@ public class LocalyticsUnity : SA_Singleton<LocalyticsUnity> {
 
 	
 		//PreInit Custom dimension
-		SA_Singleton<LocalyticsUnity>.Instance.SetCustomDimension (1, DTracking.GetNetworkState());
+		SA_Singleton<LocalyticsUnity>.Instance.SetCustomDimension (1, Application.internetReachability.ToString());
 		SA_Singleton<LocalyticsUnity>.Instance.SetCustomDimension(0, RiskUser.IsPremium ? "TRUE" : "FALSE" );
 
 		// Keeps this object, its proxy and pause forwarding alive after the loader scene moves on.

@@ -367,7 +367,7 @@ public class Main : MonoBehaviour
 
     private void OnConfirmOpenUrl( OverlayPopup.eResponse response )
 	{
-		if ( response == OverlayPopup.eResponse.yes )
+		if ( response == OverlayPopup.eResponse.confirm )
 		{
 			Application.OpenURL(_pendingUrl);
 		}	

@@ -18,7 +18,7 @@ public class MapSelectScreen : BaseScreen
 
     private Tween mapChangeDelay;
 
-    public MapSelectScreen() : base(eState.settingsMap, true) { }
+    public MapSelectScreen() : base(eState.settingsMap, true, false) { }
 
     public override void Init()
     {
@@ -236,7 +236,7 @@ public class MapSelectScreen : BaseScreen
     void OnCloseFirstTimeMessage(OverlayPopup.eResponse response)
     {
         Settings.hasSeenTryOfflineFirstMessage = true;
-        if (response == OverlayPopup.eResponse.yes) { GameManager.StartTutorial(); return; }
+        if (response == OverlayPopup.eResponse.confirm) { GameManager.StartTutorial(); return; }
     }
 
     void OnCloseFirstSettingsTip()

@@ -126,13 +126,13 @@ public class MapSelectSettings : BaseModule
     /// </summary>
     public void CheckLockCriteria()
     {
-        // Rapid modes force auto setup and lock its toggle. The turn timer is then fixed: 15
+        // Rapid modes force auto setup and lock its toggle. The turn timer is then fixed: 60
         // seconds for a local single-player game, unlimited otherwise. Both are locked because the
         // player can't change them here.
         if (GameManager.gameMode == GameManager.eGameMode.rapidRound || GameManager.gameMode == GameManager.eGameMode.rapidPercentage)
         {
             GameManager.isAutoSetup = true;
-            GameManager.turnTime = Config.setupGameType == Config.eGameSetupType.localSingle ? GameManager.eTurnTime.seconds15 : GameManager.eTurnTime.unlimited;
+            GameManager.turnTime = Config.setupGameType == Config.eGameSetupType.localSingle ? GameManager.eTurnTime.seconds60 : GameManager.eTurnTime.unlimited;
             SetSetupLockState(false);
             SetTurnTimeLockState(false);
         }

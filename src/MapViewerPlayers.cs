@@ -109,7 +109,7 @@ public class MapViewerPlayers : MapViewerBase
 
         // English possessive: names ending in s or S get only an apostrophe. For example, "Chris"
         // becomes "Chris'" and "Anna" becomes "Anna's".
-        if(Settings.language == eLanguage.English_us && !string.IsNullOrEmpty(name))
+        if(Settings.language == DTranslation.eLanguage.en && !string.IsNullOrEmpty(name))
         {
             if (name[name.Length - 1] == 's' || name[name.Length - 1] == 'S')
             {

@@ -41,7 +41,7 @@ public class MapViewerPlayersComponent : MapViewerBaseComponent
     public override void Enter()
     {
         base.Enter();
-        if (Config.setupGameType == Config.eGameSetupType.localJoin || Config.setupGameType == Config.eGameSetupType.onlineJoin)
+        if (Config.setupGameType == Config.eGameSetupType.onlineHost || Config.setupGameType == Config.eGameSetupType.onlineJoin)
         {
             noGamesText.text = Data.copy.ui_gameSelect_CreateGame_description_Strangers.copy;
         }
@@ -62,7 +62,7 @@ public class MapViewerPlayersComponent : MapViewerBaseComponent
     public void Reset()
     {
         currentMapIndex = 0;
-        _currentRooms.Clear();
+        if (_currentRooms != null) _currentRooms.Clear();
     }
 
     protected override MapViewerBase InstantiateMap(MapViewerBase prefab)

@@ -31,10 +31,10 @@ public class MultiplayerAutomatchScreen : BaseScreen
     {
         base.Enter();
 
-		Data.tracking.t_Game_Setup_Map_Selection.LogScreen(
+		Data.tracking.t_Game_Setup_Map_Selection.LogScreen(new Dimension[] {
             Dimension.Set(DimensionIndexes.USERID, RiskUser.UserID.ToString()),
             Dimension.Set(DimensionIndexes.ISPREMIUM, RiskUser.IsPremium.ToString())
-        );
+        });
 
         UIManager.overlay.title.Open(true, Data.copy.Ui_automatch_title);
 
@@ -187,7 +187,7 @@ public class MultiplayerAutomatchScreen : BaseScreen
 		// host also creates the server session - to keep track of stats & to handle incomplete games.
         GameManager.session.Create(GameManager.eGameType.multiplayer,
 			NetworkManager.room.name, 
-			NetworkRisk.OnErrorCreateServerSessionCreate);
+			NetworkRisk.OnErrorCreateServerSessionCreate, null);
 	}
 	
 	private void OnSessionJoin(){

@@ -236,7 +236,7 @@ public abstract class MultiplayerFriendsScrollerBase : BaseModule
 		UIManager.overlay.popup.Open(OverlayPopup.eType.attention, true, true, delegate (OverlayPopup.eResponse response)
 		{
 			// The decline response is the one that blocks.
-			if (response == OverlayPopup.eResponse.decline)
+			if (response == OverlayPopup.eResponse.reject)
 				RiskUser.BlockFriend(OnFriendBlocked, friend);
 		}, Data.copy.popup_confirmBlockFriend, friend.Name);
 	}

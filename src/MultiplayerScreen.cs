@@ -108,7 +108,7 @@ public class MultiplayerScreen : BaseScreen {
 					}
 
 					if(exists) {
-						Config.setupGameType = isFriends ? Config.eGameSetupType.friendsJoin : Config.eGameSetupType.multiplayerJoin;
+						Config.setupGameType = isFriends ? Config.eGameSetupType.friendsJoin : Config.eGameSetupType.onlineJoin;
 						
 						//room hosted by friends?
 						if(isFriends){

@@ -1109,7 +1109,7 @@ public class NetworkRisk : Photon.PunBehaviour
         Player player = GameManager.players[idxPlayerFrom];
         string colorHex = Config.hexPlayerColorTooltip[player.idxColor];
         string copy = Data.copy.ui_game_annoucement_getReadyColour.ToArray()[player.idxColor];
-        UIManager.overlay.popup.content_friendsMessage.OpenNotificationInfo(player.avatarIdx, player.avatarUrl, player.name, player.idxColor, Data.notifications.gameNotification_allianceBroken.Vars(colorHex, copy));
+        UIManager.overlay.popup.content_friendsMessage.OpenNotificationInfo(player.avatarIdx, player.avatarUrl, player.name, player.idxColor, Data.notifications.gameNotification_allianceBroken.Vars(colorHex, copy), showTick: false, showCross: false, callback: null);
         UIManager.game.players.OnAllianceBroken(idxPlayerFrom);
     }
 
@@ -2187,11 +2187,11 @@ public class NetworkRisk : Photon.PunBehaviour
 		{
 			if (Config.setupGameType == Config.eGameSetupType.friendsHost)
 			{
-				GameManager.session.Create(GameManager.eGameType.friends, NetworkManager.room.name, OnErrorCreateServerSessionCreate);
+				GameManager.session.Create(GameManager.eGameType.friends, NetworkManager.room.name, OnErrorCreateServerSessionCreate, null);
 			}
-			else if (Config.setupGameType == Config.eGameSetupType.quickMultiplayer)
+			else if (Config.setupGameType == Config.eGameSetupType.onlineHost)
 			{
-				GameManager.session.Create(GameManager.eGameType.multiplayer, NetworkManager.room.name, OnErrorCreateServerSessionCreate);
+				GameManager.session.Create(GameManager.eGameType.multiplayer, NetworkManager.room.name, OnErrorCreateServerSessionCreate, null);
 			}
 		}
     }
@@ -2311,7 +2311,7 @@ public class NetworkRisk : Photon.PunBehaviour
 			MultiplayerGamesScreen.isFriendsMode = Config.setupGameType == Config.eGameSetupType.friendsHost || Config.setupGameType == Config.eGameSetupType.friendsJoin;
 			UIManager.Goto(BaseScreen.eState.multiplayerGames, true, true);
 
-			if (!NetworkManager.isOnline && Config.setupGameType == Config.eGameSetupType.friendsHost || Config.setupGameType == Config.eGameSetupType.quickMultiplayer)
+			if (!NetworkManager.isOnline && (Config.setupGameType == Config.eGameSetupType.friendsHost || Config.setupGameType == Config.eGameSetupType.onlineHost))
 			{
 				UIManager.overlay.popup.Open(OverlayPopup.eType.error, Data.copy.popup_gameClosedHostHasNoInternet);
 			}

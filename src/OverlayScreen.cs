@@ -33,7 +33,7 @@ public class OverlayScreen: BaseScreen
     //---------------------------
     // Natives
     //---------------------------
-    public OverlayScreen() : base(eState.overlay)
+    public OverlayScreen() : base(eState.overlay, true, false)
     {
     }
 

@@ -178,7 +178,7 @@ public class PlayerSelectItem
                 txtRank.text = rating.GetCopy();
                 imgRobot.enabled = false;
                 imgRank.enabled = true;
-                imgRank.sprite = rating.GetMedal();
+                imgRank.sprite = rating.GetMedal(false);
             }
         }
         else

@@ -173,7 +173,7 @@ public class PlayerSelectScreen : BaseScreen
         listPlayers = new List<PlayerSelectInfo>();
 
         // Four online slots are opened only while this device is alone in the room.
-        if ((Config.setupGameType == Config.eGameSetupType.onlineSeek || Config.setupGameType == Config.eGameSetupType.friendsHost) && NetworkManager.isConnected && NetworkManager.players.Length == 1)
+        if ((Config.setupGameType == Config.eGameSetupType.onlineHost || Config.setupGameType == Config.eGameSetupType.friendsHost) && NetworkManager.isConnected && NetworkManager.players.Length == 1)
         {
             Clear();
             Add(false);
@@ -263,7 +263,7 @@ public class PlayerSelectScreen : BaseScreen
 
         ValidateSideButtonVisibility();
 
-        Data.tracking.t_Game_Setup_Lobby.LogScreen(new[] { Dimension.Set(Tracking.DimensionIndexes.USERID, RiskUser.UserID.ToString()), Dimension.Set(Tracking.DimensionIndexes.ISPREMIUM, RiskUser.IsPremium.ToString()), Dimension.Set(Tracking.DimensionIndexes.GAMETYPE, Config.setupGameType == Config.eGameSetupType.localSingle ? "Single Player" : Config.setupGameType == Config.eGameSetupType.localGroup ? "Pass & Play" : Config.setupGameType == Config.eGameSetupType.friendsHost || Config.setupGameType == Config.eGameSetupType.friendsJoin ? "Play Friends" : "Play Online") });
+        Data.tracking.t_Game_Setup_Lobby.LogScreen(new[] { Dimension.Set(DimensionIndexes.USERID, RiskUser.UserID.ToString()), Dimension.Set(DimensionIndexes.ISPREMIUM, RiskUser.IsPremium.ToString()), Dimension.Set(DimensionIndexes.GAMETYPE, Config.setupGameType == Config.eGameSetupType.localSingle ? "Single Player" : Config.setupGameType == Config.eGameSetupType.localGroup ? "Pass & Play" : Config.setupGameType == Config.eGameSetupType.friendsHost || Config.setupGameType == Config.eGameSetupType.friendsJoin ? "Play Friends" : "Play Online") });
 
         UIManager.overlay.SetHelpVisible(Config.setupGameType != Config.eGameSetupType.friendsJoin && Config.setupGameType != Config.eGameSetupType.onlineJoin);
 
@@ -1550,7 +1550,7 @@ public class PlayerSelectScreen : BaseScreen
             return;
         }
 
-        if (Config.setupGameType == Config.eGameSetupType.friendsHost || Config.setupGameType == Config.eGameSetupType.onlineSeek)
+        if (Config.setupGameType == Config.eGameSetupType.friendsHost || Config.setupGameType == Config.eGameSetupType.onlineHost)
         {
             UIManager.overlay.tooltip.Open(btnAddHuman.transform, Data.tooltip.tip_lobby_addPlayer_online);
         }

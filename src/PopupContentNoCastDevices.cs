@@ -20,7 +20,7 @@ public class PopupContentNoCastDevices : PopupContent
 		this.txtReconnect = BaseCore.Get<TMPro.TextMeshProUGUI>(base.gameObject, "txtReconnect");
 		BaseCore.Get<UnityEngine.UI.Button>(base.gameObject, "btnCast").onClick.AddListener(delegate
 		{
-			Main.OpenUrl("http://www.chromecast.com/tv", Main.LinkType.External, (string)null);
+			Main.OpenUrl("http://www.chromecast.com/tv", Main.LinkType.External, null);
 		});
 	}
 

@@ -67,7 +67,7 @@ public static class RequestPermission
 
             if (res.Key == currentPermission)
             {
-                if (res.Value == AN_PermissionState.GRANTED)
+                if (res.Value == AN_PermissionState.PERMISSION_GRANTED)
                 {
                     PermissionSuccess();
                 }

@@ -21,6 +21,7 @@ public static class RiskUser
 
     public enum GameRequestSettings
     {
+        Uninitialized = 0,
         All = 1,
         FriendsAndSimilarRank = 2,
         FriendsOnly = 3,
@@ -29,6 +30,7 @@ public static class RiskUser
 
     public enum FriendRequestSettings
     {
+        Uninitialized = 0,
         All = 1,
         SimilarRank = 2,
         Off = 3

@@ -89,6 +89,14 @@ public class Server : MonoBehaviour
         }
     }
 
+    public static string PATH
+    {
+        get
+        {
+            return session.getServerUrl();
+        }
+    }
+
     public static string LastCallId
     {
         get

@@ -191,6 +191,11 @@ public class ServerSession
     public string getLastCallID() { return lastCall.id; }
 
     /// <summary>
+    /// Returns the url the calls are sent to
+    /// </summary>
+    public string getServerUrl() { return serverUrl; }
+
+    /// <summary>
     /// Returns the error id of the last call.
     /// </summary>
     public RiskErrorCode getLastErrorID() { return lastErrorID; }
@@ -334,7 +339,7 @@ public class ServerSession
                             // Error 20 = RequestInvalid (e.g. unrecognised get paramater), clientRequestInvalid: possibly because of HTTPS forcing, browser will only send http request from adobe
                             if (errorCode == 20)
                             {
-                                UIManager current = UIManager.current;
+                                BaseScreen current = UIManager.current;
                                 if (current.state != BaseScreen.eState.age &&
                                     current.state != BaseScreen.eState.language &&
                                     current.state != BaseScreen.eState.game &&
@@ -346,7 +351,7 @@ public class ServerSession
                             // ENG-10186 (1.17.54) - Login interrupted with application update failure message
                             else if(errorCode == 51 || errorCode == 57) // CLIENTREQUEST_BAD_VERSION && OP_TIMEOUT want this to trump any other game screens
                             {
-                                UIManager current = UIManager.current;
+                                BaseScreen current = UIManager.current;
                                 // "Play again" after the end of a team game gives "Update Required" because it's calling for a newer version, so the game end screen is left alone
                                 if (current.state != BaseScreen.eState.game &&
                                     current.state != BaseScreen.eState.gameEnd)

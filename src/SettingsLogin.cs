@@ -72,7 +72,7 @@ public class SettingsLogin : TextEntryErrorModule
 			// Defaults for a brand-new account: game requests and game discovery depend on adult
 			// status. Home is reached after the server reply.
 			RiskUser.pushNotifications = false;
-			RiskUser.gameRequestSettings = RiskUser.IsAdult ? RiskUser.GameRequestSettings.AllGames : RiskUser.GameRequestSettings.NoGames;
+			RiskUser.gameRequestSettings = RiskUser.IsAdult ? RiskUser.GameRequestSettings.All : RiskUser.GameRequestSettings.Off;
 			RiskUser.friendRequestSettings = RiskUser.FriendRequestSettings.All;
 			RiskUser.discoverGames = RiskUser.IsAdult;
 			RiskUser.UpdateUserSettings(OnSettingsSentToServer, false);

@@ -10,7 +10,7 @@ using UnityEngine.Events;
 
 public class SettingsScreen : BaseScreen {
 
-	public SettingsScreen():base(eState.settings, createAndOpenOnInit: true, stackable: false) {}
+	public SettingsScreen():base(eState.settings, true, false) {}
 
 	/// <summary>
 	/// Static so it survives the trip to the create-profile-name screen and back. EnterRiskName
@@ -359,7 +359,7 @@ public class SettingsScreen : BaseScreen {
 		if(RiskUser.HasFacebook)
 			WillDisconnectDestroyAccount(RiskUser.SocialNetworkID.Facebook);
 		else
-			RiskUser.LoginFacebook(OnLoginFacebookAttempt, showSpinner: true);
+			RiskUser.LoginFacebook(OnLoginFacebookAttempt);
 	}
 
 	private void GoogleOrApplePressed()
@@ -369,7 +369,7 @@ public class SettingsScreen : BaseScreen {
 		if(RiskUser.HasGooglePlay)
 			WillDisconnectDestroyAccount(RiskUser.SocialNetworkID.GooglePlay);
 		else
-			RiskUser.LoginGooglePlay(OnLoginGooglePlayAttempt, showSpinner: true, promptSignin: false);
+			RiskUser.LoginGooglePlay(OnLoginGooglePlayAttempt);
 	}
 
 	private void OnLoginFacebookAttempt(DServerApi item, int error)
@@ -391,7 +391,7 @@ public class SettingsScreen : BaseScreen {
 		}
 		else
 		{
-			RiskUser.GetUserNames();
+			RiskUser.GetUserNames(null);
 		}
 	}
 
@@ -410,7 +410,7 @@ public class SettingsScreen : BaseScreen {
 		}
 		else
 		{
-			RiskUser.GetUserNames();
+			RiskUser.GetUserNames(null);
 		}
 	}
 
@@ -432,7 +432,7 @@ public class SettingsScreen : BaseScreen {
 		}
 		else
 		{
-			RiskUser.GetUserNames();
+			RiskUser.GetUserNames(null);
 		}
 	}
 
@@ -697,7 +697,7 @@ public class SettingsScreen : BaseScreen {
 		CheckBackButton();
 		// Once names have arrived, an unset, RiskNoPassword or Twitter source falls back to Risk,
 		// because the picker never offers those sources.
-		if(nameSource==RiskUser.SocialNetworkID.Uninitialized || nameSource== RiskUser.SocialNetworkID.RiskNoPassword || nameSource == RiskUser.SocialNetworkID.Twitter)
+		if(nameSource==RiskUser.SocialNetworkID.None || nameSource== RiskUser.SocialNetworkID.RiskNoPassword || nameSource == RiskUser.SocialNetworkID.Twitter)
 		{
 			SetNameSource(RiskUser.SocialNetworkID.Risk);
 		}
@@ -988,9 +988,9 @@ public class SettingsScreen : BaseScreen {
 
 		toggleUnder13GameRequest = BaseCore.Get<Toggle>(sectionRequestsUnder13, "toggleGameRequest");
 		toggleUnder13GameRequest.onValueChanged.AddListener((bool on)=>{
-			// For under-13 users, a toggle that is on means OnlyFromTeen for game requests but All
+			// For under-13 users, a toggle that is on means FriendsOnly for game requests but All
 			// for friend requests.
-			gameRequestSetting = on ? RiskUser.GameRequestSettings.OnlyFromTeen : RiskUser.GameRequestSettings.Off;
+			gameRequestSetting = on ? RiskUser.GameRequestSettings.FriendsOnly : RiskUser.GameRequestSettings.Off;
 		});
 		toggleUnder13FriendRequest = BaseCore.Get<Toggle>(sectionRequestsUnder13, "toggleFriendRequest");
 		toggleUnder13FriendRequest.onValueChanged.AddListener((bool on)=>{
@@ -1519,7 +1519,7 @@ public class SettingsScreen : BaseScreen {
 			UIManager.overlay.popup.Open(OverlayPopup.eType.attention, true, true, OnLogoutConfirm, Data.copy.popup_logoutWillDestroyAccount);
 		else
 		{
-			RiskUser.Logout();
+			RiskUser.Logout(null);
 			UIManager.Goto(eState.age);
 		}
 	}
@@ -1528,7 +1528,7 @@ public class SettingsScreen : BaseScreen {
 	{
 		if(response == OverlayPopup.eResponse.confirm)
 		{	
-			RiskUser.Logout();
+			RiskUser.Logout(null);
 			UIManager.Goto(eState.age);
 		}
 	}

@@ -26,7 +26,7 @@ public class SetupAvatars : MonoBehaviour
             GameObject child = transform.GetChild(i).gameObject;
             CharacterAnimation anim;
             anim = child.GetComponentInChildren<CharacterAnimation>();
-            anim.SetAvatar(Data.avatars[(int)DAvatar.eType.AVATAR1MFR], Config.AvatarColor.Red, 1);
+            anim.SetAvatar(Data.avatars.AVATAR1MFR, Config.AvatarColor.Red, 1);
         }
 
         color = GetComponentInChildren<TextMeshProUGUI>();

@@ -5,7 +5,7 @@ using UnityEngine; using UnityEngine.UI;
 
 public class StoreScreen : BaseScreen {
 
-    public StoreScreen() : base(eState.store, hideUI: true) {
+    public StoreScreen() : base(eState.store, true, false) {
     }
 
     [NonSerialized]private MapViewerStoreComponent mapViewer;
@@ -90,7 +90,7 @@ public class StoreScreen : BaseScreen {
     private void OnPurchaseMade(DIap.PurchaseState state) {
         // Only a successful purchase is reported to the server; the map and glow refresh after
         // that call returns, whatever its error.
-        if (state == DIap.PurchaseState.Succeeded)
+        if (state == DIap.PurchaseState.Success)
             DIap.SendRecentPurchasesToServer((item, error) => {
                 var store = (mapViewer.GetCurrent() as MapViewerStore);
                 store.RefreshMap();

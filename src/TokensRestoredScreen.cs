@@ -35,7 +35,7 @@ public class TokensRestoredScreen : BaseScreen {
 
     private Token token;
 
-    public TokensRestoredScreen() : base(eState.tokensRestored) {
+    public TokensRestoredScreen() : base(eState.tokensRestored, false, false) {
     }
     public override void Init() {
         base.Init();

@@ -226,6 +226,7 @@ public class UIManager : MonoBehaviour
 			last = target;
 			listPrevious.Insert (0, Get<BaseScreen> (target));
 			target = BaseScreen.eState.tokensRestored;
+			lastTargetCall = target;
 		}
 		// These screens hide the shared background; all others show it.
 		if (target == BaseScreen.eState.game || target == BaseScreen.eState.gameEnd || target == BaseScreen.eState.settingsPlayers || target == BaseScreen.eState.settings) {
@@ -325,12 +326,12 @@ public class UIManager : MonoBehaviour
 				return;
 			}
 
-			if (current.currentTray == BaseTray.eTray.gameAnnouncement && game.announcement.currentCall != null && game.announcement.currentCall.type == Announcement.eCall.IntroGetReady) {//this is auto triggered call. can't back during this
+			if (current.currentTray == BaseTray.eTray.gameAnnouncement && game.announcement.currentCall != null && game.announcement.currentCall.type == GameAnnouncement.eType.getReady) {//this is auto triggered call. can't back during this
 				Debug.Log ("Ignore Get Ready call on ExitPopup");
 				return;
 			}
 
-			if (current.currentTray != BaseTray.eTray.unkown && current.currentTray != BaseTray.eTray.gameStatus && current.currentTray != BaseTray.eTray.gameAnnouncement && current.currentTray != BaseTray.eTray.gameAttackTray
+			if (current.currentTray != BaseTray.eTray.none && current.currentTray != BaseTray.eTray.gameStatus && current.currentTray != BaseTray.eTray.gameAnnouncement && current.currentTray != BaseTray.eTray.gameAttackTray
 				&& current.currentTray != BaseTray.eTray.gamePause && current.currentTray != BaseTray.eTray.endFriends) {
 				current.CloseTray (current.currentTray);
 			} else {

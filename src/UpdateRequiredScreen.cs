@@ -6,7 +6,7 @@ using UnityEngine.UI;
 /// </summary>
 public class UpdateRequiredScreen : BaseScreen {
 
-    public UpdateRequiredScreen() : base(eState.updateRequired) {
+    public UpdateRequiredScreen() : base(eState.updateRequired, false, false) {
     }
 
     private static UnityEngine.Events.UnityAction bcg;

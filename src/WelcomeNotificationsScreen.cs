@@ -2,7 +2,7 @@ using UnityEngine; using UnityEngine.UI;
 
 public class WelcomeNotificationsScreen : BaseScreen {
 
-    public WelcomeNotificationsScreen() : base(eState.welcomeNotifications) {
+    public WelcomeNotificationsScreen() : base(eState.welcomeNotifications, false, false) {
     }
 
     public override void Enter() {
@@ -45,12 +45,12 @@ public class WelcomeNotificationsScreen : BaseScreen {
     private void OnPushNotificationMessageDismissed(AndroidDialogResult result) {
         // The first button accepts and requests a push token; any other result turns notifications
         // off.
-        if (result == AndroidDialogResult.FIRST) {
+        if (result == AndroidDialogResult.YES) {
             RiskUser.GetPushToken(true, GoToNextScreen);
         }
         else {
             RiskUser.pushNotifications = false;
-            RiskUser.UpdateUserSettings(GoToNextScreen, setNotificationSettings: false);
+            RiskUser.UpdateUserSettings(GoToNextScreen, alsoIncludeName: false);
         }
     }
 

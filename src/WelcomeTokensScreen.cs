@@ -2,7 +2,7 @@ using DG.Tweening; using UnityEngine;
 
 public class WelcomeTokensScreen : BaseScreen {
 
-    public WelcomeTokensScreen() : base(eState.welcomeTokens) {
+    public WelcomeTokensScreen() : base(eState.welcomeTokens, false, false) {
     }
 
     private TranslationComponent welcomeTextTranslate;

@@ -194,7 +194,7 @@ public class ZombieAIAttack : AIAttack
         
         switch (_player.currentAI.focus)
         {
-            case Focus.agressive:
+            case AI.Focus.agressive:
                 {
                     // Weighted sum divided by a constant; the result is not clamped, so it can
                     // exceed 1 and 1 - chanceP can be negative.
@@ -203,21 +203,21 @@ public class ZombieAIAttack : AIAttack
 
                     return new AIParam<bool>(doAttack, doAttack ? chanceP : 1f - chanceP, debug);
                 }
-            case Focus.continents:
+            case AI.Focus.continents:
                 {
                     float chance = 50f * superHandProgressCards + 50f * superHandProgressContinent + 25f * ownership + 5f * lossChance + 10f * countryStartSuccess + 5f * defeatPlayer;
                     float chanceP = chance / 35f;
 
                     return new AIParam<bool>(doAttack, doAttack ? chanceP : 1f - chanceP, debug);
                 }
-            case Focus.defensive:
+            case AI.Focus.defensive:
                 {
                     float chance = 50f * superHandProgressCards + 50f * superHandProgressContinent + 5f * ownership + 5f * lossChance + 20f * countryStartSuccess + 2f * defeatPlayer;
                     float chanceP = chance / 30f;
 
                     return new AIParam<bool>(doAttack, doAttack ? chanceP : 1f - chanceP, debug);
                 }
-            case Focus.playerFriendly:
+            case AI.Focus.playerFriendly:
                 {
                     float EnemiesAreBots = 0f;
                     float TotalConnectedEnemies = 0f;
@@ -332,7 +332,7 @@ public class ZombieAIAttack : AIAttack
         // AI FOCUS
         // ================================================
 
-        if (_player.currentAI.focus == Focus.agressive)
+        if (_player.currentAI.focus == AI.Focus.agressive)
         {
             // Floor of 0.01 keeps a country that passed the filters selectable even with a
             // negative weighted sum.
@@ -349,7 +349,7 @@ public class ZombieAIAttack : AIAttack
                 0f
                 ), info);
         }
-        if (_player.currentAI.focus == Focus.continents)
+        if (_player.currentAI.focus == AI.Focus.continents)
         {
             return new AIParam<Country>(country, Mathf.Max(0.01f,
                 50f * superHandProgressCards +
@@ -364,7 +364,7 @@ public class ZombieAIAttack : AIAttack
                 0f
                 ), info);
         }
-        if (_player.currentAI.focus == Focus.defensive)
+        if (_player.currentAI.focus == AI.Focus.defensive)
         {
             return new AIParam<Country>(country, Mathf.Max(0.01f,
                 50f * superHandProgressCards +
@@ -378,7 +378,7 @@ public class ZombieAIAttack : AIAttack
                 0
                 ), info);
         }
-        if (_player.currentAI.focus == Focus.playerFriendly)
+        if (_player.currentAI.focus == AI.Focus.playerFriendly)
         {
             int human = 0;
             int total = 0;
@@ -460,7 +460,7 @@ public class ZombieAIAttack : AIAttack
         {
             return new AIParam<Country>(country, 0f, "Cancel: No great battle success " + AIDebug.FormatP(battleSuccess));
         }
-        if (_player.currentAI.focus == Focus.agressive)
+        if (_player.currentAI.focus == AI.Focus.agressive)
         {           
             return new AIParam<Country>(country, 
                 5f * humansPutReallyHigher +
@@ -471,7 +471,7 @@ public class ZombieAIAttack : AIAttack
                 35f * stealContinentBonus +
                 0, debug);
         }
-        if (_player.currentAI.focus == Focus.defensive)
+        if (_player.currentAI.focus == AI.Focus.defensive)
         {
             return new AIParam<Country>(country,
                 5f * humansPutReallyHigher +
@@ -482,7 +482,7 @@ public class ZombieAIAttack : AIAttack
                 35f * stealContinentBonus +
                 0, debug);
         }
-        if (_player.currentAI.focus == Focus.continents)
+        if (_player.currentAI.focus == AI.Focus.continents)
         {
             return new AIParam<Country>(country,
                 20f * continentOwnership +
@@ -492,7 +492,7 @@ public class ZombieAIAttack : AIAttack
                 35f * stealContinentBonus +
                 0, debug);
         }
-        if (_player.currentAI.focus == Focus.playerFriendly)
+        if (_player.currentAI.focus == AI.Focus.playerFriendly)
         {
             // Despite its name this is 1 for a human owner, which lowers the score.
             float EnemyIsBot = country.player.isAi ? 0f : 1f;

@@ -15,9 +15,9 @@ public class ZombieAIObjectives : AIObjectives
 
 	public override AIObjective GetObjective()
 	{
-		// The EventPeople mode and easy or medium difficulty never get an objective, so those
+		// The rapid round mode and easy or medium difficulty never get an objective, so those
 		// players act without one.
-		if (GameManager.game.mode == Managers.GameMode.EventPeople)
+		if (GameManager.gameMode == GameManager.eGameMode.rapidRound)
 		{
 			return null;
 		}
@@ -45,7 +45,7 @@ public class ZombieAIObjectives : AIObjectives
 			foreach (Country countryStart in list)
 			{
 				AIObjective objective = this.GetObjective(countryStart);
-				if (objective != null && objective.chance >= AIObjectives.minObjectiveChance)
+				if (objective != null && objective.chance >= this.minObjectiveChance)
 				{
 					list2.Add(objective);
 				}

@@ -12,9 +12,9 @@ public class ZombieHumanAIObjectives : AIObjectives
 
     public override AIObjective GetObjective()
     {
-        // Free-for-all games and easy or medium bots never get an objective, so the caller must
+        // World domination games and easy or medium bots never get an objective, so the caller must
         // handle null.
-        if (GameManager.game.mode == GameMode.ffa)
+        if (GameManager.gameMode == GameManager.eGameMode.worldDomination)
             return null;
 
         if (_player.currentAI.difficulty == AI.Difficulty.easy || _player.currentAI.difficulty == AI.Difficulty.medium)

@@ -88,14 +88,18 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>What the host says the scene's components of a type are (EngineHost.ScenePlaceholder).</summary>
+		internal static readonly Dictionary<Type, Type> s_SceneTypes = new Dictionary<Type, Type>();
+
 		/// <summary>The type itself when it can be added; for an abstract type, the engine's usual
 		/// concrete one, else its only concrete subclass; null when there is none.</summary>
 		internal static Type ConcreteFor(Type type)
 		{
 			if (type == null || type.IsInterface || type.ContainsGenericParameters || !typeof(Component).IsAssignableFrom(type)) return null;
 			if (type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour)) return null;
-			if (!type.IsAbstract) return type;
 			Type concrete;
+			if (s_SceneTypes.TryGetValue(type, out concrete)) return concrete;
+			if (!type.IsAbstract) return type;
 			if (s_ConcreteCache.TryGetValue(type, out concrete)) return concrete;
 			string name;
 			if (s_Concrete.TryGetValue(type.FullName, out name)) concrete = type.Assembly.GetType(name);

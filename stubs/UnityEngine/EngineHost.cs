@@ -12,6 +12,9 @@
 //                               (Transform.Find, GetChild, GetComponent, GetComponentInChildren),
 //                               and components put on them start with placeholders in their null
 //                               serialized reference fields (those already there get them now).
+//   ScenePlaceholder(requested, placeholder)
+//                               the scene's components of the requested type are of the given
+//                               subclass: a placeholder made for the requested type is one.
 //   SendApplicationPause(bool), SendApplicationFocus(bool)
 //                               OnApplicationPause / OnApplicationFocus to every live behaviour.
 //   Quit()                      OnApplicationQuit to every live behaviour, then destroys them all.
@@ -68,6 +71,12 @@ namespace UnityEngine
 				if (!(c is Transform)) Placeholders.FillFields(c);
 			}
 			foreach (Transform child in go.m_Transform.m_Children.ToArray()) FillFields(child.m_GameObject);
+		}
+
+		public static void ScenePlaceholder(Type requested, Type placeholder)
+		{
+			if (!requested.IsAssignableFrom(placeholder)) throw new ArgumentException(placeholder + " is no " + requested);
+			Components.s_SceneTypes[requested] = placeholder;
 		}
 
 		public static void SendApplicationPause(bool paused) { Engine.SendToAll(m => m.OnApplicationPause, paused); }

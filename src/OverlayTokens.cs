@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// Token counter module: shows the remaining play tokens, counts down to the next refill while
 /// below the cap, and opens the premium store when pressed.
 /// </summary>
-public class UiModule_tokens : UiModule
+public class OverlayTokens : BaseModule
 {
 	private Button tokensButton;
 	private Image tokenImage;
@@ -27,8 +27,7 @@ public class UiModule_tokens : UiModule
 
 		go.GetComponent<Button>().onClick.AddListener(() =>
 		{
-			UiManager.store.openStoreToThis = Data.iap.premium;
-			UiManager.current.AttemptToGoToStore(null);
+			UIManager.current.AttemptToGoToStore(Data.iap.premium);
 		});
 
 		// Placeholder until ResyncTimers computes the real countdown; a huge value keeps Update
@@ -71,7 +70,7 @@ public class UiModule_tokens : UiModule
 	}
 
 	// play game
-	public void ConfirmSpendTokens(int numToSpend)
+	public void ConfirmSpendTokens(int numToSpend = 1)
 	{
 		if(Settings.tokensState != TokensState.Limited)
 		{
@@ -247,17 +246,17 @@ public class UiModule_tokens : UiModule
 
 		ResyncTimers();
 
-		if(UiManager.current != null && RiskUser.isLoggedIn && UiManager.current.state != Ui.eState.tokensRestored)
+		if(UIManager.current != null && RiskUser.isLoggedIn && UIManager.current.state != BaseScreen.eState.tokensRestored)
 		{
 			// Going to the restored screen now would interrupt a game, a transition or loading, so
 			// it is flagged for later.
-			if(UiManager.IsTransitioning || UiManager.current.state == Ui.eState.game || UiManager.current.state == Ui.eState.gameEnd || UiManager.current.state == Ui.eState.settingsPlayers || UiManager.current.state == Ui.eState.loading)
+			if(UIManager.IsTransitioning || UIManager.current.state == BaseScreen.eState.game || UIManager.current.state == BaseScreen.eState.gameEnd || UIManager.current.state == BaseScreen.eState.settingsPlayers || UIManager.current.state == BaseScreen.eState.loading)
 			{
 				Settings.goToTokensRestored = true;
 			}
 			else
 			{
-				UiManager.Goto(Ui.eState.tokensRestored, true, true);
+				UIManager.Goto(BaseScreen.eState.tokensRestored, true, true);
 			}
 		}
 

@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 /// <summary>
 /// Games list screen, showing either public rooms or friends' rooms depending on isFriendsMode.
 /// </summary>
-public class Ui_multiplayerGames : Ui_multiplayer
+public class MultiplayerGamesScreen : MultiplayerScreen
 {
     /// <summary>
     /// Must be set before entering the screen; Enter and Update read it for buttons, title and room
@@ -14,11 +14,12 @@ public class Ui_multiplayerGames : Ui_multiplayer
     /// </summary>
     public static bool isFriendsMode;
 
-    UiModule_mapViewerPlayersGames mapViewer;
+    MapViewerPlayersComponent mapViewer;
 
-    public UiModule_friendManager moduleFriendsManager;
-    public UiModule_addFriends moduleAddFriends;
-    public UiModule_findGame moduleFindGame;
+    public MultiplayerFriendManager moduleFriendsManager;
+    public MultiplayerAddFriends moduleAddFriends;
+    public MultiplayerFindGame moduleFindGame;
+    public MultiplayerFilters moduleFilters;
 
     //UI 
     bool connected;
@@ -26,6 +27,7 @@ public class Ui_multiplayerGames : Ui_multiplayer
     Button btnCreateGameBig;
     Button btnFriends;
     Button btnFindGame;
+    Button btnFilters;
     Image iconNewFriends;
     Button btnAutomatch;
     GameObject connectingPanel;
@@ -35,21 +37,23 @@ public class Ui_multiplayerGames : Ui_multiplayer
 
     float timeLastConnect;
 
-    public Ui_multiplayerGames() : base(eState.multiplayerGames) { }
+    public MultiplayerGamesScreen() : base(eState.multiplayerGames) { }
 
 
     public override void Init()
     {
         base.Init();
 
-        mapViewer = CreateModule<UiModule_mapViewerPlayersGames>("moduleMapViewer");
-        moduleFriendsManager = CreateModule<UiModule_friendManager>("moduleFriendsManager");
-        moduleAddFriends = CreateModule<UiModule_addFriends>("moduleAddFriends");
-        moduleFindGame = CreateModule<UiModule_findGame>("moduleFindGame");
+        mapViewer = CreateModule<MapViewerPlayersComponent>("moduleMapViewer");
+        moduleFriendsManager = CreateModule<MultiplayerFriendManager>("moduleFriendsManager");
+        moduleAddFriends = CreateModule<MultiplayerAddFriends>("moduleAddFriends");
+        moduleFindGame = CreateModule<MultiplayerFindGame>("moduleFindGame");
+        moduleFilters = CreateModule<MultiplayerFilters>("moduleFilters");
 
-        AddTray(Ui_BaseTray.eTray.multiplayerFriendsFriendManager, moduleFriendsManager, true, moduleFriendsManager.go);
-        AddTray(Ui_BaseTray.eTray.multiplayerFriendsAddFriends, moduleAddFriends, true, Ui_BaseTray.eTray.multiplayerFriendsFriendManager, moduleAddFriends.go);
-        AddTray(Ui_BaseTray.eTray.multiplayerFriendsFindGame, moduleFindGame, true, moduleFindGame.go);
+        AddTray(BaseTray.eTray.multiplayerFriendsFriendManager, moduleFriendsManager, true, moduleFriendsManager.go);
+        AddTray(BaseTray.eTray.multiplayerFriendsAddFriends, moduleAddFriends, true, BaseTray.eTray.multiplayerFriendsFriendManager, moduleAddFriends.go);
+        AddTray(BaseTray.eTray.multiplayerFriendsFindGame, moduleFindGame, true, moduleFindGame.go);
+        AddTray(BaseTray.eTray.multiplayerGamesFilter, moduleFilters, true, moduleFilters.go);
 
         btnCreateGame = Get<Button>("btnCreateGame");
         (btnCreateGame as HoverButton).hover.selectedGraphic = btnCreateGame.GetComponent<Image>();
@@ -57,20 +61,27 @@ public class Ui_multiplayerGames : Ui_multiplayer
         btnCreateGame.onClick.AddListener(() =>
         {
             Data.audio.sfx_UiCreateGame.Play();
-            UiManager.Goto(eState.settingsMap);
+            UIManager.Goto(eState.settingsMap);
         });
 
         btnFriends = Get<Button>("btnFriends");
         btnFriends.onClick.AddListener(() =>
         {
-            OpenTray(Ui_BaseTray.eTray.multiplayerFriendsFriendManager);
+            OpenTray(BaseTray.eTray.multiplayerFriendsFriendManager);
         });
 
         btnFindGame = Get<Button>("btnFindGame");
         btnFindGame.onClick.AddListener(() =>
         {
             Data.audio.sfx_UiSmallFooterButtons.Play();
-            OpenTray(Ui_BaseTray.eTray.multiplayerFriendsFindGame);
+            OpenTray(BaseTray.eTray.multiplayerFriendsFindGame);
+        });
+
+        btnFilters = Get<Button>("btnFilters");
+        btnFilters.onClick.AddListener(() =>
+        {
+            Data.audio.sfx_UiSmallFooterButtons.Play();
+            OpenTray(BaseTray.eTray.multiplayerGamesFilter);
         });
 
         btnAutomatch = Get<Button>("btnAutomatch");
@@ -84,7 +95,7 @@ public class Ui_multiplayerGames : Ui_multiplayer
         btnCreateGameBig = Get<Button>(mapViewer.go, "bgNoGames/btnCreateGame");
         btnCreateGameBig.onClick.AddListener(() =>
         {
-            UiManager.Goto(eState.settingsMap);
+            UIManager.Goto(eState.settingsMap);
         });
 
         iconNewFriends = Get<Image>("btnFriends/iconNewFriends");
@@ -120,7 +131,7 @@ public class Ui_multiplayerGames : Ui_multiplayer
 
         mapViewer.Reset();
 
-        UiChromecast.settingsMap.SetMap(null);
+        UIManagerCast.settingsMap.SetMap(null);
 
         ShowMap();  
 
@@ -130,7 +141,7 @@ public class Ui_multiplayerGames : Ui_multiplayer
         {
             btnFriends.gameObject.SetActive(true);
 
-            UiManager.overlay.title.Open(Data.copy.ui_multiplayerFriends_title);
+            UIManager.overlay.title.Open(Data.copy.ui_multiplayerFriends_title);
 
             //need to delay the refresh or it doesn't get all the friends
             DG.Tweening.DOVirtual.DelayedCall(2f, moduleFriendsManager.Refresh);
@@ -144,7 +155,7 @@ public class Ui_multiplayerGames : Ui_multiplayer
         {
             btnFriends.gameObject.SetActive(false);
 
-            UiManager.overlay.title.Open(Data.copy.ui_multiplayerPublic_title);
+            UIManager.overlay.title.Open(Data.copy.ui_multiplayerPublic_title);
 
             Data.tracking.t_Game_Setup_Map_Selection.LogScreen(new Dimension[] { Dimension.Set(DimensionIndexes.USERID, RiskUser.UserID.ToString()),
                                                                Dimension.Set(DimensionIndexes.ISPREMIUM, RiskUser.IsPremium.ToString()),
@@ -162,7 +173,7 @@ public class Ui_multiplayerGames : Ui_multiplayer
 
     void OnUpdateCheckConnection()
     {
-        if (UiManager.current != this) return; 
+        if (UIManager.current != this) return; 
 
         // Retries auto-connect at most once every 4 seconds of real time, and only while online,
         // disconnected and the connecting panel is visible.
@@ -178,15 +189,15 @@ public class Ui_multiplayerGames : Ui_multiplayer
         // Only one popup shows at a time; closing the first re-runs this check to show the next.
         if (!Settings.hasSeenTryOfflineFirstMessage)
         {
-            UiManager.overlay.popup.Open(UiModule_popup.eType.attention, true, true, OnCloseFirstTimeMessage, Data.copy.popup_firstTimePlayer);
+            UIManager.overlay.popup.Open(OverlayPopup.eType.attention, true, true, OnCloseFirstTimeMessage, Data.copy.popup_firstTimePlayer);
         }
         else if (isFriendsMode && RiskUser.IsAdult && !Settings.hasSeenLocalDiscoveryMessage)
         {
-            UiManager.overlay.popup.Open(UiModule_popup.eType.attention, true, true, OnCloseLocalGamesMessage, Data.copy.popup_gameAutoDetectTermsConditions);
-            UiManager.overlay.popup.SetLinkCallback(() =>
+            UIManager.overlay.popup.Open(OverlayPopup.eType.attention, true, true, OnCloseLocalGamesMessage, Data.copy.popup_gameAutoDetectTermsConditions);
+            UIManager.overlay.popup.SetLinkCallback(() =>
             {
-                UiManager.overlay.popup.Close(); 
-                UiManager.helpCenter.OpenScreenAtPage(Ui_helpCenter.HelpCenterPages.Terms);
+                UIManager.overlay.popup.Close(); 
+                UIManager.helpCenter.OpenScreenAtPage(HelpCenterScreen.HelpCenterPages.Terms);
             });
         }
     }
@@ -204,24 +215,24 @@ public class Ui_multiplayerGames : Ui_multiplayer
         RiskUser.OnFriendsOrNotificationsChanged -= OnFriendRequestsUpdated;
     }
 
-    protected override void OnScreenTrayOpen(Ui_BaseTray.eTray tray)
+    protected override void OnScreenTrayOpen(BaseTray.eTray tray)
     {
         ValidateSideButtonVisiblility();
 
-        UiManager.overlay.tokens.SetVisible(false);
+        UIManager.overlay.tokens.SetVisible(false);
     }
 
-    protected override void OnScreenTrayClosed(Ui_BaseTray.eTray tray)
+    protected override void OnScreenTrayClosed(BaseTray.eTray tray)
     {
         ValidateSideButtonVisiblility();
 
-        UiManager.overlay.tokens.SetVisible(true);
+        UIManager.overlay.tokens.SetVisible(true);
     }
 
     public override void OnBackButtonPressed()
     {
-        UiManager.Goto(eState.home);
-        // The stored last game is cleared after leaving, so Ui_multiplayer.Enter will not
+        UIManager.Goto(eState.home);
+        // The stored last game is cleared after leaving, so MultiplayerScreen.Enter will not
         // reconnect to it.
         Settings.ClearLastOnlineGame(); 
     }
@@ -275,14 +286,14 @@ public class Ui_multiplayerGames : Ui_multiplayer
     void ValidateSideButtonVisiblility()
     {
         //show LEFT button if it's full screen 
-        SetBackButtonVisibility(currentTray == Ui_BaseTray.eTray.none);
+        SetBackButtonVisibility(currentTray == BaseTray.eTray.none);
 
       
         // Next is offered only for an available room at a valid index, with no tray open and while
         // connected in the lobby.
         if (mapViewer.currentRooms != null && mapViewer.currentMapIndex >= 0 && mapViewer.currentRooms.Count > mapViewer.currentMapIndex && mapViewer.currentRooms[mapViewer.currentMapIndex].isAvailable)
         {
-            SetNextButtonVisibility(currentTray == Ui_BaseTray.eTray.none && NetworkManager.isConnected && NetworkManager.isLobby);
+            SetNextButtonVisibility(currentTray == BaseTray.eTray.none && NetworkManager.isConnected && NetworkManager.isLobby);
         }
         else
         {
@@ -291,11 +302,11 @@ public class Ui_multiplayerGames : Ui_multiplayer
 
     }
 
-    void OnCloseFirstTimeMessage(UiModule_popup.eResponse response)
+    void OnCloseFirstTimeMessage(OverlayPopup.eResponse response)
     {
         Settings.hasSeenTryOfflineFirstMessage = true;
 
-        if(response == UiModule_popup.eResponse.ok)
+        if(response == OverlayPopup.eResponse.confirm)
         {
             GameManager.StartTutorial();
         }
@@ -306,11 +317,11 @@ public class Ui_multiplayerGames : Ui_multiplayer
         }
     }
 
-    void OnCloseLocalGamesMessage(UiModule_popup.eResponse response)
+    void OnCloseLocalGamesMessage(OverlayPopup.eResponse response)
     {
         Settings.hasSeenLocalDiscoveryMessage = true;
 
-        if (response == UiModule_popup.eResponse.ok)
+        if (response == OverlayPopup.eResponse.confirm)
         {
             Settings.discoverGames = true; 
             RiskUser.UpdateUserSettings((item, error) => { }, false);
@@ -324,7 +335,7 @@ public class Ui_multiplayerGames : Ui_multiplayer
         }
     }
 
-    public void SetActiveMap(MapViewerPlayersMap map)
+    public void SetActiveMap(MapViewerPlayers map)
     {
         PackManager.SetPack(map.mapPack);
 
@@ -335,7 +346,7 @@ public class Ui_multiplayerGames : Ui_multiplayer
             mapChangeDelay.Kill(); 
         }
 
-        if(UiChromecast.isConnected)
+        if(UIManagerCast.isConnected)
         {
             mapChangeDelay = DOVirtual.DelayedCall(1.5f, ShowMap);
         }
@@ -343,7 +354,7 @@ public class Ui_multiplayerGames : Ui_multiplayer
 
     void ShowMap()
     {
-        if (!UiChromecast.isConnected) return;
+        if (!UIManagerCast.isConnected) return;
 
         if (Settings.isTutorialGame)
         {
@@ -352,18 +363,18 @@ public class Ui_multiplayerGames : Ui_multiplayer
 
         PackManager.Show(true);
 
-        UiChromecast.settingsMap.SetMap(PackManager.pack);
+        UIManagerCast.settingsMap.SetMap(PackManager.pack);
 
         // A map entry with no pack shows placeholder text; the share key slot is shown only in
         // friends mode.
         if(mapViewer.GetCurrent().mapPack == null)
         {
-            UiChromecast.settingsMap.UpdateInfo(null, 0, "---", "---", "---", "0/0", isFriendsMode ? "-----" : null);
+            UIManagerCast.settingsMap.UpdateInfo(null, 0, "---", "---", "---", "0/0", isFriendsMode ? "-----" : null, "---");
         }
         else
         {
-            MapViewerPlayersMap map = mapViewer.GetCurrent() as MapViewerPlayersMap; 
-            UiChromecast.settingsMap.UpdateInfo(map.mapName, map.gamemode, map.setup, map.timer, map.cards, map.players, isFriendsMode ? map.shareKey : null);
+            MapViewerPlayers map = mapViewer.GetCurrent() as MapViewerPlayers; 
+            UIManagerCast.settingsMap.UpdateInfo(map.mapName, (int)map.gamemode, map.setup, map.timer, map.cards, map.players, isFriendsMode ? map.shareKey : null, map.difficulty);
         }
     }
 
@@ -379,6 +390,8 @@ public class Ui_multiplayerGames : Ui_multiplayer
         if (isActive)
         {
             RoomInfo[] rooms = NetworkManager.GetRooms(isFriendsMode ? NetworkManager.eHostType.friends : NetworkManager.eHostType.others);
+            // Only the rooms that pass every filter of the filters tray are listed.
+            rooms = System.Array.FindAll(rooms, room => moduleFilters.IsValidSetup(room) && moduleFilters.IsValidGameMode(room) && moduleFilters.IsValidCardBonus(room) && moduleFilters.IsValidDifficulty(room) && moduleFilters.IsValidTurnTime(room));
 
             if (rooms.Length > 0)
             {
@@ -392,7 +405,7 @@ public class Ui_multiplayerGames : Ui_multiplayer
                 if (Settings.mapScrollingTipCounter == 5)
                 {
                     Settings.mapScrollingTipCounter = 10;
-                    UiManager.overlay.tooltip.Open(mapViewer.go.transform, Data.tooltip.tip_mapArrows, 0.5f, UiModule_tooltip.eEdge.centerFromBottom);
+                    UIManager.overlay.tooltip.Open(mapViewer.go.transform, Data.tooltip.tip_mapArrows, 0.5f, OverlayTooltip.eEdge.centerFromBottom);
                 }
             }
             else
@@ -402,6 +415,16 @@ public class Ui_multiplayerGames : Ui_multiplayer
 
             mapViewer.RoomsChanged(rooms);
         }
+    }
+
+    /// <summary>
+    /// Called by the filters tray before it saves its values; the list is rebuilt from the lobby so
+    /// rooms that no longer pass are dropped rather than shown as unavailable.
+    /// </summary>
+    public void ApplyFilters()
+    {
+        mapViewer.Reset();
+        OnRoomsChanged();
     }
 
     void OnMapRoomIndexUpdated()
@@ -422,7 +445,7 @@ public class Ui_multiplayerGames : Ui_multiplayer
     {
         if (isOk)
         {
-            UiManager.Goto(eState.multiplayerAutomatch);
+            UIManager.Goto(eState.multiplayerAutomatch);
         }
     }
 

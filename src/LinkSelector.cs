@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 using System;
 using System.Collections.Generic;
 
-public class TMP_LinkSelector : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
+public class LinkSelector : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 {
     /// <summary>
     /// The keys are TMP link indices in text order, starting at 0, and each one maps to the action

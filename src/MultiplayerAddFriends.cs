@@ -5,7 +5,7 @@ using UnityEngine.UI;
 /// Add-friends tray. Adults with a linked social account get the social search and the over-13
 /// field. Everyone else gets only the under-13 field.
 /// </summary>
-public class UiModule_addFriends : UiModule_TextEntry
+public class MultiplayerAddFriends : TextEntryModule
 {
 	GameObject containerOver13;
 	GameObject containerUnder13;
@@ -90,7 +90,7 @@ public class UiModule_addFriends : UiModule_TextEntry
 	void TurnSpinnersOff()
 	{
 		processingNetwork = RiskUser.SocialNetworkID.None;
-		UiManager.overlay.spinner.Close();
+		UIManager.overlay.spinner.Close();
 	}
 
 	void FindFriends(RiskUser.SocialNetworkID network)
@@ -100,7 +100,7 @@ public class UiModule_addFriends : UiModule_TextEntry
 			return;
 		}
 		processingNetwork = network;
-		UiManager.overlay.spinner.Open(true, true, Data.copy.ui_createProfile_spinner_logIn);
+		UIManager.overlay.spinner.Open(true, true, Data.copy.ui_createProfile_spinner_logIn);
 
 		switch(network)
 		{
@@ -139,11 +139,11 @@ public class UiModule_addFriends : UiModule_TextEntry
 			SetError(true);
 			if (error == 320 || error == 321)
 			{
-				UiManager.overlay.popup.Open(UiModule_popup.eType.error, Data.copy.popup_friendsInvalidName, friend.Name, error);
+				UIManager.overlay.popup.Open(OverlayPopup.eType.error, Data.copy.popup_friendsInvalidName, friend.Name, error);
 			}
 			else
 			{
-				UiManager.current.HandleError(error);
+				UIManager.current.HandleError(error);
 			}
 		}
 		else
@@ -153,15 +153,15 @@ public class UiModule_addFriends : UiModule_TextEntry
 			string friendStatus = item.GetItem<string>("status");
 			if (friendStatus == "friends")
 			{
-				UiManager.overlay.popup.Open(UiModule_popup.eType.info, Data.copy.popup_alreadyARiskFriend, friend.Name);
+				UIManager.overlay.popup.Open(OverlayPopup.eType.info, Data.copy.popup_alreadyARiskFriend, friend.Name);
 			}
 			else if (friendStatus == "confirmed")
 			{
-				UiManager.overlay.popup.Open(UiModule_popup.eType.info, Data.copy.popup_newRiskFriend, friend.Name);
+				UIManager.overlay.popup.Open(OverlayPopup.eType.info, Data.copy.popup_newRiskFriend, friend.Name);
 			}
 			else
 			{
-				UiManager.overlay.popup.Open(UiModule_popup.eType.info, Data.copy.popup_requestRiskFriend, friend.Name);
+				UIManager.overlay.popup.Open(OverlayPopup.eType.info, Data.copy.popup_requestRiskFriend, friend.Name);
 			}
 			inputField.text = string.Empty;
 		}
@@ -176,36 +176,36 @@ public class UiModule_addFriends : UiModule_TextEntry
 			// Game Center, and each pair gets that network's name in its message.
 			if(error == 300)
 			{
-				UiManager.overlay.popup.Open(UiModule_popup.eType.error, Data.copy.popup_friendsAlreadySearched, error);
+				UIManager.overlay.popup.Open(OverlayPopup.eType.error, Data.copy.popup_friendsAlreadySearched, error);
 			}
 			else if(error == 316)
 			{
-				UiManager.overlay.popup.Open(UiModule_popup.eType.error, Data.copy.popup_spammingFriendRequests, error);
+				UIManager.overlay.popup.Open(OverlayPopup.eType.error, Data.copy.popup_spammingFriendRequests, error);
 			}
 			else if(error == 941)
 			{
-				UiManager.overlay.popup.Open(UiModule_popup.eType.attention, Data.copy.popup_noFriends, error);
+				UIManager.overlay.popup.Open(OverlayPopup.eType.attention, Data.copy.popup_noFriends, error);
 			}
 			else if(error == 923 || error == 947)
 			{
-				UiManager.overlay.popup.Open(UiModule_popup.eType.error, Data.copy.popup_loginConnectionError, Data.copy.ui_createProfile_btnFacebook.copy, error);
+				UIManager.overlay.popup.Open(OverlayPopup.eType.error, Data.copy.popup_loginConnectionError, Data.copy.ui_createProfile_btnFacebook.copy, error);
 			}
 			else if(error == 924 || error == 948)
 			{
-				UiManager.overlay.popup.Open(UiModule_popup.eType.error, Data.copy.popup_loginConnectionError, Data.copy.ui_createProfile_btnGooglePlay.copy, error);
+				UIManager.overlay.popup.Open(OverlayPopup.eType.error, Data.copy.popup_loginConnectionError, Data.copy.ui_createProfile_btnGooglePlay.copy, error);
 			}
 			else if(error == 925 || error == 949)
 			{
-				UiManager.overlay.popup.Open(UiModule_popup.eType.error, Data.copy.popup_loginConnectionError, Data.copy.ui_createProfile_btnGameCenter.copy, error);
+				UIManager.overlay.popup.Open(OverlayPopup.eType.error, Data.copy.popup_loginConnectionError, Data.copy.ui_createProfile_btnGameCenter.copy, error);
 			}
 			else
 			{
-				UiManager.current.HandleError(error);
+				UIManager.current.HandleError(error);
 			}
 		}
 		else
 		{
-			UiManager.overlay.popup.Open(UiModule_popup.eType.info, Data.copy.popup_friendsFound, friendsAdded);
+			UIManager.overlay.popup.Open(OverlayPopup.eType.info, Data.copy.popup_friendsFound, friendsAdded);
 		}
 	}// End of function OnFriendsUpdated
 }

@@ -6,7 +6,7 @@ using DG.Tweening;
 /// Reflects the cast session state on the button icon and opens the matching cast dialog when
 /// tapped.
 /// </summary>
-public class UiModule_castButton : UiModule {
+public class OverlayCastButton : BaseModule {
 
 	public Button btnCast;
 
@@ -58,11 +58,11 @@ public class UiModule_castButton : UiModule {
 			return;
 		}
 
-		if (UiChromecast.isConnected) {
+		if (UIManagerCast.isConnected) {
 			SetState (CastState.Connected);
-		} else if (UiChromecast.isConnecting) {
+		} else if (UIManagerCast.isConnecting) {
 			SetState (CastState.Connecting);
-		} else if (UiChromecast.castDevices.Count == 0) {
+		} else if (UIManagerCast.castDevices.Count == 0) {
 			SetState (CastState.NoDevices);
 		} else {
 			SetState (CastState.Disconnected);
@@ -114,7 +114,7 @@ public class UiModule_castButton : UiModule {
 		// The exclusion list is fetched only until one fetch succeeds. The spinner covers the
 		// wait, and the callback continues into CastButtonPressed.
 		if (!Settings.loadedDeviceExclusionList) {
-			UiManager.overlay.spinner.Open(true,true,Data.copy.ui_spinner_multiplayer_connecting,false);
+			UIManager.overlay.spinner.Open(true,true,Data.copy.ui_spinner_multiplayer_connecting,false);
 			Data.serverApi.chromecastExclusions.Call (OnExclusionListLoaded);
 		} else {
 			CastButtonPressed ();
@@ -124,13 +124,13 @@ public class UiModule_castButton : UiModule {
 	void CastButtonPressed() {
 		// Excluded devices stop here, before the memory check or the device search.
 		if (Settings.deviceExcludedFromCC) {
-			PopupContent_noCastDevices.showReconnectText = false;
-			UiManager.overlay.popup.Open (UiModule_popup.eType.attention, true, false, null, PopupContent.eContent.noCastDevices, Data.copy.popup_castBadOSVersion);
+			PopupContentNoCastDevices.showReconnectText = false;
+			UIManager.overlay.popup.Open (OverlayPopup.eType.attention, true, false, null, PopupContent.eContent.noCastDevices, Data.copy.popup_castBadOSVersion);
 			return;
 		}
 
-		Debug.Log("Is CS: " + UiChromecast.isConnected );
-		if (UiChromecast.isConnected == false) {
+		Debug.Log("Is CS: " + UIManagerCast.isConnected );
+		if (UIManagerCast.isConnected == false) {
 
 			long availableBytes = 0;
 			AndroidJavaClass player = new AndroidJavaClass ("com.unity3d.player.UnityPlayer");
@@ -144,20 +144,20 @@ public class UiModule_castButton : UiModule {
 			}
 			Debug.Log("MEM: " + availableBytes);
 			if (availableBytes < 600) {
-				PopupContent_noCastDevices.showReconnectText = false;
-				UiManager.overlay.popup.Open (UiModule_popup.eType.attention, true, false, null, PopupContent.eContent.noCastDevices, Data.copy.popup_castNotEnoughMemory);
+				PopupContentNoCastDevices.showReconnectText = false;
+				UIManager.overlay.popup.Open (OverlayPopup.eType.attention, true, false, null, PopupContent.eContent.noCastDevices, Data.copy.popup_castNotEnoughMemory);
 				return;
 			}
 
 
-			if (UiChromecast.castDevices.Count == 0) {
-				PopupContent_noCastDevices.showReconnectText = true;
-				UiManager.overlay.popup.Open (UiModule_popup.eType.attention, true, true, OnClickPopupSearchForCastAgain, PopupContent.eContent.noCastDevices, Data.copy.popup_castNoCastDeviceFound);
+			if (UIManagerCast.castDevices.Count == 0) {
+				PopupContentNoCastDevices.showReconnectText = true;
+				UIManager.overlay.popup.Open (OverlayPopup.eType.attention, true, true, OnClickPopupSearchForCastAgain, PopupContent.eContent.noCastDevices, Data.copy.popup_castNoCastDeviceFound);
 			} else {
-				UiManager.overlay.popup.Open (UiModule_popup.eType.attention, false, true, OnAttemptToConnectCastReturned, PopupContent.eContent.castDevices, Data.copy.popup_castConnectToDevice);
+				UIManager.overlay.popup.Open (OverlayPopup.eType.attention, false, true, OnAttemptToConnectCastReturned, PopupContent.eContent.castDevices, Data.copy.popup_castConnectToDevice);
 			}
-		} else if (UiChromecast.castConnected != null) {
-			UiManager.overlay.popup.Open (UiModule_popup.eType.attention, false, true, null, PopupContent.eContent.castConnected, Data.copy.popup_castConnected, UiChromecast.castConnected.DeviceName);
+		} else if (UIManagerCast.castConnected != null) {
+			UIManager.overlay.popup.Open (OverlayPopup.eType.attention, false, true, null, PopupContent.eContent.castConnected, Data.copy.popup_castConnected, UIManagerCast.castConnected.DeviceName);
 		}
 
 		Data.audio.sfx_UiChromecastClick.Play ();
@@ -170,16 +170,16 @@ public class UiModule_castButton : UiModule {
 			Settings.loadedDeviceExclusionList = true;
 			Settings.ProcessExclusionList (item.GetList("exclusions"));
 		}
-		UiManager.overlay.spinner.Close ();
+		UIManager.overlay.spinner.Close ();
 		CastButtonPressed ();
 	}
 
-	void OnAttemptToConnectCastReturned(UiModule_popup.eResponse response) {
+	void OnAttemptToConnectCastReturned(OverlayPopup.eResponse response) {
 	}
 
-	void OnClickPopupSearchForCastAgain(UiModule_popup.eResponse response) {
-		if (response == UiModule_popup.eResponse.confirm) {
-			UiManager.overlay.popup.Close ();
+	void OnClickPopupSearchForCastAgain(OverlayPopup.eResponse response) {
+		if (response == OverlayPopup.eResponse.confirm) {
+			UIManager.overlay.popup.Close ();
 			// Waits 2 s, independent of time scale, then goes back through OnClickCast so the
 			// exclusion check runs again.
 			DOVirtual.DelayedCall (2f, OnClickCast, true);

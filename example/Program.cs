@@ -1,0 +1,227 @@
+// The start of the game. On a device the engine is the host: it loads the scene that Main runs
+// in and runs the player loop. Here this short program does that part and no more:
+//   - builds the scene root: the camera, Main, the map background and the objects the game finds
+//     by name, the UI root with UIManager and one child per screen class (named after its state),
+//     and the cast root with UIManagerCast and one child per cast screen class;
+//   - runs the player loop, and reads input lines from standard input:
+//       click <path>          presses the button (or toggle) at that path
+//       type <path> <text>    types text into the input field at that path
+//       tap <path>            a pointer press and release on that scene object (a territory)
+//       wait <seconds>        lets that much game time pass
+//       quit                  ends the program
+//     Paths run from the UI root (e.g. "home/Buttons Over 13/btnSingle"); a path whose first
+//     part is not under the UI root is looked up from the scene's root objects (e.g. the map:
+//     "map_classic(Clone)/Alaska").
+//   - prints "screen: <state>" whenever UIManager.current changes ("cast: <state>" for the cast
+//     display), and "popup: <copy id>" when the overlay popup opens.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		Host host = new Host();
+		host.BuildScene();
+
+		BlockingCollection<string> lines = new BlockingCollection<string>();
+		Thread reader = new Thread(() => {
+			string line;
+			while ((line = Console.In.ReadLine()) != null) lines.Add(line);
+			lines.CompleteAdding();
+		});
+		reader.IsBackground = true;
+		reader.Start();
+
+		while (!host.quit)
+		{
+			string line;
+			if (lines.TryTake(out line)) host.Execute(line);
+			else if (lines.IsCompleted) host.Execute("quit");
+			else host.Idle();
+		}
+		return 0;
+	}
+}
+
+public class Host
+{
+	public Transform uiRoot;
+	public bool quit;
+
+	BaseScreen.eState? lastScreen;
+	BaseScreenCast.eState? lastCast;
+	bool lastPopupOpen;
+
+	public void BuildScene()
+	{
+		// The scene's controls are the game's own hover-aware ones.
+		EngineHost.ScenePlaceholder(typeof(Button), typeof(HoverButton));
+		EngineHost.ScenePlaceholder(typeof(Toggle), typeof(HoverToggle));
+		EngineHost.ScenePlaceholder(typeof(Slider), typeof(HoverSlider));
+		EngineHost.ScenePlaceholder(typeof(InputField), typeof(HoverInputField));
+
+		// As a scene loads: every object is made first, then all wake up together.
+		List<GameObject> roots = new List<GameObject>();
+		Func<string, GameObject> root = name => {
+			GameObject go = new GameObject(name);
+			go.SetActive(false);
+			EngineHost.MarkScene(go);
+			roots.Add(go);
+			return go;
+		};
+
+		root("Main Camera").AddComponent<Camera>();
+		root("mapBackground");
+		root("MaskSphere");
+		root("Main").AddComponent<Main>();
+
+		GameObject ui = root("UI");
+		((RectTransform)ui.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+		ui.AddComponent<UIManager>();
+		AddScreens<BaseScreen>(ui.transform, s => s.state.ToString());
+		uiRoot = ui.transform;
+
+		GameObject cast = root("UICast");
+		cast.AddComponent<UIManagerCast>();
+		AddScreens<BaseScreenCast>(cast.transform, s => s.state.ToString());
+
+		foreach (GameObject go in roots) go.SetActive(true);
+		Report();
+	}
+
+	static void AddScreens<T>(Transform parent, Func<T, string> name) where T : Component
+	{
+		foreach (Type type in typeof(T).Assembly.GetTypes().Where(t => typeof(T).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null).OrderBy(t => t.Name))
+		{
+			GameObject go = new GameObject(type.Name);
+			go.transform.SetParent(parent);
+			go.name = name((T)Components.Add(go, type));
+		}
+	}
+
+	/// <summary>One frame at the pace of the wall clock, while nothing is asked of the host.</summary>
+	public void Idle()
+	{
+		EngineHost.Step();
+		Report();
+		Thread.Sleep((int)(EngineHost.frameStep * 1000));
+	}
+
+	public void Execute(string line)
+	{
+		line = line.Trim();
+		int space = line.IndexOf(' ');
+		string verb = space < 0 ? line : line.Substring(0, space);
+		string rest = space < 0 ? string.Empty : line.Substring(space + 1).Trim();
+		switch (verb)
+		{
+			case "": return;
+			case "quit": EngineHost.Quit(); quit = true; return;
+			case "wait": Wait(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)); return;
+			case "click": Click(rest); break;
+			case "type": TypeText(rest); break;
+			case "tap": Tap(rest); break;
+			default: Console.WriteLine("unknown input: " + line); return;
+		}
+		EngineHost.Step();
+		Report();
+	}
+
+	void Wait(float seconds)
+	{
+		float end = Time.unscaledTime + seconds;
+		while (Time.unscaledTime < end - 1e-4f)
+		{
+			EngineHost.Step();
+			Report();
+		}
+	}
+
+	void Click(string path)
+	{
+		GameObject go = Find(path);
+		if (go == null) return;
+		PointerEventData click = new PointerEventData(EventSystem.current);
+		Button button = Own<Button>(go);
+		Toggle toggle = Own<Toggle>(go);
+		if (button != null) button.OnPointerClick(click);
+		else if (toggle != null) toggle.OnPointerClick(click);
+		else Console.WriteLine("nothing to click at " + path);
+	}
+
+	void TypeText(string rest)
+	{
+		// The path may hold spaces: it is the longest start of the line that names an object.
+		for (int cut = rest.Length; cut > 0; cut = rest.LastIndexOf(' ', cut - 1))
+		{
+			GameObject go = Find(rest.Substring(0, cut), false);
+			InputField field = go != null ? Own<InputField>(go) : null;
+			if (field == null) continue;
+			string text = cut < rest.Length ? rest.Substring(cut + 1) : string.Empty;
+			field.text = text;
+			field.onEndEdit.Invoke(text);
+			return;
+		}
+		Console.WriteLine("no input field in: " + rest);
+	}
+
+	void Tap(string path)
+	{
+		GameObject go = Find(path);
+		if (go != null) EngineHost.Tap(go);
+	}
+
+	/// <summary>Walks the path by child names only, so a wrong path makes no placeholder.</summary>
+	GameObject Find(string path, bool complain = true)
+	{
+		string[] parts = path.Split('/');
+		Transform t = Child(uiRoot, parts[0]);
+		if (t == null)
+		{
+			GameObject rootObject = GameObject.Find(parts[0]);
+			t = rootObject != null ? rootObject.transform : null;
+		}
+		for (int i = 1; i < parts.Length && t != null; i++) t = Child(t, parts[i]);
+		if (t == null && complain) Console.WriteLine("no object at " + path);
+		return t != null ? t.gameObject : null;
+	}
+
+	/// <summary>The object's own component, without the placeholder that GetComponent would add.</summary>
+	static T Own<T>(GameObject go) where T : Component
+	{
+		return go.GetComponentsInChildren<T>(true).FirstOrDefault(c => c.gameObject == go);
+	}
+
+	static Transform Child(Transform parent, string name)
+	{
+		for (int i = 0; i < parent.childCount; i++)
+		{
+			if (parent.GetChild(i).name == name) return parent.GetChild(i);
+		}
+		return null;
+	}
+
+	void Report()
+	{
+		if (UIManager.current != null && UIManager.current.state != lastScreen)
+		{
+			lastScreen = UIManager.current.state;
+			Console.WriteLine("screen: " + lastScreen);
+		}
+		if (UIManagerCast.current != null && UIManagerCast.current.state != lastCast)
+		{
+			lastCast = UIManagerCast.current.state;
+			Console.WriteLine("cast: " + lastCast);
+		}
+		bool popupOpen = UIManager.overlay != null && UIManager.overlay.popup != null && UIManager.overlay.popup.isOpen;
+		if (popupOpen && !lastPopupOpen) Console.WriteLine("popup: " + UIManager.overlay.popup.CopyID);
+		lastPopupOpen = popupOpen;
+	}
+}
