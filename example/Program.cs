@@ -1,13 +1,15 @@
 // The start of the game. On a device the engine is the host: it loads the scene that Main runs
 // in and runs the player loop. Here this short program does that part and no more:
 //   - builds the scene root: the camera, Main, the map background and the objects the game finds
-//     by name, the UI root with UIManager and one child per screen class (named after its state),
-//     and the cast root with UIManagerCast and one child per cast screen class;
+//     by name, the art library, the UI root with UIManager and one child per screen class (named after its state,
+//     the overlay first) and the map viewers that a lookup cannot tell apart, and the cast root
+//     with UIManagerCast and one child per cast screen class;
 //   - runs the player loop, and reads input lines from standard input:
 //       click <path>          presses the button (or toggle) at that path
 //       type <path> <text>    types text into the input field at that path
 //       tap <path>            a pointer press and release on that scene object (a territory)
-//       wait <seconds>        lets that much game time pass
+//       wait <seconds>        lets that much time pass (frames at the pace of the wall clock,
+//                             as on a device: the game also times some waits by a real clock)
 //       quit                  ends the program
 //     Paths run from the UI root (e.g. "home/Buttons Over 13/btnSingle"); a path whose first
 //     part is not under the UI root is looked up from the scene's root objects (e.g. the map:
@@ -77,6 +79,10 @@ public class Host
 			return go;
 		};
 
+		// The scene's art library: the Assets component's lists of art by name, from its data file.
+		GameObject assets = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("scene_assets", typeof(GameObject)));
+		assets.name = "Assets";
+
 		root("Main Camera").AddComponent<Camera>();
 		root("mapBackground");
 		root("MaskSphere");
@@ -85,8 +91,14 @@ public class Host
 		GameObject ui = root("UI");
 		((RectTransform)ui.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
 		ui.AddComponent<UIManager>();
-		AddScreens<BaseScreen>(ui.transform, s => s.state.ToString());
+		// The overlay comes first: the other screens' Init use its popup and tooltip (UIManager.Init
+		// then puts it on top).
+		AddScreens<BaseScreen>(ui.transform, s => s.state.ToString(), typeof(OverlayScreen));
 		uiRoot = ui.transform;
+		// Scene content of a kind that a lookup cannot tell: each map viewer holds its own viewer.
+		ui.transform.Find("settingsMap/moduleMapViewer/Map").gameObject.AddComponent<MapViewerPack>();
+		ui.transform.Find("multiplayerGames/moduleMapViewer/Map").gameObject.AddComponent<MapViewerPlayers>();
+		ui.transform.Find("store/moduleMapViewer/Map").gameObject.AddComponent<MapViewerStore>();
 
 		GameObject cast = root("UICast");
 		cast.AddComponent<UIManagerCast>();
@@ -96,9 +108,9 @@ public class Host
 		Report();
 	}
 
-	static void AddScreens<T>(Transform parent, Func<T, string> name) where T : Component
+	static void AddScreens<T>(Transform parent, Func<T, string> name, Type first = null) where T : Component
 	{
-		foreach (Type type in typeof(T).Assembly.GetTypes().Where(t => typeof(T).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null).OrderBy(t => t.Name))
+		foreach (Type type in typeof(T).Assembly.GetTypes().Where(t => typeof(T).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null).OrderBy(t => t != first).ThenBy(t => t.Name))
 		{
 			GameObject go = new GameObject(type.Name);
 			go.transform.SetParent(parent);
@@ -137,11 +149,7 @@ public class Host
 	void Wait(float seconds)
 	{
 		float end = Time.unscaledTime + seconds;
-		while (Time.unscaledTime < end - 1e-4f)
-		{
-			EngineHost.Step();
-			Report();
-		}
+		while (Time.unscaledTime < end - 1e-4f) Idle();
 	}
 
 	void Click(string path)

@@ -36,7 +36,7 @@ public class ServerSession
     public ServerSession()
     {
         serverUrl = "http://api.boardgame.example/call/";	// This is deliberately no longer HTTPS, since Android does not support it, the data is encrypted anyway
-        timeout = CALL_STATUS_ERROR;
+        timeout = 10;
         appVersion = 1;
         clearCallStatus();
         cachedCalls = new List<CachedCall>();
@@ -654,10 +654,7 @@ public class ServerSession
                             }
                         }
                     }
-                    if (pendingCall != null)
-                    {
-                        AddCachedCall(pendingCall.id, saveData);
-                    }
+                    AddCachedCall(call.id, saveData);
                 }
                 break;
         }
@@ -693,7 +690,7 @@ public class ServerSession
 
         Dictionary<string, object> thisCall;
 
-        for (int i = 0; i < cachedCallsCount; ++i)
+        for (int i = 0; i < cachedCalls.Count; ++i)
         {
             thisCall = new Dictionary<string, object>();
 

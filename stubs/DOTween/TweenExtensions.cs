@@ -1,4 +1,5 @@
-// Stand-in for DG.Tweening.TweenExtensions: controlling and querying a tween.
+// Stand-in for DG.Tweening.TweenExtensions: controlling and querying a tween (a null or killed
+// tween is ignored, as in DOTween).
 using DG.Tweening.Core;
 
 namespace DG.Tweening
@@ -8,13 +9,17 @@ namespace DG.Tweening
 		/// <summary>Goes to the end of a finite tween, firing OnComplete (endless loops are left as they are).</summary>
 		public static void Complete(this Tween t)
 		{
-			TweenManager.Complete(t);
+			if (t != null) {
+				TweenManager.Complete(t);
+			}
 		}
 
 		/// <summary>Kills the tween, first completing it when asked. A nested tween is left to its sequence.</summary>
 		public static void Kill(this Tween t, bool complete = false)
 		{
-			TweenManager.Kill(t, complete);
+			if (t != null) {
+				TweenManager.Kill(t, complete);
+			}
 		}
 
 		public static bool IsActive(this Tween t)
@@ -24,12 +29,12 @@ namespace DG.Tweening
 
 		public static bool IsPlaying(this Tween t)
 		{
-			return t.active && t.isPlaying;
+			return t != null && t.active && t.isPlaying;
 		}
 
 		public static T Pause<T>(this T t) where T : Tween
 		{
-			if (t.active && !t.isSequenced) {
+			if (t != null && t.active && !t.isSequenced) {
 				t.isPlaying = false;
 			}
 			return t;
@@ -37,7 +42,7 @@ namespace DG.Tweening
 
 		public static T Play<T>(this T t) where T : Tween
 		{
-			if (t.active && !t.isSequenced) {
+			if (t != null && t.active && !t.isSequenced) {
 				t.isPlaying = true;
 			}
 			return t;

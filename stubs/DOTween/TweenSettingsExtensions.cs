@@ -1,4 +1,5 @@
-// Stand-in for DG.Tweening.TweenSettingsExtensions: setting up a tween or sequence (chainable).
+// Stand-in for DG.Tweening.TweenSettingsExtensions: setting up a tween or sequence (chainable;
+// a null or killed tween is left as it is, as in DOTween).
 using DG.Tweening.Core;
 using UnityEngine;
 
@@ -8,7 +9,7 @@ namespace DG.Tweening
 	{
 		public static T SetDelay<T>(this T t, float delay) where T : Tween
 		{
-			if (t.active && !t.isSequenced && !t.startupDone) {
+			if (t != null && t.active && !t.isSequenced && !t.startupDone) {
 				t.delay = delay > 0 ? delay : 0;
 				t.elapsedDelay = 0;
 				t.delayComplete = false;
@@ -18,7 +19,7 @@ namespace DG.Tweening
 
 		public static T SetEase<T>(this T t, Ease ease) where T : Tween
 		{
-			if (t.active) {
+			if (t != null && t.active) {
 				t.easeType = ease;
 				t.easeCurve = null;
 			}
@@ -28,7 +29,7 @@ namespace DG.Tweening
 		/// <summary>Eases by the curve, stretched so that its whole length plays over the tween.</summary>
 		public static T SetEase<T>(this T t, AnimationCurve animCurve) where T : Tween
 		{
-			if (t.active) {
+			if (t != null && t.active) {
 				t.easeType = Ease.INTERNAL_Custom;
 				t.easeCurve = animCurve;
 				t.easeCurveLength = EaseManager.CurveLength(animCurve);
@@ -39,12 +40,12 @@ namespace DG.Tweening
 		/// <summary>Plays the tween 'loops' times in all (-1: for ever).</summary>
 		public static T SetLoops<T>(this T t, int loops) where T : Tween
 		{
-			return SetLoops(t, loops, t.loopType);
+			return SetLoops(t, loops, t != null ? t.loopType : LoopType.Restart);
 		}
 
 		public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween
 		{
-			if (t.active && !t.isSequenced && !t.startupDone) {
+			if (t != null && t.active && !t.isSequenced && !t.startupDone) {
 				t.loops = loops < 0 ? -1 : (loops == 0 ? 1 : loops);
 				t.loopType = loopType;
 			}
@@ -54,7 +55,7 @@ namespace DG.Tweening
 		/// <summary>true: the tween runs in unscaled time, unaffected by Time.timeScale.</summary>
 		public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween
 		{
-			if (t.active) {
+			if (t != null && t.active) {
 				t.isIndependentUpdate = isIndependentUpdate;
 			}
 			return t;
@@ -62,7 +63,7 @@ namespace DG.Tweening
 
 		public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
 		{
-			if (t.active) {
+			if (t != null && t.active) {
 				t.onStart = action;
 			}
 			return t;
@@ -70,7 +71,7 @@ namespace DG.Tweening
 
 		public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
 		{
-			if (t.active) {
+			if (t != null && t.active) {
 				t.onUpdate = action;
 			}
 			return t;
@@ -79,7 +80,7 @@ namespace DG.Tweening
 		/// <summary>Called at the end of every loop.</summary>
 		public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween
 		{
-			if (t.active) {
+			if (t != null && t.active) {
 				t.onStepComplete = action;
 			}
 			return t;
@@ -88,7 +89,7 @@ namespace DG.Tweening
 		/// <summary>Called once the tween has played all its loops.</summary>
 		public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
 		{
-			if (t.active) {
+			if (t != null && t.active) {
 				t.onComplete = action;
 			}
 			return t;
@@ -97,7 +98,7 @@ namespace DG.Tweening
 		/// <summary>Adds a tween at the end of a sequence that has not started yet.</summary>
 		public static Sequence Append(this Sequence s, Tween t)
 		{
-			if (s.active && !s.startupDone && t != null && t.active && !t.isSequenced) {
+			if (s != null && s.active && !s.startupDone && t != null && t.active && !t.isSequenced) {
 				s.DoAppend(t);
 			}
 			return s;
@@ -106,7 +107,7 @@ namespace DG.Tweening
 		/// <summary>Adds a pause at the end of a sequence that has not started yet.</summary>
 		public static Sequence AppendInterval(this Sequence s, float interval)
 		{
-			if (s.active && !s.startupDone && interval > 0) {
+			if (s != null && s.active && !s.startupDone && interval > 0) {
 				s.duration += interval;
 			}
 			return s;

@@ -55,11 +55,17 @@ namespace UnityEngine
 		}
 
 		/// <summary>GetComponent on a scene object that has none: the type (or a concrete one for
-		/// an abstract engine type) is added.</summary>
+		/// an abstract engine type) is added. A placeholder stands for scene content, which woke
+		/// when the scene loaded: under an inactive parent it still gets its Awake now (OnEnable
+		/// waits for activation as usual).</summary>
 		internal static Component AddPlaceholder(GameObject go, Type type)
 		{
 			Type concrete = ConcreteFor(type);
-			return concrete != null ? Add(go, concrete) : null;
+			if (concrete == null) return null;
+			Component c = Add(go, concrete);
+			MonoBehaviour mb = c as MonoBehaviour;
+			if (mb != null && !go.m_IsAsset && !go.activeInHierarchy) Engine.Wake(mb);
+			return c;
 		}
 
 		internal static Component Find(GameObject go, Type type)

@@ -7,8 +7,9 @@
 // type: numbers, strings, bools; enums by name or number; arrays and List<T> from arrays;
 // Vector2/3/4 from [x, y(, z, w)]; Color from [r, g, b(, a)]; Rect from [x, y, w, h]; an object
 // of a [Serializable] type from a JSON object; {"ref": "<path from the root, '' = the root>"}
-// for the GameObject, Transform or component of the field's type there. An explicit null leaves
-// a reference field empty (no placeholder, also in copies).
+// for the GameObject, Transform or component of the field's type there; a string for an asset
+// (art) field names the blank placeholder asset of that name. An explicit null leaves a reference
+// field empty (no placeholder, also in copies).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -162,6 +163,7 @@ namespace UnityEngine
 				foreach (JsonElement x in v.EnumerateArray()) list.Add(Convert(x, t.GetGenericArguments()[0], root));
 				return list;
 			}
+			if (typeof(Object).IsAssignableFrom(t) && v.ValueKind == JsonValueKind.String) return Assets.Blank(t, v.GetString());
 			if (typeof(Object).IsAssignableFrom(t)) return Reference(v.GetProperty("ref").GetString(), t, root);
 			object value = Serialization.New(t);
 			SetFields(value, v, root);
