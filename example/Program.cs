@@ -6,7 +6,8 @@
 //     with UIManagerCast and one child per cast screen class;
 //   - runs the player loop, and reads input lines from standard input:
 //       click <path>          presses the button (or toggle) at that path
-//       type <path> <text>    types text into the input field at that path
+//       type <path> <text>    types text into the input field at that path (or scrolls the
+//                             number wheel there to that number)
 //       tap <path>            a pointer press and release on that scene object (a territory)
 //       wait <seconds>        lets that much time pass (frames at the pace of the wall clock,
 //                             as on a device: the game also times some waits by a real clock)
@@ -170,12 +171,22 @@ public class Host
 		for (int cut = rest.Length; cut > 0; cut = rest.LastIndexOf(' ', cut - 1))
 		{
 			GameObject go = Find(rest.Substring(0, cut), false);
-			InputField field = go != null ? Own<InputField>(go) : null;
-			if (field == null) continue;
 			string text = cut < rest.Length ? rest.Substring(cut + 1) : string.Empty;
-			field.text = text;
-			field.onEndEdit.Invoke(text);
-			return;
+			InputField field = go != null ? Own<InputField>(go) : null;
+			NumberScroller wheel = go != null ? Own<NumberScroller>(go) : null;
+			if (field != null)
+			{
+				field.text = text;
+				field.onEndEdit.Invoke(text);
+				return;
+			}
+			if (wheel != null)
+			{
+				// One flick of the wheel that moves it to the number (half a step more, so it lands).
+				int steps = int.Parse(text) - wheel.SelectedValue;
+				wheel.ControllerScroll(-(steps + 0.5f * Math.Sign(steps)) * wheel.itemSize / Time.deltaTime);
+				return;
+			}
 		}
 		Console.WriteLine("no input field in: " + rest);
 	}
