@@ -90,7 +90,9 @@ public class NetworkingPeer : PhotonPeer
 		AppVersion = gameVersion;
 		IsInitialConnect = true;
 		State = ClientState.ConnectingToMasterserver;
-		OpenConnection(new PhotonLocalTransport(), AppId + "_" + AppVersion);
+		IPhotonTransport transport = PhotonRelayTransport.FromSetting();
+		if (transport == null) transport = new PhotonLocalTransport();
+		OpenConnection(transport, AppId + "_" + AppVersion);
 		return true;
 	}
 

@@ -133,6 +133,12 @@ namespace ExitGames.Client.Photon
 					if (incoming.Count == 0) return;
 					item = incoming.Dequeue();
 				}
+				if (item.Value.code == PhotonMessageCode.Disconnected)
+				{
+					// The connection is over: a transport that holds something lets go of it here.
+					IDisposable ended = item.Key as IDisposable;
+					if (ended != null) ended.Dispose();
+				}
 				if (item.Key != transport) continue;
 				if (item.Value.code == PhotonMessageCode.Disconnected)
 				{
