@@ -88,6 +88,8 @@ public class Host
 		root("mapBackground");
 		root("MaskSphere");
 		root("Main").AddComponent<Main>();
+		root("LocalNotificationManager").AddComponent<LocalNotificationManager>();
+		root("PushNotificationManager").AddComponent<PushNotificationManager>();
 
 		GameObject ui = root("UI");
 		((RectTransform)ui.transform).sizeDelta = new Vector2(Screen.width, Screen.height);

@@ -14,6 +14,15 @@ public sealed class GameRun : IDisposable
 	public readonly GameServerStandIn server;
 	readonly bool ownServer;
 
+	/// <summary>A new adult signs up: age, a randomised name, the first avatar, the welcome screens, home.</summary>
+	public static readonly string[] SignUp = {
+		"wait 6", "type age/ageScroller 20", "click age/btnOk", "wait 3",
+		"click createProfile/Over13/btnSignUp", "wait 3",
+		"click createProfileName/btnRandomise", "wait 2", "click createProfileName/NameBtnContainer/btnName1", "wait 1", "click overlay/btnNext", "wait 4",
+		"click createProfileAvatar/scrollPanel/Content/AvatarCard(Clone)/Toggle", "wait 1", "click overlay/btnNext", "wait 4",
+		"click overlay/btnNext", "wait 3", "click overlay/btnNext", "wait 5"
+	};
+
 	public GameRun(GameServerStandIn shared = null)
 	{
 		Directory.CreateDirectory(dataDir);

@@ -14,4 +14,20 @@ public class StartTests
 			Assert.DoesNotContain("Exception", output);
 		}
 	}
+
+	[Fact]
+	public void AfterSigningUpARestartReachesHomeAsTheSameUser()
+	{
+		using (GameRun run = new GameRun())
+		{
+			string first = run.Play(GameRun.SignUp);
+			Assert.Contains("screen: home", first);
+
+			string again = run.Play("wait 8");
+
+			Assert.Contains("screen: home", again);
+			Assert.DoesNotContain("screen: age", again);
+			Assert.Single(run.server.store.users);
+		}
+	}
 }

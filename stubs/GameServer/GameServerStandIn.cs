@@ -118,7 +118,7 @@ public class GameServerStandIn
 {
 	public const int DefaultPort = 5080;
 
-	ServerStore store = new ServerStore();
+	public readonly ServerStore store = new ServerStore();
 	Dictionary<string, CallHandler> handlers = new Dictionary<string, CallHandler>();
 	HttpListener listener;
 	Thread thread;

@@ -1,7 +1,8 @@
 // Stand-in internals (no engine type): the blank placeholders that stand for the scene files.
 // Lookups under a scene object that find nothing make blank children; the null serialized
 // reference fields of a component put on a scene object start as placeholders (a blank asset for
-// art, a detached blank scene object for GameObject and component fields). [HideInInspector]
+// art, a detached blank scene object for GameObject and component fields), and its null
+// serialized arrays and lists start empty, as the engine's serializer makes them. [HideInInspector]
 // fields are set at run time by the game and stay as they are; so do the references that the
 // engine's own components leave empty when the editor makes them (a toggle's group, a canvas's
 // camera).
@@ -46,6 +47,13 @@ namespace UnityEngine
 			foreach (FieldInfo f in Serialization.Fields(c.GetType()))
 			{
 				Type type = f.FieldType;
+				// The engine's serializer never leaves an array or list null: with nothing in the
+				// scene it is empty.
+				if ((type.IsArray || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))) && f.GetValue(c) == null)
+				{
+					f.SetValue(c, type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type));
+					continue;
+				}
 				if (!typeof(Object).IsAssignableFrom(type) || f.IsDefined(typeof(HideInInspector), false)) continue;
 				if ((keep != null && keep.Contains(f.Name)) || f.GetValue(c) != null) continue;
 				bool sceneType = type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
