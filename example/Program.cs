@@ -7,8 +7,12 @@
 //   - runs the player loop, and reads input lines from standard input:
 //       click <path>          presses the button (or toggle) at that path
 //       type <path> <text>    types text into the input field at that path (or scrolls the
-//                             number wheel there to that number)
-//       tap <path>            a pointer press and release on that scene object (a territory)
+//                             number wheel there to that number, or drags the slider there to
+//                             that value)
+//       tap <path> [<link>]   a pointer press and release on that scene object (a territory),
+//                             or on the link of that id in the text there
+//       show <path>           prints the texts shown under that object, one "text <path>: <text>"
+//                             line each, in the order of the scene
 //       wait <seconds>        lets that much time pass (frames at the pace of the wall clock,
 //                             as on a device: the game also times some waits by a real clock)
 //       quit                  ends the program
@@ -102,6 +106,8 @@ public class Host
 		ui.transform.Find("settingsMap/moduleMapViewer/Map").gameObject.AddComponent<MapViewerPack>();
 		ui.transform.Find("multiplayerGames/moduleMapViewer/Map").gameObject.AddComponent<MapViewerPlayers>();
 		ui.transform.Find("store/moduleMapViewer/Map").gameObject.AddComponent<MapViewerStore>();
+		// The screens whose scene setting shows the token counter (the ones that start games, and home).
+		foreach (string name in new string[] { "home", "settingsMap", "multiplayerGames" }) ui.transform.Find(name).GetComponent<BaseScreen>().showTokens = true;
 
 		GameObject cast = root("UICast");
 		cast.AddComponent<UIManagerCast>();
@@ -115,9 +121,12 @@ public class Host
 	{
 		foreach (Type type in typeof(T).Assembly.GetTypes().Where(t => typeof(T).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null).OrderBy(t => t != first).ThenBy(t => t.Name))
 		{
-			GameObject go = new GameObject(type.Name);
+			// A screen whose part of the scene holds what a lookup cannot make (a serialized list of
+			// its objects) comes from its data file, Resources/scene_<class>.json.
+			bool data = Resources.Load<TextAsset>("scene_" + type.Name) != null;
+			GameObject go = data ? (GameObject)UnityEngine.Object.Instantiate(Resources.Load("scene_" + type.Name, typeof(GameObject))) : new GameObject(type.Name);
 			go.transform.SetParent(parent);
-			go.name = name((T)Components.Add(go, type));
+			go.name = name((T)(data ? go.GetComponent(type) : Components.Add(go, type)));
 		}
 	}
 
@@ -143,6 +152,7 @@ public class Host
 			case "click": Click(rest); break;
 			case "type": TypeText(rest); break;
 			case "tap": Tap(rest); break;
+			case "show": Show(rest); return;
 			default: Console.WriteLine("unknown input: " + line); return;
 		}
 		EngineHost.Step();
@@ -176,6 +186,7 @@ public class Host
 			string text = cut < rest.Length ? rest.Substring(cut + 1) : string.Empty;
 			InputField field = go != null ? Own<InputField>(go) : null;
 			NumberScroller wheel = go != null ? Own<NumberScroller>(go) : null;
+			Slider slider = go != null ? Own<Slider>(go) : null;
 			if (field != null)
 			{
 				field.text = text;
@@ -189,14 +200,40 @@ public class Host
 				wheel.ControllerScroll(-(steps + 0.5f * Math.Sign(steps)) * wheel.itemSize / Time.deltaTime);
 				return;
 			}
+			if (slider != null)
+			{
+				slider.value = float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+				return;
+			}
 		}
 		Console.WriteLine("no input field in: " + rest);
 	}
 
-	void Tap(string path)
+	void Tap(string rest)
+	{
+		// As with type: the path is the longest start of the line that names an object.
+		for (int cut = rest.Length; cut > 0; cut = rest.LastIndexOf(' ', cut - 1))
+		{
+			GameObject go = Find(rest.Substring(0, cut), false);
+			if (go == null) continue;
+			EngineHost.Tap(go, cut < rest.Length ? rest.Substring(cut + 1) : null);
+			return;
+		}
+		Console.WriteLine("no object at " + rest);
+	}
+
+	void Show(string path)
 	{
 		GameObject go = Find(path);
-		if (go != null) EngineHost.Tap(go);
+		if (go == null) return;
+		foreach (Graphic g in go.GetComponentsInChildren<Graphic>())
+		{
+			string text = g is TMPro.TextMeshProUGUI ? ((TMPro.TextMeshProUGUI)g).text : g is Text ? ((Text)g).text : null;
+			if (string.IsNullOrEmpty(text)) continue;
+			string at = string.Empty;
+			for (Transform t = g.transform; t != go.transform; t = t.parent) at = "/" + t.name + at;
+			Console.WriteLine("text " + path + at + ": " + text.Replace("\n", " | "));
+		}
 	}
 
 	/// <summary>Walks the path by child names only, so a wrong path makes no placeholder.</summary>

@@ -309,8 +309,7 @@ public class HomeScreen : BaseScreen
 				Settings.hasSeenStrangersModeMessage = true;
 				UIManager.overlay.tooltip.Open(BaseCore.Get<Transform>(_containerOver13, "btnOnline"), Data.tooltip.tip_homeGlobalDominationAvailable, 0.05f, OverlayTooltip.eEdge.top);
 				UIManager.overlay.tooltip.SetTooltipClosedCallback(CheckAutoOffer);
-				// This return skips CheckForExistingGame, so a saved or crashed game is not
-				// handled on this visit.
+				CheckForExistingGame();
 				return;
 			}
 		}
@@ -649,6 +648,10 @@ public class HomeScreen : BaseScreen
 		{
 			HandleError(error);
 		}
+		// The server takes one call at a time: the checks made while the stats were on their way
+		// were dropped, so the friend and invite check runs again now, while home is shown.
+		if(UIManager.current == this)
+			UpdateFriendRequests(false);
 		
 		Debug.Log("OPEN REVIEW POPUP?"+
 		          "\nHAS REVIEWED? "+RiskUser.hasReviewed+

@@ -201,6 +201,8 @@ public class LeaderboardScreen : BaseScreen
 			UIManager.current.HandleError( error );
 			return;
 		}
+		// 946: the page past the last one has no entries.
+		if (entries == null) {entries = new List<RiskFriend>();}
         Debug.Log("Leaderboard page loaded. From "+leaderboardEntries.Count+" to "+(leaderboardEntries.Count + entries.Count));
 
         for (int i=0; i < entries.Count; i++)

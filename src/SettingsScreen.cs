@@ -732,8 +732,8 @@ public class SettingsScreen : BaseScreen {
 
 	private void ChangeNameSource(bool forward)
 	{
-		// Enum arithmetic: the picker walks SocialNetworkID in declaration order, with GameCenter
-		// as the lowest entry and Risk as the highest.
+		// Enum arithmetic: the picker walks SocialNetworkID in declaration order, with Risk as the
+		// lowest entry and GameCenter as the highest.
 		SetNameSource(nameSource + (forward ? 1 : -1), forward);
 	}
 	
@@ -741,12 +741,19 @@ public class SettingsScreen : BaseScreen {
 	{
 		nameSource = source;
 
-		// Out-of-range values are clamped, not wrapped, so Next on Risk stays on Risk and Previous
-		// on GameCenter stays on GameCenter.
-		if(nameSource > RiskUser.SocialNetworkID.Risk)
-			nameSource = RiskUser.SocialNetworkID.Risk;
-		else if(nameSource < RiskUser.SocialNetworkID.GameCenter)
+		// Out-of-range values are clamped, not wrapped, so Next on GameCenter stays on GameCenter
+		// and Previous on Risk stays on Risk; a clamped step turns back, so an end that can't be
+		// shown gives way to its neighbour.
+		if(nameSource > RiskUser.SocialNetworkID.GameCenter)
+		{
 			nameSource = RiskUser.SocialNetworkID.GameCenter;
+			forward = false;
+		}
+		else if(nameSource < RiskUser.SocialNetworkID.Risk)
+		{
+			nameSource = RiskUser.SocialNetworkID.Risk;
+			forward = true;
+		}
 
 		// Sources that can't be shown are skipped by stepping again in the same direction: Twitter
 		// always, Risk without a Risk account, and GameCenter without a name.

@@ -57,11 +57,9 @@ public class UIManagerCast : MonoBehaviour
 		if(castRemoteDisplayManager == null)
 		{
 			castRemoteDisplayManager = FindObjectOfType<CastRemoteDisplayManager>();
-			// The plugin's events are wired only when the manager is assigned in the inspector;
-			// one found here gets no listeners.
 			if(castRemoteDisplayManager == null) Debug.LogError("CastRemoveDisplayManager not found!, assign in component");
 		}
-		else
+		if(castRemoteDisplayManager != null)
 		{
 			castRemoteDisplayManager.RemoteDisplaySessionStartEvent.AddListener(OnRemoteDisplaySessionStart);
 			castRemoteDisplayManager.RemoteDisplaySessionEndEvent.AddListener(OnRemoteDisplaySessionEnd);
@@ -177,9 +175,8 @@ public class UIManagerCast : MonoBehaviour
 
 	void OnApplicationFocus(bool focus)
 	{
-		// Returns early for any non-empty device ID, including the initial placeholder, so the
-		// code below only runs with an empty ID.
-		if(!string.IsNullOrEmpty(lastConnectedDeviceId)) return;
+		// An empty device ID means the user disconnected on purpose: nothing to reconnect.
+		if(string.IsNullOrEmpty(lastConnectedDeviceId)) return;
 
 		if(focus)
 		{
@@ -425,8 +422,7 @@ public class UIManagerCast : MonoBehaviour
 			{
 				foreach (var castDevice in castDevices)
 				{
-					// Falls back to the first listed device when the selected one is missing. An
-					// empty or null list disconnects as a side effect of this getter.
+					// Falls back to the first listed device when the selected one is missing.
 					if (castDevice.DeviceId == instance.castRemoteDisplayManager.GetSelectedCastDevice().DeviceId)
 					{
 						return castDevice;
@@ -436,8 +432,6 @@ public class UIManagerCast : MonoBehaviour
 			}
 			else
 			{
-				Disconnect();
-
 				return null;
 			}
 		}

@@ -1,9 +1,11 @@
 // Stand-in for the game's REST server: the session calls. Sessions and sign-in (by name and
 // password, or by a social account), the user record that RiskUser.UpdateUserInfo reads, tokens,
 // reported purchases, codes, language, push token, the change times and notifications that
-// RiskUser polls, and the cast exclusion list (GAME_SERVER_CAST_EXCLUSIONS, device models
-// separated by commas; empty when unset). Premium and play with strangers follow only from
-// recorded purchases; no setting unlocks them.
+// RiskUser polls, the unread news (GAME_SERVER_NEWS, the number of news items posted that the
+// user has not read, and ",critical" when one of them is critical; none when unset) and the cast
+// exclusion list (GAME_SERVER_CAST_EXCLUSIONS, device models separated by commas; empty when
+// unset). Premium and play with strangers follow only from recorded purchases; no setting
+// unlocks them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,8 +78,10 @@ public static class SessionCalls
 		data["hasApple"] = user.appleId;
 		data["language"] = user.language;
 		data["nameSource"] = (long)user.nameSource;
-		data["newsUnread"] = 0L;
-		data["hasCriticalNews"] = 0L;
+		string[] news = (Environment.GetEnvironmentVariable("GAME_SERVER_NEWS") ?? string.Empty).Split(',');
+		long unread;
+		data["newsUnread"] = long.TryParse(news[0].Trim(), out unread) ? unread : 0L;
+		data["hasCriticalNews"] = unread > 0 && news.Length > 1 && news[1].Trim() == "critical" ? 1L : 0L;
 		data["avatarSource"] = (long)user.avatarSource;
 		data["avatar"] = (long)user.avatar;
 		data["image"] = string.Empty;

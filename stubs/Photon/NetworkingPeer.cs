@@ -34,7 +34,8 @@ public class NetworkingPeer : PhotonPeer
 	internal Room CurrentRoom;
 	internal int MasterClientId;
 	internal RoomInfo[] RoomList = new RoomInfo[0];
-	internal PhotonPlayer[] PlayerList = new PhotonPlayer[0];
+	/// <summary>The players of the room by ID; outside a room, the local player alone (as PUN keeps it).</summary>
+	internal PhotonPlayer[] PlayerList;
 
 	readonly SortedDictionary<int, PhotonPlayer> actors = new SortedDictionary<int, PhotonPlayer>();
 	readonly Dictionary<int, PhotonView> views = new Dictionary<int, PhotonView>();
@@ -42,6 +43,11 @@ public class NetworkingPeer : PhotonPeer
 
 	static readonly Dictionary<Type, MethodInfo[]> rpcMethods = new Dictionary<Type, MethodInfo[]>();
 	static readonly Dictionary<Type, Dictionary<string, MethodInfo>> callbackMethods = new Dictionary<Type, Dictionary<string, MethodInfo>>();
+
+	public NetworkingPeer()
+	{
+		PlayerList = new PhotonPlayer[] { LocalPlayer };
+	}
 
 	public void SetApp(string appId, string gameVersion)
 	{
@@ -379,7 +385,7 @@ public class NetworkingPeer : PhotonPeer
 		bool wasInRoom = CurrentRoom != null;
 		CurrentRoom = null;
 		actors.Clear();
-		PlayerList = new PhotonPlayer[0];
+		PlayerList = new PhotonPlayer[] { LocalPlayer };
 		MasterClientId = 0;
 		LocalPlayer.ID = -1;
 		RoomList = new RoomInfo[0];

@@ -69,7 +69,7 @@ public static class PhotonNetwork
 		get { return networkingPeer.LocalPlayer; }
 	}
 
-	/// <summary>The players in the room, this one included, by ID; empty outside a room.</summary>
+	/// <summary>The players in the room, this one included, by ID; outside a room, the local player alone.</summary>
 	public static PhotonPlayer[] playerList
 	{
 		get { return networkingPeer.PlayerList; }

@@ -1,7 +1,10 @@
 // Stand-in for ExitGames.Client.Photon.PhotonPeer (with ConnectionProtocol and TrafficStatsGameLevel):
 // the low-level client peer of Photon's client library. It owns the connection (an IPhotonTransport),
 // keeps the operations until SendOutgoingCommands sends them, keeps what arrives (from any thread) until
-// DispatchIncomingCommands hands it on, and measures the game-level traffic timings.
+// DispatchIncomingCommands hands it on, and measures the game-level traffic timings. The room service
+// stands in for servers across the internet: what arrives is handed on one round trip (RoundTrip ms)
+// after it came, in order, and entering a room takes three, as the client goes from the master server to
+// the room's game server (the master's answer, connecting there, the operation there).
 using System;
 using System.Collections.Generic;
 
@@ -23,12 +26,17 @@ namespace ExitGames.Client.Photon
 
 	public abstract class PhotonPeer
 	{
+		/// <summary>The round trip in milliseconds to the cloud servers that the room service stands in for.</summary>
+		internal const int RoundTrip = 60;
+
 		internal ConnectionProtocol TransportProtocol;
 
 		IPhotonTransport transport;
 		bool closing;
 		readonly Queue<PhotonMessage> outgoing = new Queue<PhotonMessage>();
 		readonly Queue<KeyValuePair<IPhotonTransport, PhotonMessage>> incoming = new Queue<KeyValuePair<IPhotonTransport, PhotonMessage>>();
+		readonly Queue<int> incomingDue = new Queue<int>();
+		int lastDue;
 
 		bool trafficStatsEnabled;
 		TrafficStatsGameLevel trafficStatsGameLevel = new TrafficStatsGameLevel();
@@ -79,7 +87,11 @@ namespace ExitGames.Client.Photon
 			{
 				lock (incoming)
 				{
+					int due = unchecked(Environment.TickCount + RoundTrip * (message.code == PhotonMessageCode.JoinedRoom ? 3 : 1));
+					if (unchecked(due - lastDue) < 0) due = lastDue;
+					lastDue = due;
 					incoming.Enqueue(new KeyValuePair<IPhotonTransport, PhotonMessage>(transport, message));
+					incomingDue.Enqueue(due);
 				}
 			});
 		}
@@ -115,7 +127,7 @@ namespace ExitGames.Client.Photon
 			}
 		}
 
-		/// <summary>Hands every message that has arrived for the current connection to OnMessage.</summary>
+		/// <summary>Hands every message that has arrived for the current connection, and is due, to OnMessage.</summary>
 		internal void DispatchIncomingCommands()
 		{
 			int now = Environment.TickCount;
@@ -130,8 +142,9 @@ namespace ExitGames.Client.Photon
 				KeyValuePair<IPhotonTransport, PhotonMessage> item;
 				lock (incoming)
 				{
-					if (incoming.Count == 0) return;
+					if (incoming.Count == 0 || unchecked(incomingDue.Peek() - now) > 0) return;
 					item = incoming.Dequeue();
+					incomingDue.Dequeue();
 				}
 				if (item.Value.code == PhotonMessageCode.Disconnected)
 				{

@@ -1,5 +1,6 @@
 // Stand-in for TMPro.TextMeshProUGUI (TextMesh Pro before 1.0, when it derived straight from
-// MaskableGraphic): holds the text and its styling. There is no geometry, so textInfo stays empty.
+// MaskableGraphic): holds the text and its styling. There is no geometry: textInfo lists the
+// text's characters and links (see TMP_TextInfo).
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -20,6 +21,7 @@ namespace TMPro
 		[SerializeField]
 		private float m_outlineWidth;
 		private TMP_TextInfo m_textInfo = new TMP_TextInfo();
+		private string m_textInfoOf = string.Empty;
 
 		public string text
 		{
@@ -59,7 +61,16 @@ namespace TMPro
 
 		public TMP_TextInfo textInfo
 		{
-			get { return m_textInfo; }
+			get
+			{
+				// Laid out when first asked for after the text changed.
+				if (m_textInfoOf != m_text)
+				{
+					m_textInfo = TMP_TextInfo.Parse(m_text);
+					m_textInfoOf = m_text;
+				}
+				return m_textInfo;
+			}
 		}
 
 		/// <summary>

@@ -18,8 +18,11 @@
 //   SendApplicationPause(bool), SendApplicationFocus(bool)
 //                               OnApplicationPause / OnApplicationFocus to every live behaviour.
 //   Quit()                      OnApplicationQuit to every live behaviour, then destroys them all.
-//   Tap(target)                 a pointer press (one frame) and release (the next frame) at the
-//                               screen centre; meanwhile Physics.RaycastAll hits target.
+//   Tap(target, link)           a pointer press (one frame) and release (the next frame) at the
+//                               screen centre; meanwhile Physics.RaycastAll hits target, the
+//                               pointer down and up events go to target (or the nearest parent
+//                               that takes them), and the pointer is on the link of that id in
+//                               target's text (none when null).
 //   BeginRealTime(), EndRealTime()
 //                               a hold that other stand-ins take while network work is pending:
 //                               game time then keeps to the wall clock (as it does while a WWW
@@ -28,6 +31,7 @@
 // stand-ins that call the game by message name, such as Photon's, use it).
 using System;
 using System.Collections.Generic;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
@@ -92,11 +96,23 @@ namespace UnityEngine
 			}
 		}
 
-		public static void Tap(GameObject target)
+		public static void Tap(GameObject target, string link = null)
 		{
-			Input.QueueTap(target);
+			Input.QueueTap(target, link);
+			PointerEventData pointer = new PointerEventData(EventSystem.current);
 			Engine.Step();
+			pointer.position = Input.mousePosition;
+			SendPointer<IPointerDownHandler>(target, h => h.OnPointerDown(pointer));
 			Engine.Step();
+			SendPointer<IPointerUpHandler>(target, h => h.OnPointerUp(pointer));
+		}
+
+		static void SendPointer<T>(GameObject target, Action<T> send) where T : class, IEventSystemHandler
+		{
+			for (Transform t = target.m_Transform; t != null; t = t.m_Parent)
+			{
+				if (EventSystem.Execute<T>(t.m_GameObject, send)) return;
+			}
 		}
 
 		public static void BeginRealTime() { Engine.BeginRealTime(); }

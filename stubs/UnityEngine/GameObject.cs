@@ -11,8 +11,8 @@ namespace UnityEngine
 		internal readonly List<Component> m_Components = new List<Component>();
 		internal readonly RectTransform m_Transform;
 		bool m_ActiveSelf = true;
-		// Marked as a scene object (EngineHost.MarkScene, a placeholder, a copy of one); the
-		// objects below it are scene objects too.
+		// Marked as a scene object (EngineHost.MarkScene, a placeholder, a copy of one, one taken
+		// out of the tree); the objects below it are scene objects too.
 		internal bool m_IsScene;
 		// How many field placeholders away from a real scene object this one is.
 		internal int m_PlaceholderDepth;

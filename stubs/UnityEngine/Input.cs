@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Input (with Touch, TouchPhase and KeyCode): there is no keyboard,
 // controller or touch screen here. The only pointer is the host's tap (EngineHost.Tap): the
-// mouse button goes down on one frame at the screen centre and up on the next.
+// mouse button goes down on one frame at the screen centre and up on the next, over the tapped
+// object (and the link of its text that the tap names).
 namespace UnityEngine
 {
 	public enum KeyCode
@@ -35,6 +36,7 @@ namespace UnityEngine
 
 		static Tap s_Tap;
 		static GameObject s_TapTarget;
+		static string s_TapLink;
 		static Vector3 s_MousePosition;
 
 		public static Vector3 mousePosition { get { return s_MousePosition; } }
@@ -52,9 +54,13 @@ namespace UnityEngine
 		/// <summary>The object that the pointer's ray hits while a tap is on, else null.</summary>
 		internal static GameObject TapTarget { get { return s_Tap == Tap.Down || s_Tap == Tap.Up ? s_TapTarget : null; } }
 
-		internal static void QueueTap(GameObject target)
+		/// <summary>The id of the link that the pointer is on in the tapped object's text, or null.</summary>
+		internal static string TapLink { get { return TapTarget != null ? s_TapLink : null; } }
+
+		internal static void QueueTap(GameObject target, string link)
 		{
 			s_TapTarget = target;
+			s_TapLink = link;
 			s_Tap = Tap.Pending;
 		}
 

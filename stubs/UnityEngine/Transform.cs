@@ -68,6 +68,8 @@ namespace UnityEngine
 			Quaternion rot = rotation;
 			Vector3 scale = lossyScale;
 			bool was = m_GameObject.activeInHierarchy;
+			// A scene object taken out of the tree stays one (the code hides objects so).
+			if (parent == null && m_GameObject.IsScene) m_GameObject.m_IsScene = true;
 			if (m_Parent != null) Engine.RemoveRef(m_Parent.m_Children, this);
 			m_Parent = parent;
 			if (parent != null) parent.m_Children.Add(this);
