@@ -2,7 +2,8 @@
 // in and runs the player loop. Here this short program does that part and no more:
 //   - builds the scene root: the camera, Main, the map background and the objects the game finds
 //     by name, the art library, the UI root with UIManager and one child per screen class (named after its state,
-//     the overlay first) and the map viewers that a lookup cannot tell apart, and the cast root
+//     the overlay first; a screen with a data file in Resources/ is built from it) and the map
+//     viewers that a lookup cannot tell apart, and the cast root
 //     with UIManagerCast and one child per cast screen class;
 //   - runs the player loop, and reads input lines from standard input:
 //       click <path>          presses the button (or toggle) at that path
@@ -20,7 +21,7 @@
 //     part is not under the UI root is looked up from the scene's root objects (e.g. the map:
 //     "map_classic(Clone)/Alaska").
 //   - prints "screen: <state>" whenever UIManager.current changes ("cast: <state>" for the cast
-//     display), and "popup: <copy id>" when the overlay popup opens.
+//     display), and "popup: <copy id>" when the overlay popup opens (or another replaces it).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -64,7 +65,7 @@ public class Host
 
 	BaseScreen.eState? lastScreen;
 	BaseScreenCast.eState? lastCast;
-	bool lastPopupOpen;
+	string lastPopup;
 
 	public void BuildScene()
 	{
@@ -106,6 +107,9 @@ public class Host
 		ui.transform.Find("settingsMap/moduleMapViewer/Map").gameObject.AddComponent<MapViewerPack>();
 		ui.transform.Find("multiplayerGames/moduleMapViewer/Map").gameObject.AddComponent<MapViewerPlayers>();
 		ui.transform.Find("store/moduleMapViewer/Map").gameObject.AddComponent<MapViewerStore>();
+		// An avatar ring holds its animated avatar and, under a mask, its picture (a lookup would put
+		// both on the ring itself, and the ring hides the picture's parent).
+		foreach (string path in new string[] { "home/Profile Button/waistRing", "profile/scrollRect/scrollContent/sectionProfile/shouldersRing", "settingsPlayers/groupPlayers/player0/stateActive/headRing", "game/Status/player/headRing", "game/Players/scrollContent/player0/sideFront/headRing", "game/Attack Players/playerAttack/headRing", "gameEnd/waistRing" }) AvatarRing(ui.transform.Find(path));
 		// The screens whose scene setting shows the token counter (the ones that start games, and home).
 		foreach (string name in new string[] { "home", "settingsMap", "multiplayerGames" }) ui.transform.Find(name).GetComponent<BaseScreen>().showTokens = true;
 
@@ -115,6 +119,15 @@ public class Host
 
 		foreach (GameObject go in roots) go.SetActive(true);
 		Report();
+	}
+
+	static void AvatarRing(Transform ring)
+	{
+		ring.gameObject.AddComponent<AvatarRing>();
+		new GameObject("avatar").AddComponent<CharacterAnimation>().transform.SetParent(ring);
+		GameObject mask = new GameObject("mask");
+		mask.transform.SetParent(ring);
+		new GameObject("picture").AddComponent<RawImage>().transform.SetParent(mask.transform);
 	}
 
 	static void AddScreens<T>(Transform parent, Func<T, string> name, Type first = null) where T : Component
@@ -278,8 +291,9 @@ public class Host
 			lastCast = UIManagerCast.current.state;
 			Console.WriteLine("cast: " + lastCast);
 		}
-		bool popupOpen = UIManager.overlay != null && UIManager.overlay.popup != null && UIManager.overlay.popup.isOpen;
-		if (popupOpen && !lastPopupOpen) Console.WriteLine("popup: " + UIManager.overlay.popup.CopyID);
-		lastPopupOpen = popupOpen;
+		// A popup that opens, or that another one replaces while open.
+		string popup = UIManager.overlay != null && UIManager.overlay.popup != null && UIManager.overlay.popup.isOpen ? UIManager.overlay.popup.CopyID : null;
+		if (popup != null && popup != lastPopup) Console.WriteLine("popup: " + popup);
+		lastPopup = popup;
 	}
 }

@@ -918,6 +918,8 @@ public class GameAnnouncement : BaseModule
 
 		if (!isOnline)
 		{
+			// Offline there is no ReadyForGame, so the game's tokens are spent here.
+			AnimateTokens();
 			DOVirtual.DelayedCall(4f, (() =>
 			{
 				_characterAvatar.Animation().PlayRandomAnimation(DAvatar.AvatarAnimationType.popdown, 0f, true);

@@ -178,6 +178,7 @@ public class GameSession
             NetworkRisk.ShowTurnedIntoAIMessage(string.Join(",", listInactivePlayers.ToArray()));
         }
 
+        if(!Settings.isTutorialGame)
         Main.CoroutineStart(CallStartInternal(vars));
     }
 

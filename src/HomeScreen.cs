@@ -135,9 +135,9 @@ public class HomeScreen : BaseScreen
 	{
 		base.Enter();
 		
-		// Stats refresh is asynchronous; CheckReviewPopup runs on its reply, possibly after the
-		// popups below have opened.
-		RiskUser.UpdateUserStats(CheckReviewPopup);
+		// The stats refresh (CheckReviewPopup runs on its reply) waits for the friend and invite
+		// check below, since the server takes one call at a time.
+		RiskUser.OnFriendsOrNotificationsChanged += RefreshStats;
 		
 		if(RiskUser.language == DTranslation.eLanguage.de)
 		{
@@ -434,6 +434,13 @@ public class HomeScreen : BaseScreen
 		// Pairs with the += in UpdateFriendRequests so a left screen stops reacting to friend
 		// changes.
 		RiskUser.OnFriendsOrNotificationsChanged -= OnFriendRequestsUpdated;
+		RiskUser.OnFriendsOrNotificationsChanged -= RefreshStats;
+	}
+	
+	private void RefreshStats()
+	{
+		RiskUser.OnFriendsOrNotificationsChanged -= RefreshStats;
+		RiskUser.UpdateUserStats(CheckReviewPopup);
 	}
 	
 	public override void AndroidBackButton()
@@ -648,10 +655,6 @@ public class HomeScreen : BaseScreen
 		{
 			HandleError(error);
 		}
-		// The server takes one call at a time: the checks made while the stats were on their way
-		// were dropped, so the friend and invite check runs again now, while home is shown.
-		if(UIManager.current == this)
-			UpdateFriendRequests(false);
 		
 		Debug.Log("OPEN REVIEW POPUP?"+
 		          "\nHAS REVIEWED? "+RiskUser.hasReviewed+

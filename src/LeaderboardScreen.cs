@@ -115,10 +115,6 @@ public class LeaderboardScreen : BaseScreen
             card.SetImage(null);
         }
 
-        if (RiskUser.friendRequests != null)
-        {
-            RiskUser.friendRequests.Clear();
-        }
         leaderboardEntries.Clear();
         System.GC.Collect();
     }

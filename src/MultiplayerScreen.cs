@@ -66,14 +66,12 @@ public class MultiplayerScreen : BaseScreen {
 		RoomInfo[] rooms = NetworkManager.rooms;
 		foreach(RoomInfo room in rooms){
 			if(room.GetShareKey() == shareKey){
-				Config.setupGameType = Config.eGameSetupType.friendsJoin;
 				CloseTray(BaseTray.eTray.none);
 				DataTypes.Packs pack = room.GetPack();
 				if(pack != null) {
 					PackManager.SetPack(room.GetPack());
 				}
-				NetworkManager.Join(false, NetworkManager.eHostType.friends, room.name);
-				UIManager.Goto(eState.settingsPlayers, true, true);
+				JoinGame(true, room.name);
 				return true;
 			}
 		}
@@ -91,8 +89,6 @@ public class MultiplayerScreen : BaseScreen {
 	
 	public void JoinGame(bool isFriends, string roomId){
 		if(NetworkManager.isConnected){
-			// The token cost is computed from Config.setupGameType at this call, before the
-			// callback sets the join type below.
 			ContinueWithTokens((isOk) => {
 				// Auto-connect is cleared whether tokens were accepted or declined, so a declined
 				// join is not retried.
@@ -125,7 +121,7 @@ public class MultiplayerScreen : BaseScreen {
 				else{
 					UIManager.overlay.spinner.Close();	
 				}
-			}, Data.copy.popup_tokensJoinOk, Settings.GetTokenCost(Config.setupGameType));	
+			}, Data.copy.popup_tokensJoinOk, Settings.GetTokenCost(isFriends ? Config.eGameSetupType.friendsJoin : Config.eGameSetupType.onlineJoin));	
 		}
 	}
 	

@@ -129,7 +129,7 @@ public class NetworkManager
                 { GameString.frUserID, RiskUser.UserID },
                 { GameString.frDeviceID, Settings.deviceID },
                 { GameString.frMinPlayers, 1 },
-                { GameString.frMaxPlayers, 4},
+                { GameString.frMaxPlayers, room.maxPlayers },
                 { GameString.frDifficulty, GameManager.botDifficulty.ToString() }
             };
             room.SetCustomProperties(hashtable);

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
+[Collection(TestSetup.InProcess)]
 public class BattleTests
 {
 	[Theory]

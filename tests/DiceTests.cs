@@ -1,6 +1,7 @@
 using NPack;
 using Xunit;
 
+[Collection(TestSetup.InProcess)]
 public class DiceTests
 {
 	[Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
@@ -12,6 +13,8 @@ public sealed class GameRun : IDisposable
 {
 	public readonly string dataDir = Path.Combine(Path.GetTempPath(), "game-run-" + Guid.NewGuid().ToString("N"));
 	public readonly GameServerStandIn server;
+	/// <summary>More settings (environment variables) of the game's process.</summary>
+	public readonly Dictionary<string, string> settings = new Dictionary<string, string>();
 	readonly bool ownServer;
 
 	/// <summary>A new adult signs up: age, a randomised name, the first avatar, the welcome screens, home.</summary>
@@ -43,6 +46,7 @@ public sealed class GameRun : IDisposable
 		start.RedirectStandardError = true;
 		start.Environment["GAME_DATA_DIR"] = dataDir;
 		start.Environment["GAME_SERVER_URL"] = server.Url;
+		foreach (KeyValuePair<string, string> setting in settings) start.Environment[setting.Key] = setting.Value;
 		StringBuilder output = new StringBuilder();
 		using (Process game = Process.Start(start))
 		{
@@ -63,5 +67,53 @@ public sealed class GameRun : IDisposable
 	{
 		if (ownServer) server.Stop();
 		try { Directory.Delete(dataDir, true); } catch (IOException) { }
+	}
+}
+
+/// <summary>
+/// Another player on the same server stand-in, whose device speaks the game's protocol to it
+/// straight away: the other side of what a test runs through the game.
+/// </summary>
+public sealed class OtherPlayer
+{
+	static readonly System.Net.Http.HttpClient http = new System.Net.Http.HttpClient();
+	readonly string url;
+	readonly string device = Guid.NewGuid().ToString("N");
+	string session = string.Empty;
+	public readonly long id;
+	public readonly string name;
+
+	/// <summary>Signs up a new player of that age with the first name the server offers.</summary>
+	public OtherPlayer(GameServerStandIn server, int age, string password = "")
+	{
+		url = server.Url;
+		Call("sessionInit", "v", "1.17.54.419");
+		Dictionary<string, object> offered = (Dictionary<string, object>)((List<object>)Call("nameReserve", "page", 1L)["results"])[0];
+		Dictionary<string, object> user = Call("sessionNewUser", "firstNameId", offered["firstID"], "secondNameId", offered["lastID"], "versionId", offered["versionID"], "age", (long)age, "password", password);
+		id = (long)user["userID"];
+		name = (string)user["displayName"];
+	}
+
+	/// <summary>The lines with which an adult logs in to this account on a new device, to home.</summary>
+	public string[] LogIn(string password)
+	{
+		string login = "createProfile/moduleLogin/Container/";
+		return new string[] { "wait 4", "type age/ageScroller 20", "click age/btnOk", "wait 2", "click createProfile/Over13/btnLogin", "wait 1",
+			"type " + login + "inputName " + name, "type " + login + "inputPass " + password, "click " + login + "btnConfirm", "wait 4" };
+	}
+
+	/// <summary>Calls the endpoint with the parameters given as name, value, ...; fails on an error.</summary>
+	public Dictionary<string, object> Call(string endpoint, params object[] parameters)
+	{
+		Dictionary<string, object> args = new Dictionary<string, object>();
+		for (int i = 0; i < parameters.Length; i += 2) args[(string)parameters[i]] = parameters[i + 1];
+		args["c"] = device;
+		System.Net.Http.HttpRequestMessage request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, url + "/call/" + endpoint);
+		request.Headers.Add("X-Risk-Session", session);
+		request.Content = new System.Net.Http.StringContent(Des56Bit.Encrypt(MiniJSON.Json.Serialize(args), session));
+		Dictionary<string, object> reply = (Dictionary<string, object>)MiniJSON.Json.Deserialize(http.Send(request).Content.ReadAsStringAsync().Result);
+		Assert.False(reply.ContainsKey("error"), endpoint + ": " + MiniJSON.Json.Serialize(reply));
+		session = (string)((Dictionary<string, object>)reply["s"])["s"];
+		return (Dictionary<string, object>)MiniJSON.Json.Deserialize(Des56Bit.Decrypt((string)reply["p"], session));
 	}
 }

@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
+[Collection(TestSetup.InProcess)]
 public class MapTests
 {
 	static Map LoadClassicMap()

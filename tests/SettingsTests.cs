@@ -3,6 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
+[Collection(TestSetup.InProcess)]
 public class SettingsTests
 {
 	/// <summary>What a restart does to the settings: PlayerPrefs forgets what it holds in memory and reads its file again.</summary>

@@ -3,11 +3,18 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using Xunit;
 
-// The game keeps its state in statics, as it does on a device, so the tests run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
+// Tests that run the game in their own process run side by side; the game keeps its state in
+// statics, as it does on a device, so the tests that run it in this process share one collection
+// and run one at a time.
+[assembly: CollectionBehavior(CollectionBehavior.CollectionPerClass, MaxParallelThreads = 4)]
+
+[CollectionDefinition(TestSetup.InProcess)]
+public class InProcessCollection { }
 
 static class TestSetup
 {
+	public const string InProcess = "the game in this process";
+
 	public static readonly string DataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
 
 	/// <summary>Settings and PlayerPrefs of this test run live in a folder of their own.</summary>

@@ -1,6 +1,7 @@
 // Stand-in for the native plug-in's Google Play billing (AndroidInAppPurchaseManager with
 // BillingResult, AndroidInventory, GoogleProductTemplate, GooglePurchaseTemplate, GooglePurchaseState).
-// LoadStore connects on the next frame; no licence key is made or checked. RetrieveProducDetails
+// LoadStore connects on the next frame; no licence key is made or checked; on a device without
+// the billing service (the setting GAME_BILLING_UNAVAILABLE is set) it fails. RetrieveProducDetails
 // gives every product added with AddProduct a plain price (0.99 USD). Purchase answers unpaid: a
 // failed result, as when the user cancels. Only a test's own call to SetPaidForTest(true) makes
 // purchases succeed; no setting reaches it.
@@ -68,11 +69,13 @@ public class AndroidInAppPurchaseManager : SA_Singleton<AndroidInAppPurchaseMana
 		StandInPlugin.NextFrame(this, delegate
 		{
 			_IsConnectingToServiceInProcess = false;
-			_IsConnected = true;
-			Debug.Log("Billing: store connected");
+			_IsConnected = string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_BILLING_UNAVAILABLE"));
+			BillingResult result = _IsConnected ? new BillingResult(RESULT_OK, "Setup successful", null)
+				: new BillingResult(RESULT_BILLING_UNAVAILABLE, "Billing service unavailable", null);
+			Debug.Log("Billing: " + result.message);
 			if (ActionBillingSetupFinished != null)
 			{
-				ActionBillingSetupFinished(new BillingResult(RESULT_OK, "Setup successful", null));
+				ActionBillingSetupFinished(result);
 			}
 		});
 	}

@@ -1,8 +1,9 @@
 // Stand-in for the native plug-in's Google Play Games services (GooglePlayManager with
 // GooglePlayResult, GooglePlayerTemplate and GPAchievement) for the account GooglePlayConnection
-// signed in. The OAuth token is "token-" and the account id. Friends are the ids listed in the
-// environment variable GAME_GOOGLE_FRIENDS (comma separated; none when unset). Achievement unlocks
-// are recorded and printed; an achievement reads unlocked once recorded, revealed before.
+// signed in. The OAuth token is "token-", the account id, ":" and the name. Friends are the ids
+// listed in the environment variable GAME_GOOGLE_FRIENDS (comma separated; none when unset).
+// Achievement unlocks are recorded and printed; an achievement reads unlocked once recorded,
+// revealed before.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -62,7 +63,7 @@ public class GooglePlayManager : SA_Singleton<GooglePlayManager>
 	{
 		StandInPlugin.NextFrame(this, delegate
 		{
-			_loadedAuthToken = IsConnected ? "token-" + playerId : string.Empty;
+			_loadedAuthToken = IsConnected ? "token-" + playerId + ":" + _player.name : string.Empty;
 			if (ActionOAuthTokenLoaded != null)
 			{
 				ActionOAuthTokenLoaded(_loadedAuthToken);

@@ -1,8 +1,8 @@
 // Stand-in for the native plug-in's Facebook sign-in (SPFacebook with FB_Result, FB_LoginResult and
 // FB_UserInfo). Login signs in, on the next frame, the account that the environment variable
 // GAME_FACEBOOK_ACCOUNT names, written "id:name" (e.g. "1001:Alice"); with none set it fails. The
-// access token is "token-" and the account id. Friends are the ids listed in GAME_FACEBOOK_FRIENDS
-// (comma separated; none when unset).
+// access token is "token-", the account id, ":" and the name. Friends are the ids listed in
+// GAME_FACEBOOK_FRIENDS (comma separated; none when unset).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -34,7 +34,7 @@ public class SPFacebook : SA_Singleton<SPFacebook>
 
 	public string AccessToken
 	{
-		get { return IsLoggedIn ? "token-" + accountId : string.Empty; }
+		get { return IsLoggedIn ? "token-" + accountId + ":" + accountName : string.Empty; }
 	}
 
 	public FB_UserInfo userInfo

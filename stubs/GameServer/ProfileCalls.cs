@@ -116,8 +116,8 @@ public static class ProfileCalls
 	}
 
 	/// <summary>
-	/// The user's own account and each linked social account. The server knows no picture and no
-	/// name of a social account, except the alias Game Center sends.
+	/// The user's own account and each linked social account, with the account's name as its
+	/// sign-in gave it. The server knows no picture of a social account.
 	/// </summary>
 	static Dictionary<string, object> GetConnections(Call call)
 	{
@@ -129,11 +129,11 @@ public static class ProfileCalls
 		}
 		if (user.facebookId.Length > 0)
 		{
-			results.Add(Connection(SessionCalls.Facebook, string.Empty));
+			results.Add(Connection(SessionCalls.Facebook, user.facebookName));
 		}
 		if (user.googleId.Length > 0)
 		{
-			results.Add(Connection(SessionCalls.GooglePlay, string.Empty));
+			results.Add(Connection(SessionCalls.GooglePlay, user.googleName));
 		}
 		if (user.appleId.Length > 0)
 		{

@@ -35,10 +35,10 @@ public static class SessionCalls
 		handlers["sessionUpdateTimes"] = UpdateTimes;
 		handlers["sessionGetNotifications"] = GetNotifications;
 		handlers["sessionFacebookExists"] = delegate(Call call) { return SocialExists(call, Facebook, TokenOwner(call.Text("token"), 923)); };
-		handlers["sessionFacebookLogin"] = delegate(Call call) { return SocialLogin(call, Facebook, TokenOwner(call.Text("token"), 923), null); };
+		handlers["sessionFacebookLogin"] = delegate(Call call) { return SocialLogin(call, Facebook, TokenOwner(call.Text("token"), 923), TokenName(call.Text("token"))); };
 		handlers["sessionFacebookLogout"] = delegate(Call call) { return SocialLogout(call, Facebook); };
 		handlers["sessionGoogleExists"] = delegate(Call call) { return SocialExists(call, GooglePlay, TokenOwner(call.Text("token"), 924)); };
-		handlers["sessionGoogleLogin"] = delegate(Call call) { return SocialLogin(call, GooglePlay, TokenOwner(call.Text("token"), 924), null); };
+		handlers["sessionGoogleLogin"] = delegate(Call call) { return SocialLogin(call, GooglePlay, TokenOwner(call.Text("token"), 924), TokenName(call.Text("token"))); };
 		handlers["sessionGoogleLogout"] = delegate(Call call) { return SocialLogout(call, GooglePlay); };
 		handlers["sessionAppleExists"] = delegate(Call call) { return SocialExists(call, GameCenter, PlayerId(call)); };
 		handlers["sessionAppleLogin"] = delegate(Call call) { return SocialLogin(call, GameCenter, PlayerId(call), call.Text("alias", string.Empty)); };
@@ -313,16 +313,25 @@ public static class SessionCalls
 	}
 
 	/// <summary>
-	/// The sign-in stand-ins hand out tokens "token-" and the account id; the server reads the
-	/// account from its token as it would ask the network. Any other token is refused.
+	/// The sign-in stand-ins hand out tokens "token-", the account id, ":" and the account's name;
+	/// the server reads the account from its token as it would ask the network. Any other token is
+	/// refused.
 	/// </summary>
 	static string TokenOwner(string token, int refusal)
 	{
-		if (!token.StartsWith("token-", StringComparison.Ordinal) || token.Length == "token-".Length)
+		int colon = token.IndexOf(':');
+		string id = token.StartsWith("token-", StringComparison.Ordinal) ? token.Substring("token-".Length, (colon < 0 ? token.Length : colon) - "token-".Length) : string.Empty;
+		if (id.Length == 0)
 		{
 			throw new CallError(refusal, "Sign-in not valid");
 		}
-		return token.Substring("token-".Length);
+		return id;
+	}
+
+	static string TokenName(string token)
+	{
+		int colon = token.IndexOf(':');
+		return colon < 0 ? string.Empty : token.Substring(colon + 1);
 	}
 
 	static string PlayerId(Call call)
@@ -348,7 +357,8 @@ public static class SessionCalls
 
 	/// <summary>
 	/// Signs in the user the social account belongs to; an account nobody has is linked to the
-	/// signed-in user, or makes a new user for a guest. With updateOnly it only links.
+	/// signed-in user, or makes a new user for a guest. With updateOnly it only links. The name is
+	/// the account's name on the network (the alias for Game Center).
 	/// </summary>
 	static Dictionary<string, object> SocialLogin(Call call, int network, string socialId, string alias)
 	{
@@ -361,10 +371,7 @@ public static class SessionCalls
 				throw new CallError(141, "Account already linked to another user");
 			}
 			call.session.user = owner;
-			if (alias != null)
-			{
-				owner.appleAlias = alias;
-			}
+			SetSocialName(owner, network, alias);
 			return UserData(call, false);
 		}
 		if (updateOnly && call.user == null)
@@ -377,8 +384,9 @@ public static class SessionCalls
 		{
 			case Facebook: user.facebookId = socialId; break;
 			case GooglePlay: user.googleId = socialId; break;
-			case GameCenter: user.appleId = socialId; user.appleAlias = alias; break;
+			case GameCenter: user.appleId = socialId; break;
 		}
+		SetSocialName(user, network, alias);
 		if (user.nameSource == 0)
 		{
 			user.nameSource = network;
@@ -399,8 +407,9 @@ public static class SessionCalls
 		{
 			case Facebook: user.facebookId = string.Empty; break;
 			case GooglePlay: user.googleId = string.Empty; break;
-			case GameCenter: user.appleId = string.Empty; user.appleAlias = string.Empty; break;
+			case GameCenter: user.appleId = string.Empty; break;
 		}
+		SetSocialName(user, network, string.Empty);
 		if (user.nameSource == network)
 		{
 			user.nameSource = !user.hasName ? 0 : user.password.Length > 0 ? Risk : RiskNoPassword;
@@ -410,6 +419,16 @@ public static class SessionCalls
 			user.avatarSource = 0;
 		}
 		return UserData(call, false);
+	}
+
+	static void SetSocialName(User user, int network, string name)
+	{
+		switch (network)
+		{
+			case Facebook: user.facebookName = name; break;
+			case GooglePlay: user.googleName = name; break;
+			case GameCenter: user.appleAlias = name; break;
+		}
 	}
 
 	static Dictionary<string, object> CastExclusions(Call call)

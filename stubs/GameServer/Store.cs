@@ -54,6 +54,8 @@ public class User
 	public string googleId = string.Empty;
 	public string appleId = string.Empty;
 	public string appleAlias = string.Empty;
+	public string facebookName = string.Empty;
+	public string googleName = string.Empty;
 	public string language = "en";
 	public string pushToken = string.Empty;
 	public int pushNotifications = 2;
@@ -266,11 +268,22 @@ public class ServerStore
 
 	public static string DisplayName(User user)
 	{
-		if (user.nameSource == 6 && user.appleAlias.Length > 0)
+		string social = SocialName(user, user.nameSource);
+		return social.Length > 0 ? social : user.riskName;
+	}
+
+	/// <summary>
+	/// The name of the user's account on a social network, as its sign-in gave it.
+	/// </summary>
+	public static string SocialName(User user, int network)
+	{
+		switch (network)
 		{
-			return user.appleAlias;
+			case 3: return user.facebookName;
+			case 4: return user.googleName;
+			case 6: return user.appleAlias;
 		}
-		return user.riskName;
+		return string.Empty;
 	}
 
 	public static string NameOf(int first, int second, int version)

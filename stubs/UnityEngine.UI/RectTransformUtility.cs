@@ -1,5 +1,8 @@
 // Stand-in for UnityEngine.RectTransformUtility (the engine's UI module): screen/rect conversions
 // as plain math. A null camera means a screen-space overlay, where world x/y are screen pixels.
+// The scene has no layout (its objects sit where placeholders start), so at the point of the host's
+// tap only the tapped object and those that hold it are under the pointer: any other rect finds
+// that point outside itself.
 namespace UnityEngine
 {
 	public static class RectTransformUtility
@@ -46,6 +49,13 @@ namespace UnityEngine
 				return false;
 			}
 			localPoint = rect.InverseTransformPoint(origin + direction * distance);
+			GameObject tapped = Input.TapTarget;
+			if (tapped != null && screenPoint.x == Input.mousePosition.x && screenPoint.y == Input.mousePosition.y)
+			{
+				Transform t = tapped.transform;
+				while (t != null && t != rect) t = t.parent;
+				if (t == null) localPoint = rect.rect.max + Vector2.one;
+			}
 			return true;
 		}
 

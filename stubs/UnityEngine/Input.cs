@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Input (with Touch, TouchPhase and KeyCode): there is no keyboard,
 // controller or touch screen here. The only pointer is the host's tap (EngineHost.Tap): the
 // mouse button goes down on one frame at the screen centre and up on the next, over the tapped
-// object (and the link of its text that the tap names).
+// object (and the link of its text that the tap names); as on the device's touch screen it is
+// also one touch there, began on the first frame and ended on the next.
 namespace UnityEngine
 {
 	public enum KeyCode
@@ -24,10 +25,13 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public Vector2 position { get { return Vector2.zero; } }
+		internal Vector2 m_Position;
+		internal TouchPhase m_Phase;
+
+		public Vector2 position { get { return m_Position; } }
 		public Vector2 deltaPosition { get { return Vector2.zero; } }
 		public float deltaTime { get { return 0f; } }
-		public TouchPhase phase { get { return TouchPhase.Began; } }
+		public TouchPhase phase { get { return m_Phase; } }
 	}
 
 	public static class Input
@@ -40,8 +44,19 @@ namespace UnityEngine
 		static Vector3 s_MousePosition;
 
 		public static Vector3 mousePosition { get { return s_MousePosition; } }
-		public static int touchCount { get { return 0; } }
-		public static Touch[] touches { get { return new Touch[0]; } }
+		public static int touchCount { get { return s_Tap == Tap.Down || s_Tap == Tap.Up ? 1 : 0; } }
+
+		public static Touch[] touches
+		{
+			get
+			{
+				if (touchCount == 0) return new Touch[0];
+				Touch touch = new Touch();
+				touch.m_Position = s_MousePosition;
+				touch.m_Phase = s_Tap == Tap.Down ? TouchPhase.Began : TouchPhase.Ended;
+				return new Touch[] { touch };
+			}
+		}
 
 		public static bool GetMouseButton(int button) { return button == 0 && s_Tap == Tap.Down; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && s_Tap == Tap.Down; }
