@@ -19,7 +19,7 @@
 //       quit                  ends the program
 //     Paths run from the UI root (e.g. "home/Buttons Over 13/btnSingle"); a path whose first
 //     part is not under the UI root is looked up from the scene's root objects (e.g. the map:
-//     "map_classic(Clone)/Alaska").
+//     "map_classic(Clone)/countries/Alaska").
 //   - prints "screen: <state>" whenever UIManager.current changes ("cast: <state>" for the cast
 //     display), and "popup: <copy id>" when the overlay popup opens (or another replaces it).
 using System;
@@ -109,7 +109,9 @@ public class Host
 		ui.transform.Find("store/moduleMapViewer/Map").gameObject.AddComponent<MapViewerStore>();
 		// An avatar ring holds its animated avatar and, under a mask, its picture (a lookup would put
 		// both on the ring itself, and the ring hides the picture's parent).
-		foreach (string path in new string[] { "home/Profile Button/waistRing", "profile/scrollRect/scrollContent/sectionProfile/shouldersRing", "settingsPlayers/groupPlayers/player0/stateActive/headRing", "game/Status/player/headRing", "game/Players/scrollContent/player0/sideFront/headRing", "game/Attack Players/playerAttack/headRing", "gameEnd/waistRing" }) AvatarRing(ui.transform.Find(path));
+		foreach (string path in new string[] { "home/Profile Button/waistRing", "profile/scrollRect/scrollContent/sectionProfile/shouldersRing",
+			"settingsPlayers/groupPlayers/player0/stateActive/headRing", "game/Status/player/headRing", "game/Players/scrollContent/player0/sideFront/headRing",
+			"game/Attack Players/playerAttack/headRing", "game/Announcement/groupCharacter/waistRing", "gameEnd/waistRing" }) AvatarRing(ui.transform.Find(path));
 		// The screens whose scene setting shows the token counter (the ones that start games, and home).
 		foreach (string name in new string[] { "home", "settingsMap", "multiplayerGames" }) ui.transform.Find(name).GetComponent<BaseScreen>().showTokens = true;
 

@@ -487,7 +487,6 @@ public class GameScreen : BaseScreen
 
     #region Update
 
-float j12dbg;
     protected override void Update()
     {
         base.Update();
@@ -495,7 +494,6 @@ float j12dbg;
         // The per-frame checks run only during a game and while this screen is the current state.
         if (GameManager.game != null && IsCurrentState())
         {
-if (Time.unscaledTime > j12dbg) { j12dbg = Time.unscaledTime + 5; Debug.Log("J12DBG t=" + Time.time + " ut=" + Time.unscaledTime + " ts=" + Time.timeScale + " player=" + GameManager.game.player.name + " mode=" + GameManager.game.mode + " tray=" + currentTray + " left=" + GameManager.game.timeLeft + " round=" + GameManager.currentRound + " host=" + NetworkManager.isHost); }
             CheckSyncTimes();
             CheckPlayerInactivity();
             CheckTurnTime();

@@ -76,7 +76,7 @@ public class CastTests : IClassFixture<CastTests.SignedUp>
 	{
 		run.settings["GAME_CAST_DEVICES"] = "tv1:Living Room";
 		// The game's device model is the machine's name.
-		Environment.SetEnvironmentVariable("GAME_SERVER_CAST_EXCLUSIONS", "Some Phone," + Environment.MachineName);
+		run.server.store.settings["GAME_SERVER_CAST_EXCLUSIONS"] = "Some Phone," + Environment.MachineName;
 		try
 		{
 			string output = run.Play(CastButton);
@@ -87,7 +87,7 @@ public class CastTests : IClassFixture<CastTests.SignedUp>
 		}
 		finally
 		{
-			Environment.SetEnvironmentVariable("GAME_SERVER_CAST_EXCLUSIONS", null);
+			run.server.store.settings.Remove("GAME_SERVER_CAST_EXCLUSIONS");
 		}
 	}
 }

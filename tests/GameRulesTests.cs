@@ -6,6 +6,7 @@ using Xunit;
 /// The rules that the local games rest on, run in the game's own classes on the classic map: what
 /// a set of cards is worth, and when each game mode ends and who wins it.
 /// </summary>
+[Collection(TestSetup.InProcess)]
 public class GameRulesTests
 {
 	static Map LoadClassicMap()

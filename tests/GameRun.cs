@@ -34,7 +34,10 @@ public sealed class GameRun : IDisposable
 		if (ownServer) server.Start(0);
 	}
 
-	/// <summary>Starts the game, types the lines, and returns what it printed once it has quit.</summary>
+	/// <summary>
+	/// Starts the game, types the lines, and returns what it printed once it has quit. A line
+	/// "until TEXT" is not typed: the lines after it wait until the game has printed TEXT.
+	/// </summary>
 	public string Play(params string[] lines)
 	{
 		string dir = AppContext.BaseDirectory;
@@ -54,13 +57,22 @@ public sealed class GameRun : IDisposable
 			game.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
 			game.BeginOutputReadLine();
 			game.BeginErrorReadLine();
-			foreach (string line in lines) game.StandardInput.WriteLine(line);
+			foreach (string line in lines)
+			{
+				if (!line.StartsWith("until ", StringComparison.Ordinal)) game.StandardInput.WriteLine(line);
+				else for (int i = 0; i < 3000 && !game.HasExited && !Printed(output, line.Substring(6)); i++) System.Threading.Thread.Sleep(200);
+			}
 			game.StandardInput.WriteLine("quit");
 			game.StandardInput.Close();
 			Assert.True(game.WaitForExit(600000), "the game did not quit");
 			game.WaitForExit();
 		}
 		lock (output) return output.ToString();
+	}
+
+	static bool Printed(StringBuilder output, string text)
+	{
+		lock (output) return output.ToString().Contains(text);
 	}
 
 	public void Dispose()

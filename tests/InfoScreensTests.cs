@@ -14,16 +14,9 @@ public class InfoScreensTests
 		using (GameRun run = new GameRun())
 		{
 			run.Play(GameRun.SignUp);
-			Environment.SetEnvironmentVariable("GAME_SERVER_NEWS", "2,critical");
-			string output;
-			try
-			{
-				output = run.Play("wait 8", "show home/News Button", "click home/News Button", "wait 2", "show news", "click overlay/btnBack", "wait 3", "show home/News Button");
-			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("GAME_SERVER_NEWS", null);
-			}
+			run.server.store.settings["GAME_SERVER_NEWS"] = "2,critical";
+			string output = run.Play("wait 8", "show home/News Button", "click home/News Button", "wait 2", "show news", "click overlay/btnBack", "wait 3", "show home/News Button");
+			run.server.store.settings.Remove("GAME_SERVER_NEWS");
 
 			Assert.Contains("text home/News Button/iconNewItems/txt: 2", output);
 			Assert.Contains("screen: news", output);

@@ -223,7 +223,7 @@ public class GameServerStandIn
 		Session session = null;
 		try
 		{
-			string maintenance = Environment.GetEnvironmentVariable("GAME_SERVER_MAINTENANCE");
+			string maintenance = store.Setting("GAME_SERVER_MAINTENANCE");
 			if (!string.IsNullOrEmpty(maintenance))
 			{
 				long seconds;
@@ -242,7 +242,7 @@ public class GameServerStandIn
 			}
 			if (endpoint == "sessionInit")
 			{
-				CheckVersion(args);
+				CheckVersion(store, args);
 				if (session == null)
 				{
 					session = store.NewSession(deviceId);
@@ -356,9 +356,9 @@ public class GameServerStandIn
 	/// <summary>
 	/// With GAME_SERVER_MIN_VERSION set, a client whose version ("v") is lower must update.
 	/// </summary>
-	static void CheckVersion(Dictionary<string, object> args)
+	static void CheckVersion(ServerStore store, Dictionary<string, object> args)
 	{
-		string minimum = Environment.GetEnvironmentVariable("GAME_SERVER_MIN_VERSION");
+		string minimum = store.Setting("GAME_SERVER_MIN_VERSION");
 		if (string.IsNullOrEmpty(minimum))
 		{
 			return;

@@ -78,7 +78,7 @@ public static class SessionCalls
 		data["hasApple"] = user.appleId;
 		data["language"] = user.language;
 		data["nameSource"] = (long)user.nameSource;
-		string[] news = (Environment.GetEnvironmentVariable("GAME_SERVER_NEWS") ?? string.Empty).Split(',');
+		string[] news = (call.store.Setting("GAME_SERVER_NEWS") ?? string.Empty).Split(',');
 		long unread;
 		data["newsUnread"] = long.TryParse(news[0].Trim(), out unread) ? unread : 0L;
 		data["hasCriticalNews"] = unread > 0 && news.Length > 1 && news[1].Trim() == "critical" ? 1L : 0L;
@@ -434,7 +434,7 @@ public static class SessionCalls
 	static Dictionary<string, object> CastExclusions(Call call)
 	{
 		List<object> exclusions = new List<object>();
-		string setting = Environment.GetEnvironmentVariable("GAME_SERVER_CAST_EXCLUSIONS");
+		string setting = call.store.Setting("GAME_SERVER_CAST_EXCLUSIONS");
 		if (!string.IsNullOrEmpty(setting))
 		{
 			foreach (string model in setting.Split(','))

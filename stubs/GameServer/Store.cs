@@ -127,6 +127,18 @@ public class Game
 
 public class ServerStore
 {
+	/// <summary>
+	/// The server's settings: the environment variables of its process, unless the program that
+	/// hosts it set one here.
+	/// </summary>
+	public readonly Dictionary<string, string> settings = new Dictionary<string, string>();
+
+	public string Setting(string name)
+	{
+		string value;
+		return settings.TryGetValue(name, out value) ? value : Environment.GetEnvironmentVariable(name);
+	}
+
 	// Game types as the client sends them (its eGameType + 1), and their stats categories.
 	public const int TypeSingle = 1;
 	public const int TypePassPlay = 2;
