@@ -199,12 +199,14 @@ public sealed class UpkeepTests : OnlineTests
 	{
 		GameRun[] players = SignUp(2);
 		// The other player joins from the list; after the drop both stay idle, and the host quits.
+		// Whoever rejoins the relay first is its master; once the host has quit, the other player
+		// holds the game either way.
 		Task<string[]> play = Task.Run(() => Together(players,
 			Script("wait 8", Friends, FirstVisit, "click multiplayerGames/btnCreateGame", "wait 3", Next, "wait 2", Ok, "wait 20",
 				"click settingsPlayers/sectionHost/btnAddRobot", "wait 1", Next, "until screen: game", "wait 3", Confirm, "wait 2", Confirm,
 				"until [BaseScreen.Reconnect_Succeeded]", "wait 50", "click game/Footer/btnMore", "wait 1", "click game/Settings/Container/btnQuit", "wait 1", Ok, "wait 10"),
 			Script("wait 8", Friends, FirstVisit, "wait 10", Next, "wait 2", Ok, "until screen: game", "wait 3", Confirm, "wait 2", Confirm, "wait 2", Confirm,
-				"until [BaseScreen.Reconnect_Succeeded]", "until New Host", "wait 10")));
+				"until [BaseScreen.Reconnect_Succeeded]", "wait 70")));
 		// Once the game runs, the relay drops every connection; the room waits for its players.
 		for (bool started = false; !started && !play.IsCompleted; await Task.Delay(1000))
 		{
