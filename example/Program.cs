@@ -111,7 +111,8 @@ public class Host
 		// both on the ring itself, and the ring hides the picture's parent).
 		foreach (string path in new string[] { "home/Profile Button/waistRing", "profile/scrollRect/scrollContent/sectionProfile/shouldersRing",
 			"settingsPlayers/groupPlayers/player0/stateActive/headRing", "game/Status/player/headRing", "game/Players/scrollContent/player0/sideFront/headRing",
-			"game/Attack Players/playerAttack/headRing", "game/Announcement/groupCharacter/waistRing", "gameEnd/waistRing" }) AvatarRing(ui.transform.Find(path));
+			"game/Attack Players/playerAttack/headRing", "game/Announcement/groupCharacter/waistRing", "gameEnd/waistRing",
+			"gameEnd/moduleEndFriends/scrollContent/player0/shouldersRing" }) AvatarRing(ui.transform.Find(path));
 		// The screens whose scene setting shows the token counter (the ones that start games, and home).
 		foreach (string name in new string[] { "home", "settingsMap", "multiplayerGames" }) ui.transform.Find(name).GetComponent<BaseScreen>().showTokens = true;
 

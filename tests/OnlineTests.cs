@@ -92,27 +92,50 @@ public abstract class OnlineTests : IDisposable
 public sealed class FriendsGameTests : OnlineTests
 {
 	[Fact]
-	public void FriendsGameFromInviteToGameStart()
+	public void FriendsGameFromInviteToGameEndWhereTheHostAddsTheOtherPlayerToFriends()
 	{
 		GameRun[] players = SignUp(2);
-		// The host makes the game, invites the other player by name (who takes the invite on coming
-		// home) and starts once they are in, with a robot; both confirm they are ready.
+		// The host makes a rapid round game (closing the map screen's two tips leaves its options
+		// open), invites the other player by name (who takes the invite on coming home) and starts
+		// once they are in, with a robot; both confirm they are ready, then pass every phase of their
+		// turns until the game ends. On the game end screen the host adds the other player.
 		string[] output = Together(players,
-			Script("wait 8", Friends, FirstVisit, "click multiplayerGames/btnCreateGame", "wait 3", Next, "wait 2", Ok, "wait 5",
+			Script("wait 8", Friends, FirstVisit, "click multiplayerGames/btnCreateGame", "wait 3", "click overlay/groupTooltip/tip", "wait 2", "click overlay/groupTooltip/tip", "wait 2",
+				"click settingsMap/moduleSettingsMap/Container/GameMode/Controls/btnNext", "click settingsMap/moduleSettingsMap/Container/btnClose", "wait 1", Next, "wait 2", Ok, "wait 5",
 				"click settingsPlayers/sectionHost/btnInvite", "wait 2", "click settingsPlayers/moduleFriendsManager/scrollPanel/Content/AddFriendsCard/btnAdd", "wait 2",
 				"type settingsPlayers/moduleInviteFriends/Container/inputField " + Name(players[1]), "wait 2", Ok, "wait 1",
 				"click settingsPlayers/moduleInviteFriends/Container/btnClose", "wait 1", "click settingsPlayers/moduleFriendsManager/scrollPanel/btnClose",
-				"wait 30", "click settingsPlayers/sectionHost/btnAddRobot", "wait 1", Next, "until screen: game", "wait 3", Confirm, "wait 15"),
+				"wait 30", "click settingsPlayers/sectionHost/btnAddRobot", "wait 1", Next, "until screen: game", "wait 3", Confirm, Passes(),
+				"until screen: gameEnd", "wait 15", Next, "wait 3", "show gameEnd/moduleEndFriends", "click gameEnd/moduleEndFriends/scrollContent/player0/buddyRequest/panel/btnInvite", "wait 3", Ok, "wait 1"),
 			Script("wait 8", Friends, FirstVisit, "wait 27", "click overlay/btnBack", "wait 4", "click overlay/groupPopup/contentFriends/btnOk", "wait 4", Ok,
-				"until screen: game", "wait 3", Confirm, "wait 2", Confirm, "wait 12"));
+				"until screen: game", "wait 3", Confirm, "wait 2", Confirm, Passes(), "until screen: gameEnd", "wait 30"));
 
 		Assert.Contains("Setup Type: friendsJoin", output[1]);
 		Assert.Contains("[NetworkRisk.Start] Host | Start Multiplayer | Total Players: 3", output[0]);
-		foreach (string one in output) Assert.Contains("screen: game", one);
+		foreach (string one in output) Assert.Contains("screen: gameEnd", one.Substring(one.IndexOf("screen: game")));
+		string joiner = Name(players[1]);
+		Assert.Contains("text gameEnd/moduleEndFriends/scrollContent/player0/bkgName/txtName: " + joiner, output[0]);
+		Assert.Contains("popup: popup_requestRiskFriend", output[0]);
 		Game game = server.store.games.Values.Single();
-		Assert.Equal(ServerStore.TypeFriends, game.type);
-		Assert.True(game.started);
+		Assert.Equal(new[] { ServerStore.TypeFriends, (int)GameManager.eGameMode.rapidRound + 1 }, new[] { game.type, game.mode });
+		Assert.True(game.completed);
 		Assert.Equal(2, game.members.Count);
+		User host = server.store.users.Values.Single(u => u.riskName == Name(players[0]));
+		User other = server.store.users.Values.Single(u => u.riskName == joiner);
+		Assert.All(new[] { host, other }, u => Assert.Equal(1, u.stats[ServerStore.TypeFriends - 1].gamesCompleted));
+		Assert.Equal(new[] { host.id }, other.requestsIn);
+		Assert.Empty(host.friends);
+	}
+
+	/// <summary>Passes, one about every 9 seconds, more than the five rounds need: every territory tapped and its troops
+	/// confirmed, then the next phase and its popup, twice. Out of the player's turn they change nothing.</summary>
+	static string[] Passes()
+	{
+		List<string> pass = new List<string>();
+		foreach (string territory in Regex.Matches(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "map_classic.json")), "\"countries/([^\"/]+)\"").Select(m => m.Groups[1].Value).Distinct())
+			pass.AddRange(new[] { "tap map_classic(Clone)/countries/" + territory, "click game/Units/unitsScroller/btnOk" });
+		pass.AddRange(new[] { "wait 0.5", "click game/Status/player/imgButtonRing/btnNext", "wait 0.5", Ok, "wait 0.5", "click game/Status/player/imgButtonRing/btnNext", "wait 0.5", Ok, "wait 1" });
+		return Enumerable.Repeat(pass, 45).SelectMany(p => p).ToArray();
 	}
 }
 
