@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
+using static GameRun;
 
 /// <summary>
 /// The account, home and social jobs, each run from the start as a user types it, against the
@@ -14,17 +15,6 @@ public class AccountTests
 	const string Redeem = "settings/Redeem Code Module/Container/";
 	const string Login = "createProfile/moduleLogin/Container/";
 	const string FriendsPopup = "overlay/groupPopup/contentFriends/";
-
-	static string[] Lines(params object[] parts)
-	{
-		List<string> lines = new List<string>();
-		foreach (object part in parts)
-		{
-			if (part is string) lines.Add((string)part);
-			else lines.AddRange((string[])part);
-		}
-		return lines.ToArray();
-	}
 
 	/// <summary>The texts a "show" line printed, in the order of the scene, without their paths.</summary>
 	static List<string> Shown(string output, string path)
@@ -223,16 +213,9 @@ public class AccountTests
 			Assert.Equal(new[] { "9" }, Shown(output, shown + "sectionPlayCounts/Left"));
 			Assert.Equal(new[] { "3", "2" }, Shown(output, shown + "sectionWinRateSingle"));
 			Assert.Equal(new[] { "1", "3" }, Shown(output, shown + "sectionWinRateOnline"));
-			Assert.Equal("3", Pref(run, "stats_winsSingleplayer"));
+			Assert.Equal("3", run.Prefs("string").GetProperty("stats_winsSingleplayer").GetString());
 			Assert.NotEqual("Newcomer", Shown(output, shown + "sectionProfile/ContainerRank/txtClass").Single());
 		}
-	}
-
-	static string Pref(GameRun run, string key)
-	{
-		string prefs = System.IO.File.ReadAllText(System.IO.Path.Combine(run.dataDir, "PlayerPrefs.json"));
-		System.Text.Json.JsonElement strings = System.Text.Json.JsonDocument.Parse(prefs).RootElement.GetProperty("string");
-		return strings.GetProperty(key).GetString();
 	}
 
 	[Fact]

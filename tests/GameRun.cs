@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.IO;
 using System.Text;
+using System.Text.Json;
 using Xunit;
 
 /// <summary>
@@ -25,6 +27,41 @@ public sealed class GameRun : IDisposable
 		"click createProfileAvatar/scrollPanel/Content/AvatarCard(Clone)/Toggle", "wait 1", "click overlay/btnNext", "wait 4",
 		"click overlay/btnNext", "wait 3", "click overlay/btnNext", "wait 5"
 	};
+
+	/// <summary>Input lines from lines and sequences of lines.</summary>
+	public static string[] Lines(params object[] parts)
+	{
+		List<string> lines = new List<string>();
+		foreach (object part in parts)
+		{
+			if (part is string) lines.Add((string)part);
+			else lines.AddRange((IEnumerable<string>)part);
+		}
+		return lines.ToArray();
+	}
+
+	/// <summary>The territories of the classic map, as its data file names them.</summary>
+	public static string[] Territories()
+	{
+		using (JsonDocument map = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "map_classic.json"))))
+		{
+			JsonElement countries = map.RootElement.GetProperty("children").EnumerateArray().First(e => e.GetProperty("name").GetString() == "countries");
+			return countries.GetProperty("children").EnumerateArray().Select(e => e.GetProperty("name").GetString()).ToArray();
+		}
+	}
+
+	/// <summary>
+	/// A human's turn passed: every territory is tapped and its troops confirmed (the first one the
+	/// human holds takes them all), then no attack, no move. Out of the player's turn it changes nothing.
+	/// </summary>
+	public static string[] PassTurn()
+	{
+		List<string> pass = new List<string>();
+		foreach (string territory in Territories()) pass.AddRange(new[] { "tap map_classic(Clone)/countries/" + territory, "click game/Units/unitsScroller/btnOk" });
+		pass.AddRange(new[] { "wait 0.5", "click game/Status/player/imgButtonRing/btnNext", "wait 0.5", "click overlay/groupPopup/groupButtons/btnOk",
+			"wait 0.5", "click game/Status/player/imgButtonRing/btnNext", "wait 0.5", "click overlay/groupPopup/groupButtons/btnOk", "wait 1" });
+		return pass.ToArray();
+	}
 
 	public GameRun(GameServerStandIn shared = null)
 	{
@@ -68,6 +105,15 @@ public sealed class GameRun : IDisposable
 			game.WaitForExit();
 		}
 		lock (output) return output.ToString();
+	}
+
+	/// <summary>The settings the game keeps on the device, by kind ("int", "float", "string").</summary>
+	public JsonElement Prefs(string kind)
+	{
+		using (JsonDocument prefs = JsonDocument.Parse(File.ReadAllText(Path.Combine(dataDir, "PlayerPrefs.json"))))
+		{
+			return prefs.RootElement.GetProperty(kind).Clone();
+		}
 	}
 
 	static bool Printed(StringBuilder output, string text)

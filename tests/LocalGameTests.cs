@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text.Json;
 using Xunit;
+using static GameRun;
 
 /// <summary>
 /// The local games (single player against bots, the tutorial, pass and play, saved games), each
@@ -17,17 +18,6 @@ public class LocalGameTests
 	const string Ring = "game/Status/player/imgButtonRing/";
 	const string Map = "map_classic(Clone)/countries/";
 
-	static string[] Lines(params object[] parts)
-	{
-		List<string> lines = new List<string>();
-		foreach (object part in parts)
-		{
-			if (part is string) lines.Add((string)part);
-			else lines.AddRange((IEnumerable<string>)part);
-		}
-		return lines.ToArray();
-	}
-
 	/// <summary>From home to the lobby: the map screen (the first-time popup answered no), the options
 	/// tray as the lines between set it, the token confirm.</summary>
 	static string[] ToLobby(string homeButton, params string[] options)
@@ -37,24 +27,11 @@ public class LocalGameTests
 			"click overlay/btnNext", "wait 2", "click " + Popup + "btnOk", "wait 3");
 	}
 
-	/// <summary>The territories of the classic map, as its data file names them.</summary>
-	static string[] Territories()
-	{
-		using (JsonDocument map = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "map_classic.json"))))
-		{
-			JsonElement countries = map.RootElement.GetProperty("children").EnumerateArray().First(e => e.GetProperty("name").GetString() == "countries");
-			return countries.GetProperty("children").EnumerateArray().Select(e => e.GetProperty("name").GetString()).ToArray();
-		}
-	}
-
 	/// <summary>The game's save of the run's local game, as its settings file holds it.</summary>
 	static string SavedGame(GameRun run)
 	{
-		using (JsonDocument prefs = JsonDocument.Parse(File.ReadAllText(Path.Combine(run.dataDir, "PlayerPrefs.json"))))
-		{
-			JsonElement save;
-			return prefs.RootElement.GetProperty("string").TryGetProperty("offlineGameSaveState", out save) ? save.GetString() : null;
-		}
+		JsonElement save;
+		return run.Prefs("string").TryGetProperty("offlineGameSaveState", out save) ? save.GetString() : null;
 	}
 
 	/// <summary>One variable of a save, read by the game's own reader of its save format.</summary>
@@ -67,11 +44,8 @@ public class LocalGameTests
 	[Fact]
 	public void ARapidRoundWhereTheHumanSkipsEveryPhaseIsLostToTwoEasyBots()
 	{
-		// Each pass: speed up a bot's turn, then the human's turn: every territory is tapped and its
-		// troops confirmed (the first one the human holds takes them all), then no attack, no move.
-		List<string> pass = new List<string> { "click " + Ring + "btnSkip", "wait 2.5" };
-		foreach (string territory in Territories()) pass.AddRange(new[] { "tap " + Map + territory, "click game/Units/unitsScroller/btnOk" });
-		pass.AddRange(new[] { "wait 0.5", "click " + Ring + "btnNext", "wait 0.5", "click " + Popup + "btnOk", "wait 0.5", "click " + Ring + "btnNext", "wait 0.5", "click " + Popup + "btnOk", "wait 1" });
+		// Each pass: speed up a bot's turn, then pass the human's turn.
+		string[] pass = Lines("click " + Ring + "btnSkip", "wait 2.5", PassTurn());
 
 		using (GameRun run = new GameRun())
 		{

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
+using static GameRun;
 
 /// <summary>
 /// Online games (J7-J11): one game process per player, all against one server stand-in and one
@@ -76,16 +77,10 @@ public abstract class OnlineTests : IDisposable
 		return plays.Select(play => play.Result).ToArray();
 	}
 
-	/// <summary>Input lines from lines and arrays of lines.</summary>
-	protected static string[] Script(params object[] parts)
-	{
-		return parts.SelectMany(part => part as string[] ?? new[] { (string)part }).ToArray();
-	}
-
 	/// <summary>The name the player signed up with, as the game keeps it.</summary>
 	protected static string Name(GameRun player)
 	{
-		return Regex.Match(File.ReadAllText(Path.Combine(player.dataDir, "PlayerPrefs.json")), "\"riskName\":\"([^\"]*)\"").Groups[1].Value;
+		return player.Prefs("string").GetProperty("riskName").GetString();
 	}
 }
 
@@ -100,14 +95,14 @@ public sealed class FriendsGameTests : OnlineTests
 		// once they are in, with a robot; both confirm they are ready, then pass every phase of their
 		// turns until the game ends. On the game end screen the host adds the other player.
 		string[] output = Together(players,
-			Script("wait 8", Friends, FirstVisit, "click multiplayerGames/btnCreateGame", "wait 3", "click overlay/groupTooltip/tip", "wait 2", "click overlay/groupTooltip/tip", "wait 2",
+			Lines("wait 8", Friends, FirstVisit, "click multiplayerGames/btnCreateGame", "wait 3", "click overlay/groupTooltip/tip", "wait 2", "click overlay/groupTooltip/tip", "wait 2",
 				"click settingsMap/moduleSettingsMap/Container/GameMode/Controls/btnNext", "click settingsMap/moduleSettingsMap/Container/btnClose", "wait 1", Next, "wait 2", Ok, "wait 5",
 				"click settingsPlayers/sectionHost/btnInvite", "wait 2", "click settingsPlayers/moduleFriendsManager/scrollPanel/Content/AddFriendsCard/btnAdd", "wait 2",
 				"type settingsPlayers/moduleInviteFriends/Container/inputField " + Name(players[1]), "wait 2", Ok, "wait 1",
 				"click settingsPlayers/moduleInviteFriends/Container/btnClose", "wait 1", "click settingsPlayers/moduleFriendsManager/scrollPanel/btnClose",
 				"wait 30", "click settingsPlayers/sectionHost/btnAddRobot", "wait 1", Next, "until screen: game", "wait 3", Confirm, Passes(),
 				"until screen: gameEnd", "wait 15", Next, "wait 3", "show gameEnd/moduleEndFriends", "click gameEnd/moduleEndFriends/scrollContent/player0/buddyRequest/panel/btnInvite", "wait 3", Ok, "wait 1"),
-			Script("wait 8", Friends, FirstVisit, "wait 27", "click overlay/btnBack", "wait 4", "click overlay/groupPopup/contentFriends/btnOk", "wait 4", Ok,
+			Lines("wait 8", Friends, FirstVisit, "wait 27", "click overlay/btnBack", "wait 4", "click overlay/groupPopup/contentFriends/btnOk", "wait 4", Ok,
 				"until screen: game", "wait 3", Confirm, "wait 2", Confirm, Passes(), "until screen: gameEnd", "wait 30"));
 
 		Assert.Contains("Setup Type: friendsJoin", output[1]);
@@ -127,14 +122,10 @@ public sealed class FriendsGameTests : OnlineTests
 		Assert.Empty(host.friends);
 	}
 
-	/// <summary>Passes, one about every 9 seconds, more than the five rounds need: every territory tapped and its troops
-	/// confirmed, then the next phase and its popup, twice. Out of the player's turn they change nothing.</summary>
+	/// <summary>Passes, one about every 9 seconds, more than the five rounds need.</summary>
 	static string[] Passes()
 	{
-		List<string> pass = new List<string>();
-		foreach (string territory in Regex.Matches(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "map_classic.json")), "\"countries/([^\"/]+)\"").Select(m => m.Groups[1].Value).Distinct())
-			pass.AddRange(new[] { "tap map_classic(Clone)/countries/" + territory, "click game/Units/unitsScroller/btnOk" });
-		pass.AddRange(new[] { "wait 0.5", "click game/Status/player/imgButtonRing/btnNext", "wait 0.5", Ok, "wait 0.5", "click game/Status/player/imgButtonRing/btnNext", "wait 0.5", Ok, "wait 1" });
+		string[] pass = PassTurn();
 		return Enumerable.Repeat(pass, 45).SelectMany(p => p).ToArray();
 	}
 }
@@ -151,8 +142,8 @@ public sealed class StrangersGameTests : OnlineTests
 
 		MayPlayStrangers();
 		string[] output = Together(players,
-			Script("wait 8", Online, "wait 3", No, "wait 3", "click multiplayerGames/btnCreateGame", "wait 3", Next, "wait 2", Ok, "wait 25"),
-			Script("wait 8", Online, "wait 3", No, "wait 14", Next, "wait 2", Ok, "wait 10"));
+			Lines("wait 8", Online, "wait 3", No, "wait 3", "click multiplayerGames/btnCreateGame", "wait 3", Next, "wait 2", Ok, "wait 25"),
+			Lines("wait 8", Online, "wait 3", No, "wait 14", Next, "wait 2", Ok, "wait 10"));
 
 		Assert.Contains("Setup Type: onlineHost", output[0]);
 		Assert.Contains("Setup Type: onlineJoin", output[1]);
@@ -167,7 +158,7 @@ public sealed class JoinByShareKeyTests : OnlineTests
 	public async Task JoinByShareKeyAfterTheFiltersHideTheGame()
 	{
 		GameRun[] players = SignUp(2);
-		Task<string> host = Task.Run(() => players[0].Play(Script("wait 8", Friends, FirstVisit, "click multiplayerGames/btnCreateGame", "wait 3", Next, "wait 2", Ok, "wait 45")));
+		Task<string> host = Task.Run(() => players[0].Play(Lines("wait 8", Friends, FirstVisit, "click multiplayerGames/btnCreateGame", "wait 3", Next, "wait 2", Ok, "wait 45")));
 		// The share key is the server's, once the host has made the game there.
 		string shareKey = null;
 		while (shareKey == null && !host.IsCompleted)
@@ -178,7 +169,7 @@ public sealed class JoinByShareKeyTests : OnlineTests
 		}
 		// The rapid round filter hides the host's world domination game: Next joins nothing. The
 		// share key still finds it, and costs a token as the other joins do.
-		string joiner = players[1].Play(Script("wait 8", Friends, FirstVisit, "wait 3", "click multiplayerGames/btnFilters", "wait 2",
+		string joiner = players[1].Play(Lines("wait 8", Friends, FirstVisit, "wait 3", "click multiplayerGames/btnFilters", "wait 2",
 			"click multiplayerGames/moduleFilters/Container/GameMode/Controls/btnNext", "click multiplayerGames/moduleFilters/Container/GameMode/Controls/btnNext",
 			"click multiplayerGames/moduleFilters/Container/btnClose", "wait 2", Next, "wait 2", "click multiplayerGames/btnFindGame", "wait 2",
 			"type multiplayerGames/moduleFindGame/Container/inputField " + shareKey.ToLower(), "wait 2", Ok, "wait 8"));
@@ -210,7 +201,7 @@ public sealed class AutomatchTests : OnlineTests
 
 	static string[] Automatch(int delay)
 	{
-		return Script("wait 8", Online, "wait 3", No, "wait " + (3 + delay), "click multiplayerGames/btnAutomatch", "wait 2", Ok,
+		return Lines("wait 8", Online, "wait 3", No, "wait " + (3 + delay), "click multiplayerGames/btnAutomatch", "wait 2", Ok,
 			"until screen: game", "wait 3", Confirm, "wait 2", Confirm, "wait 5");
 	}
 }
@@ -225,10 +216,10 @@ public sealed class UpkeepTests : OnlineTests
 		// Whoever rejoins the relay first is its master; once the host has quit, the other player
 		// holds the game either way.
 		Task<string[]> play = Task.Run(() => Together(players,
-			Script("wait 8", Friends, FirstVisit, "click multiplayerGames/btnCreateGame", "wait 3", Next, "wait 2", Ok, "wait 20",
+			Lines("wait 8", Friends, FirstVisit, "click multiplayerGames/btnCreateGame", "wait 3", Next, "wait 2", Ok, "wait 20",
 				"click settingsPlayers/sectionHost/btnAddRobot", "wait 1", Next, "until screen: game", "wait 3", Confirm, "wait 2", Confirm,
 				"until [BaseScreen.Reconnect_Succeeded]", "wait 50", "click game/Footer/btnMore", "wait 1", "click game/Settings/Container/btnQuit", "wait 1", Ok, "wait 10"),
-			Script("wait 8", Friends, FirstVisit, "wait 10", Next, "wait 2", Ok, "until screen: game", "wait 3", Confirm, "wait 2", Confirm, "wait 2", Confirm,
+			Lines("wait 8", Friends, FirstVisit, "wait 10", Next, "wait 2", Ok, "until screen: game", "wait 3", Confirm, "wait 2", Confirm, "wait 2", Confirm,
 				"until [BaseScreen.Reconnect_Succeeded]", "wait 70")));
 		// Once the game runs, the relay drops every connection; the room waits for its players.
 		for (bool started = false; !started && !play.IsCompleted; await Task.Delay(1000))

@@ -11,12 +11,6 @@ public class PreferencesTests
 {
 	const string Sections = "settings/scrollRect/scrollContent/";
 
-	/// <summary>The settings the game keeps on the device, by kind ("int", "float", "string").</summary>
-	static JsonElement Prefs(GameRun run, string kind)
-	{
-		return JsonDocument.Parse(File.ReadAllText(Path.Combine(run.dataDir, "PlayerPrefs.json"))).RootElement.GetProperty(kind);
-	}
-
 	[Fact]
 	public void TheSettingsSurviveARestartAndTheLanguageFollowsTheSystem()
 	{
@@ -31,10 +25,10 @@ public class PreferencesTests
 			string again = run.Play("wait 8", "click home/Settings Button", "wait 2", "click overlay/btnBack", "wait 3");
 
 			Assert.Contains("screen: settings", again);
-			Assert.Equal(0.25f, Prefs(run, "float").GetProperty("sfxVolume").GetSingle());
-			Assert.Equal(0, Prefs(run, "int").GetProperty("confirmEndPhase").GetInt32());
-			Assert.Equal(0, Prefs(run, "int").GetProperty("turnVibration").GetInt32());
-			Assert.Equal((int)DTranslation.eLanguage.fr, Prefs(run, "int").GetProperty("language").GetInt32());
+			Assert.Equal(0.25f, run.Prefs("float").GetProperty("sfxVolume").GetSingle());
+			Assert.Equal(0, run.Prefs("int").GetProperty("confirmEndPhase").GetInt32());
+			Assert.Equal(0, run.Prefs("int").GetProperty("turnVibration").GetInt32());
+			Assert.Equal((int)DTranslation.eLanguage.fr, run.Prefs("int").GetProperty("language").GetInt32());
 			Assert.Equal("fr", run.server.store.users.Values.Single().language);
 		}
 	}
