@@ -107,6 +107,9 @@ public class Host
 		ui.transform.Find("settingsMap/moduleMapViewer/Map").gameObject.AddComponent<MapViewerPack>();
 		ui.transform.Find("multiplayerGames/moduleMapViewer/Map").gameObject.AddComponent<MapViewerPlayers>();
 		ui.transform.Find("store/moduleMapViewer/Map").gameObject.AddComponent<MapViewerStore>();
+		// The game screen's button that stands for the map is an object of its own (a lookup would put
+		// it on the screen's root, and the whole screen would take the taps meant for the map).
+		ui.transform.Find("game/Map Button").gameObject.AddComponent<HoverButtonGameMap>();
 		// An avatar ring holds its animated avatar and, under a mask, its picture (a lookup would put
 		// both on the ring itself, and the ring hides the picture's parent).
 		foreach (string path in new string[] { "home/Profile Button/waistRing", "profile/scrollRect/scrollContent/sectionProfile/shouldersRing",

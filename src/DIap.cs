@@ -318,7 +318,9 @@ public class DIap
         }
 
         // Subscribe to the store actions
+        AndroidInAppPurchaseManager.ActionBillingSetupFinished -= OnStoreInited;
         AndroidInAppPurchaseManager.ActionBillingSetupFinished += OnStoreInited;
+        AndroidInAppPurchaseManager.ActionProductPurchased -= OnPurchaseComplete;
         AndroidInAppPurchaseManager.ActionProductPurchased += OnPurchaseComplete;
 
         AndroidInAppPurchaseManager.Client.LoadStore("YOUR_GOOGLE_PLAY_LICENSE_KEY");

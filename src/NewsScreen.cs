@@ -1,9 +1,11 @@
+using System.Collections.Generic;
 using System.Text;
 using TMPro;
 
 /// <summary>
-/// Screen for the news state: lists the rows of Data.news, one a line, and marks the news as read
-/// when it opens. Back returns to the screen it came from.
+/// Screen for the news state: asks the server for its news posts and lists each post's title and
+/// text; the server marks them read, and the home badge and critical-news popup clear when the
+/// screen opens. Back returns to the screen it came from.
 /// </summary>
 public class NewsScreen : BaseScreen
 {
@@ -24,12 +26,8 @@ public class NewsScreen : BaseScreen
 	{
 		base.Enter();
 
-		StringBuilder list = new StringBuilder();
-		for (int i = 0; i < Data.news.Length; i++)
-		{
-			list.AppendLine(Data.news[i].copy);
-		}
-		txtNews.text = list.ToString();
+		txtNews.text = string.Empty;
+		Data.serverApi.newsList.Call(OnNewsLoaded);
 
 		// Seeing the list reads every item, so the home badge and the critical-news popup clear.
 		Settings.newsUnreadCount = 0;
@@ -37,5 +35,33 @@ public class NewsScreen : BaseScreen
 
 		SetNextButtonVisibility(false);
 		SetBackButtonVisibility(true);
+	}
+
+	void OnNewsLoaded(DServerApi item, int error)
+	{
+		// if we've already left this screen, return.
+		if (UIManager.current != this) {return;}
+
+		if (error >= 0)
+		{
+			HandleError(error);
+			return;
+		}
+
+		List<object> posts = item.GetList("results");
+		if (posts.Count == 0)
+		{
+			txtNews.text = "There is no news.";
+			return;
+		}
+
+		StringBuilder list = new StringBuilder();
+		for (int i = 0; i < posts.Count; i++)
+		{
+			Dictionary<string, object> post = (Dictionary<string, object>)posts[i];
+			list.AppendLine((string)post["title"]);
+			list.AppendLine((string)post["text"]);
+		}
+		txtNews.text = list.ToString();
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
@@ -13,21 +12,32 @@ public class InfoScreensTests
 	{
 		using (GameRun run = new GameRun())
 		{
-			run.Play(GameRun.SignUp);
-			run.server.store.settings["GAME_SERVER_NEWS"] = "2,critical";
-			string output = run.Play("wait 8", "show home/News Button", "click home/News Button", "wait 2", "show news", "click overlay/btnBack", "wait 3", "show home/News Button");
-			run.server.store.settings.Remove("GAME_SERVER_NEWS");
+			run.server.store.settings["GAME_SERVER_NEWS"] = "Server move|The server moves on Monday night.|critical;New map|A map of Europe is out.";
+			// A new user plays a game and leaves it: home asks to read the critical news, which opens news.
+			string output = run.Play(GameRun.Lines(GameRun.SignUp, "show home/News Button",
+				"click home/Buttons Over 13/btnSingle", "wait 3", "click overlay/groupPopup/groupButtons/btnNo", "wait 2",
+				"click overlay/btnNext", "wait 2", "click overlay/groupPopup/groupButtons/btnOk", "wait 3", "click overlay/btnNext", "wait 6",
+				"click game/Footer/btnMore", "wait 1", "click game/Settings/Container/btnQuit", "wait 1", "click overlay/groupPopup/groupButtons/btnOk", "wait 3",
+				"click overlay/groupPopup/groupButtons/btnOk", "wait 2", "show news", "click overlay/btnBack", "wait 3"));
+			string restart = run.Play("wait 8", "show home/News Button");
 
 			Assert.Contains("text home/News Button/iconNewItems/txt: 2", output);
-			Assert.Contains("screen: news", output);
-			DataTypes.SheetNews news = new DataTypes.SheetNews();
-			news.Init();
-			foreach (DataTypes.News item in news)
-			{
-				Assert.Contains(item.copy, output);
-			}
-			// Back home, the badge is gone: the items were read.
-			Assert.Single(Regex.Matches(output, "text home/News Button/iconNewItems"));
+			Assert.Contains("popup: popup_unreadNewsReadNow", output.Substring(output.IndexOf("screen: game")));
+			Assert.Contains("text news/txtNews: Server move | The server moves on Monday night. | New map | A map of Europe is out.", output);
+			// The server marked the posts read: after a restart there is no badge.
+			Assert.Contains("screen: home", restart);
+			Assert.DoesNotContain("text home/News Button/iconNewItems", restart);
+		}
+	}
+
+	[Fact]
+	public void WithNoNewsTheNewsScreenSaysSo()
+	{
+		using (GameRun run = new GameRun())
+		{
+			string output = run.Play(GameRun.Lines(GameRun.SignUp, "click home/News Button", "wait 2", "show news"));
+
+			Assert.Contains("text news/txtNews: There is no news.", output);
 		}
 	}
 

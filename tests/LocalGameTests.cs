@@ -67,6 +67,48 @@ public class LocalGameTests
 	}
 
 	[Fact]
+	public void TheTargetTappedAfterTheCameraFramedTheAttackerOpensTheBattle()
+	{
+		using (GameRun run = new GameRun())
+		{
+			// To the human's first turn (the bots' turns sped up); leaving the game saves it.
+			run.Play(Lines(GameRun.SignUp, ToLobby("btnSingle"), "click overlay/btnNext", "wait 8",
+				"click " + Ring + "btnSkip", "wait 2.5", "click " + Ring + "btnSkip", "wait 2.5"));
+			string before = SavedGame(run);
+			string me = Array.IndexOf(Saved(before, GameState.eVariable.players_names), ServerStore.DisplayName(run.server.store.users.Values.Single())).ToString();
+			Assert.Equal(me, Saved(before, GameState.eVariable.selection_player)[0]);
+			string[] owners = Saved(before, GameState.eVariable.players_countryPlayer);
+			string[] territories = Territories();
+			// An attacker of the human's beside an enemy territory, as the map's data links them.
+			string attacker = null, target = null;
+			using (JsonDocument map = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "map_classic.json"))))
+			{
+				JsonElement countries = map.RootElement.GetProperty("children").EnumerateArray().First(e => e.GetProperty("name").GetString() == "countries");
+				foreach (JsonElement country in countries.GetProperty("children").EnumerateArray())
+				{
+					string name = country.GetProperty("name").GetString();
+					if (attacker != null || owners[Array.IndexOf(territories, name)] != me) continue;
+					JsonElement fields = country.GetProperty("components")[0].GetProperty("fields");
+					target = fields.GetProperty("links").EnumerateArray().Select(l => l.GetProperty("ref").GetString().Substring("countries/".Length))
+						.FirstOrDefault(l => owners[Array.IndexOf(territories, l)] != me);
+					if (target != null) attacker = name;
+				}
+			}
+
+			// The game comes back; every troop to the attacker, on to the attack, then the attacker
+			// (the camera frames it) and the target.
+			run.Play("wait 8", "click " + Popup + "btnOk", "wait 3", "tap " + Map + attacker, "click game/Units/unitsScroller/btnOk", "wait 1",
+				"click " + Ring + "btnNext", "wait 1", "tap " + Map + attacker, "wait 1", "tap " + Map + target, "wait 1",
+				"click game/Attack Tray/container/hoverSelect/btnAttack", "wait 6");
+			string after = SavedGame(run);
+
+			int at = Array.IndexOf(territories, target);
+			Assert.NotEqual(owners[at] + ":" + Saved(before, GameState.eVariable.players_countryUnits)[at],
+				Saved(after, GameState.eVariable.players_countryPlayer)[at] + ":" + Saved(after, GameState.eVariable.players_countryUnits)[at]);
+		}
+	}
+
+	[Fact]
 	public void TheFirstTimePopupsYesStartsTheTutorialWithoutAServerGame()
 	{
 		using (GameRun run = new GameRun())

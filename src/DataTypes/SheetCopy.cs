@@ -365,7 +365,7 @@ namespace DataTypes {
 			popup_friendsAlreadySearched = Row("popup_friendsAlreadySearched", "Already searched\nYou have already searched your contacts for friends. (Error {0})");
 			popup_friendsFound = Row("popup_friendsFound", "Friends found\n{0} new friends were added.");
 			popup_friendsInvalidName = Row("popup_friendsInvalidName", "Player not found\nNo player called {0} was found. (Error {1})");
-			popup_friendsInvite = Row("popup_friendsInvite", "Invite sent\nA friend request was sent to {0}.");
+			popup_friendsInvite = Row("popup_friendsInvite", "Invite sent\nA game invite was sent to {0}.");
 			popup_gameAlreadyClosed = Row("popup_gameAlreadyClosed", "Game closed\nThis game has already ended.");
 			popup_gameAppCrash = Row("popup_gameAppCrash", "Game closed unexpectedly\nYour last game ended unexpectedly, so the token{0} you spent on it came back to you. If this keeps happening, <link=\"support\"><style=Link>contact support</style></link>.");
 			popup_gameAutoDetectTermsConditions = Row("popup_gameAutoDetectTermsConditions", "Show my games nearby\nPlayers on your local network will see your games. By turning this on you accept the <link=\"terms\"><style=Link>Terms of Use</style></link>.");

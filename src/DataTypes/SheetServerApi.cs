@@ -52,6 +52,7 @@ namespace DataTypes {
 		public DServerApi statsUser;
 		public DServerApi statsUserPosn;
 		public DServerApi statsLeaderboard;
+		public DServerApi newsList;
 		public DServerApi chromecastExclusions;
 		public DServerApi chromecastReport;
 
@@ -147,6 +148,8 @@ namespace DataTypes {
 			// page, entriesPerPage
 			statsLeaderboard = Api("statsLeaderboard", never, new string[] { "page", "entriesPerPage" }, none);
 
+			newsList = Api("newsList", never, none, none);
+
 			chromecastExclusions = Api("chromecastExclusions", never, none, none);
 			// deviceInfo
 			chromecastReport = Api("chromecastReport", never, new string[] { "deviceInfo" }, none);
@@ -164,6 +167,7 @@ namespace DataTypes {
 				gameCreate, gameJoin, gameStart, gameUpdate, gameLeave, gameTakeControl,
 				gameInvite, gameInviteDecline, gameGetInvites, gameRemoveUser,
 				statsUser, statsUserPosn, statsLeaderboard,
+				newsList,
 				chromecastExclusions, chromecastReport);
 		}
 

@@ -1,11 +1,12 @@
 // Stand-in for the game's REST server: the session calls. Sessions and sign-in (by name and
 // password, or by a social account), the user record that RiskUser.UpdateUserInfo reads, tokens,
 // reported purchases, codes, language, push token, the change times and notifications that
-// RiskUser polls, the unread news (GAME_SERVER_NEWS, the number of news items posted that the
-// user has not read, and ",critical" when one of them is critical; none when unset) and the cast
-// exclusion list (GAME_SERVER_CAST_EXCLUSIONS, device models separated by commas; empty when
-// unset). Premium and play with strangers follow only from recorded purchases; no setting
-// unlocks them.
+// RiskUser polls, the news (GAME_SERVER_NEWS, posts separated by ";", each "title|text" with an
+// optional "|critical"; none when unset: the user record counts the posts the user has not read
+// and tells whether one of them is critical, and newsList lists every post and marks them read
+// for the user) and the cast exclusion list (GAME_SERVER_CAST_EXCLUSIONS, device models
+// separated by commas; empty when unset). Premium and play with strangers follow only from
+// recorded purchases; no setting unlocks them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -43,6 +44,7 @@ public static class SessionCalls
 		handlers["sessionAppleExists"] = delegate(Call call) { return SocialExists(call, GameCenter, PlayerId(call)); };
 		handlers["sessionAppleLogin"] = delegate(Call call) { return SocialLogin(call, GameCenter, PlayerId(call), call.Text("alias", string.Empty)); };
 		handlers["sessionAppleLogout"] = delegate(Call call) { return SocialLogout(call, GameCenter); };
+		handlers["newsList"] = NewsList;
 		handlers["chromecastExclusions"] = CastExclusions;
 		handlers["chromecastReport"] = CastReport;
 	}
@@ -78,10 +80,9 @@ public static class SessionCalls
 		data["hasApple"] = user.appleId;
 		data["language"] = user.language;
 		data["nameSource"] = (long)user.nameSource;
-		string[] news = (call.store.Setting("GAME_SERVER_NEWS") ?? string.Empty).Split(',');
-		long unread;
-		data["newsUnread"] = long.TryParse(news[0].Trim(), out unread) ? unread : 0L;
-		data["hasCriticalNews"] = unread > 0 && news.Length > 1 && news[1].Trim() == "critical" ? 1L : 0L;
+		List<NewsPost> unread = call.store.News().FindAll(p => !user.newsRead.Contains(p.title));
+		data["newsUnread"] = (long)unread.Count;
+		data["hasCriticalNews"] = unread.Exists(p => p.critical) ? 1L : 0L;
 		data["avatarSource"] = (long)user.avatarSource;
 		data["avatar"] = (long)user.avatar;
 		data["image"] = string.Empty;
@@ -429,6 +430,26 @@ public static class SessionCalls
 			case GooglePlay: user.googleName = name; break;
 			case GameCenter: user.appleAlias = name; break;
 		}
+	}
+
+	/// <summary>
+	/// Every news post, and from now on the user has read them.
+	/// </summary>
+	static Dictionary<string, object> NewsList(Call call)
+	{
+		User user = call.RequireUser();
+		List<object> results = new List<object>();
+		foreach (NewsPost post in call.store.News())
+		{
+			Dictionary<string, object> entry = new Dictionary<string, object>();
+			entry["title"] = post.title;
+			entry["text"] = post.text;
+			results.Add(entry);
+			user.newsRead.Add(post.title);
+		}
+		Dictionary<string, object> data = new Dictionary<string, object>();
+		data["results"] = results;
+		return data;
 	}
 
 	static Dictionary<string, object> CastExclusions(Call call)

@@ -1,7 +1,8 @@
 // Stand-in for the game's REST server: the in-memory store. Sessions, accounts, names, friends,
-// invites, notifications, games, stats and tokens, all kept while the program runs. Everything
-// in it comes from what clients sent; the fixed data is the server's own (name words, rank
-// levels, token rules and the product ids it knows).
+// invites, notifications, games, stats, tokens and the news posts each user has read, all kept
+// while the program runs. Everything in it comes from what clients sent; the fixed data is the
+// server's own (name words, rank levels, token rules and the product ids it knows), and the news
+// posts come from its settings (GAME_SERVER_NEWS).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -72,11 +73,19 @@ public class User
 	public HashSet<long> blocked = new HashSet<long>();
 	public List<string> invites = new List<string>();
 	public List<string> notifications = new List<string>();
+	public HashSet<string> newsRead = new HashSet<string>();
 	public long friendsChanged;
 	public long requestsChanged;
 	public long invitesChanged;
 	public long notificationsChanged;
 	public long lastSeen;
+}
+
+public class NewsPost
+{
+	public string title;
+	public string text;
+	public bool critical;
 }
 
 public class GameMember
@@ -137,6 +146,34 @@ public class ServerStore
 	{
 		string value;
 		return settings.TryGetValue(name, out value) ? value : Environment.GetEnvironmentVariable(name);
+	}
+
+	/// <summary>
+	/// The news posts of GAME_SERVER_NEWS: posts separated by ";", each "title|text" with an
+	/// optional "|critical"; a user's read posts are kept by title. None when unset.
+	/// </summary>
+	public List<NewsPost> News()
+	{
+		List<NewsPost> news = new List<NewsPost>();
+		string setting = Setting("GAME_SERVER_NEWS");
+		if (string.IsNullOrEmpty(setting))
+		{
+			return news;
+		}
+		foreach (string entry in setting.Split(';'))
+		{
+			string[] parts = entry.Split('|');
+			if (parts[0].Trim().Length == 0)
+			{
+				continue;
+			}
+			NewsPost post = new NewsPost();
+			post.title = parts[0].Trim();
+			post.text = parts.Length > 1 ? parts[1].Trim() : string.Empty;
+			post.critical = parts.Length > 2 && parts[2].Trim() == "critical";
+			news.Add(post);
+		}
+		return news;
 	}
 
 	// Game types as the client sends them (its eGameType + 1), and their stats categories.

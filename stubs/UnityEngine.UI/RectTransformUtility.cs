@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.RectTransformUtility (the engine's UI module): screen/rect conversions
-// as plain math. A null camera means a screen-space overlay, where world x/y are screen pixels.
+// as plain math. To WorldToScreenPoint a null camera means a screen-space overlay, where world x/y
+// are screen pixels; the UI here is screen-space, so a screen point falls on the UI root's rectangle.
 // The scene has no layout (its objects sit where placeholders start), so at the point of the host's
 // tap only the tapped object and those that hold it are under the pointer: any other rect finds
 // that point outside itself.
@@ -17,38 +18,30 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Casts the screen point onto the rect's plane and returns the hit in the rect's local
-		/// space; false when the ray misses the plane.
+		/// The screen point on the rect, in the rect's local space, as for a screen-space UI: its root
+		/// rectangle spans the screen, whatever a world camera frames (the camera is not used). The
+		/// point is cast along the root's forward onto the rect's plane; false when it misses.
 		/// </summary>
 		public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
 		{
 			localPoint = Vector2.zero;
-			Vector3 origin;
-			Vector3 direction;
-			if (cam == null)
+			Transform top = rect;
+			while (top.parent != null) top = top.parent;
+			RectTransform root = top as RectTransform;
+			Vector3 onScreen = new Vector3(screenPoint.x, screenPoint.y, 0f);
+			if (root != null && root.rect.width > 0f && root.rect.height > 0f)
 			{
-				origin = new Vector3(screenPoint.x, screenPoint.y, -100f);
-				direction = Vector3.forward;
+				Rect r = root.rect;
+				onScreen = root.TransformPoint(new Vector3(r.xMin + r.width * screenPoint.x / Screen.width, r.yMin + r.height * screenPoint.y / Screen.height, 0f));
 			}
-			else
-			{
-				Ray ray = cam.ScreenPointToRay(screenPoint);
-				origin = ray.GetPoint(0f);
-				direction = ray.GetPoint(1f) - origin;
-			}
+			Vector3 direction = (root != null ? root.rotation : Quaternion.identity) * Vector3.forward;
+			Vector3 origin = onScreen - direction * 100f;
 
 			Vector3 normal = rect.rotation * Vector3.back;
 			float denominator = Vector3.Dot(direction, normal);
-			if (Mathf.Abs(denominator) < Mathf.Epsilon)
-			{
-				return false;
-			}
-			float distance = Vector3.Dot(rect.position - origin, normal) / denominator;
-			if (distance < 0f)
-			{
-				return false;
-			}
-			localPoint = rect.InverseTransformPoint(origin + direction * distance);
+			float distance = Mathf.Abs(denominator) < Mathf.Epsilon ? -1f : Vector3.Dot(rect.position - origin, normal) / denominator;
+			bool hit = distance >= 0f;
+			if (hit) localPoint = rect.InverseTransformPoint(origin + direction * distance);
 			GameObject tapped = Input.TapTarget;
 			if (tapped != null && screenPoint.x == Input.mousePosition.x && screenPoint.y == Input.mousePosition.y)
 			{
@@ -56,7 +49,7 @@ namespace UnityEngine
 				while (t != null && t != rect) t = t.parent;
 				if (t == null) localPoint = rect.rect.max + Vector2.one;
 			}
-			return true;
+			return hit;
 		}
 
 		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
