@@ -16,10 +16,12 @@
 //                             line each, in the order of the scene
 //       wait <seconds>        lets that much time pass (frames at the pace of the wall clock,
 //                             as on a device: the game also times some waits by a real clock)
+//       back                  presses the device's back key (down for one frame)
 //       quit                  ends the program
 //     Paths run from the UI root (e.g. "home/Buttons Over 13/btnSingle"); a path whose first
 //     part is not under the UI root is looked up from the scene's root objects (e.g. the map:
-//     "map_classic(Clone)/countries/Alaska").
+//     "map_classic(Clone)/countries/Alaska"). Where several objects bear a part's name (a list's
+//     pooled cards), the part is the first active one.
 //   - prints "screen: <state>" whenever UIManager.current changes ("cast: <state>" for the cast
 //     display), and "popup: <copy id>" when the overlay popup opens (or another replaces it).
 using System;
@@ -118,10 +120,17 @@ public class Host
 			"gameEnd/moduleEndFriends/scrollContent/player0/shouldersRing" }) AvatarRing(ui.transform.Find(path));
 		// The screens whose scene setting shows the token counter (the ones that start games, and home).
 		foreach (string name in new string[] { "home", "settingsMap", "multiplayerGames" }) ui.transform.Find(name).GetComponent<BaseScreen>().showTokens = true;
+		// The add-password tray is the change-password tray without the old password's field.
+		Transform addPassword = ui.transform.Find("settings/moduleAddPassword/Container");
+		foreach (string name in new string[] { "inputNewPass", "inputConfirmPass", "btnConfirm", "btnClose", "AutoSelect" }) addPassword.Find(name);
+		EngineHost.MarkChildrenComplete(addPassword.gameObject);
 
 		GameObject cast = root("UICast");
 		cast.AddComponent<UIManagerCast>();
 		AddScreens<BaseScreenCast>(cast.transform, s => s.state.ToString());
+		// The cast screens' avatar rings, built as the phone's are.
+		foreach (string path in new string[] { "settingsPlayers/group/player0/waistRing", "game/player0/active/waistRing", "game/player0/inactive/shouldersRing",
+			"game/bkgGetReady/groupPlayers/ringPlayer0/shouldersRing", "game/bkgAnnouncement/playerPortrait/shouldersRing" }) AvatarRing(cast.transform.Find(path));
 
 		foreach (GameObject go in roots) go.SetActive(true);
 		Report();
@@ -171,6 +180,7 @@ public class Host
 			case "click": Click(rest); break;
 			case "type": TypeText(rest); break;
 			case "tap": Tap(rest); break;
+			case "back": EngineHost.Back(); break;
 			case "show": Show(rest); return;
 			default: Console.WriteLine("unknown input: " + line); return;
 		}
@@ -276,13 +286,18 @@ public class Host
 		return go.GetComponentsInChildren<T>(true).FirstOrDefault(c => c.gameObject == go);
 	}
 
+	/// <summary>The first active child of that name, else the first of that name.</summary>
 	static Transform Child(Transform parent, string name)
 	{
+		Transform first = null;
 		for (int i = 0; i < parent.childCount; i++)
 		{
-			if (parent.GetChild(i).name == name) return parent.GetChild(i);
+			Transform child = parent.GetChild(i);
+			if (child.name != name) continue;
+			if (child.gameObject.activeSelf) return child;
+			if (first == null) first = child;
 		}
-		return null;
+		return first;
 	}
 
 	void Report()

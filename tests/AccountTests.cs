@@ -167,6 +167,50 @@ public class AccountTests
 	}
 
 	[Fact]
+	public void APasswordAddedWithItsTwoFieldsLogsInOnAnotherDevice()
+	{
+		const string AddPassword = "settings/moduleAddPassword/Container/";
+		using (GameRun run = new GameRun())
+		using (GameRun other = new GameRun(run.server))
+		{
+			string output = run.Play(Lines(GameRun.SignUp, "click home/Settings Button", "wait 3",
+				"click " + Sections + "sectionPassword/btnPassword/button", "wait 1",
+				"type " + AddPassword + "inputNewPass secret1", "type " + AddPassword + "inputConfirmPass secret1", "click " + AddPassword + "btnConfirm", "wait 3"));
+			string name = ServerStore.DisplayName(Only(run));
+
+			string login = other.Play("wait 4", "type age/ageScroller 20", "click age/btnOk", "wait 2", "click createProfile/Over13/btnLogin", "wait 1",
+				"type " + Login + "inputName " + name, "type " + Login + "inputPass secret1", "click " + Login + "btnConfirm", "wait 4");
+
+			Assert.Contains("popup: Ui_settings_passwordChanged", output);
+			Assert.Equal("secret1", Only(run).password);
+			Assert.Contains("screen: home", login);
+			Assert.Single(run.server.store.users);
+		}
+	}
+
+	[Fact]
+	public void AFriendRemovedFromItsCardIsGoneFromBothPlayersLists()
+	{
+		using (GameRun run = new GameRun())
+		{
+			OtherPlayer player = new OtherPlayer(run.server, 20, "pw");
+			OtherPlayer friend = new OtherPlayer(run.server, 30);
+			friend.Call("friendsAdd", "friendId", player.id);
+			player.Call("friendsAdd", "friendId", friend.id);
+			Assert.Contains(friend.id, run.server.store.users[player.id].friends);
+
+			string output = run.Play(Lines(player.LogIn("pw"), "click home/Buttons Over 13/btnFriends", "wait 3",
+				"click overlay/groupPopup/groupButtons/btnNo", "wait 1", "click overlay/groupPopup/groupButtons/btnOk", "wait 2",
+				"click multiplayerGames/btnFriends", "wait 2", "click multiplayerGames/moduleFriendsManager/scrollPanel/Content/FriendCard(Clone)/btnAux", "wait 1",
+				"click overlay/groupPopup/groupButtons/btnNo", "wait 3"));
+
+			Assert.Contains("popup: popup_confirmBlockFriend", output);
+			Assert.DoesNotContain(friend.id, run.server.store.users[player.id].friends);
+			Assert.DoesNotContain(player.id, run.server.store.users[friend.id].friends);
+		}
+	}
+
+	[Fact]
 	public void ASocialOnlyUserStepsThroughTheNameSourcesAndAddsAName()
 	{
 		using (GameRun run = new GameRun())

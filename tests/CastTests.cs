@@ -43,6 +43,7 @@ public class CastTests : IClassFixture<CastTests.SignedUp>
 			"click overlay/groupPopup/contentCastDevices/Mask/scrollContent/itemCast0/btn", "wait 2",
 			"click home/Buttons Over 13/btnSingle", "wait 3", "click overlay/groupPopup/groupButtons/btnNo", "wait 2",
 			"click overlay/btnNext", "wait 2", "click overlay/groupPopup/groupButtons/btnOk", "wait 3",
+			"click settingsPlayers/sectionHost/btnAddRobot", "wait 2", "show settingsPlayers/groupPlayers", "show UICast/settingsPlayers/group",
 			"click overlay/btnNext", "wait 6",
 			"click game/Footer/btnMore", "wait 1", "click overlay/groupCast/btnCast", "wait 1",
 			"click overlay/groupPopup/contentCastConnected/btnDisconnect", "wait 2",
@@ -60,6 +61,10 @@ public class CastTests : IClassFixture<CastTests.SignedUp>
 			at = next;
 		}
 		Assert.DoesNotContain("Exception", output);
+		// The cast lobby shows every player of the phone's lobby, the robot added there too.
+		int players = output.Split('\n').Count(l => l.StartsWith("text settingsPlayers/groupPlayers/", StringComparison.Ordinal) && l.Contains("/txtName: "));
+		Assert.Equal(4, players);
+		Assert.Equal(players, output.Split('\n').Count(l => l.StartsWith("text UICast/settingsPlayers/group/", StringComparison.Ordinal) && l.Contains("/txtName: ")));
 	}
 
 	[Fact]

@@ -94,13 +94,20 @@ public sealed class GameRun : IDisposable
 			game.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
 			game.BeginOutputReadLine();
 			game.BeginErrorReadLine();
-			foreach (string line in lines)
+			try
 			{
-				if (!line.StartsWith("until ", StringComparison.Ordinal)) game.StandardInput.WriteLine(line);
-				else for (int i = 0; i < 3000 && !game.HasExited && !Printed(output, line.Substring(6)); i++) System.Threading.Thread.Sleep(200);
+				foreach (string line in lines)
+				{
+					if (!line.StartsWith("until ", StringComparison.Ordinal)) game.StandardInput.WriteLine(line);
+					else for (int i = 0; i < 3000 && !game.HasExited && !Printed(output, line.Substring(6)); i++) System.Threading.Thread.Sleep(200);
+				}
+				game.StandardInput.WriteLine("quit");
+				game.StandardInput.Close();
 			}
-			game.StandardInput.WriteLine("quit");
-			game.StandardInput.Close();
+			catch (IOException)
+			{
+				// The game has quit by itself (as its quit popup does): it takes no more lines.
+			}
 			Assert.True(game.WaitForExit(600000), "the game did not quit");
 			game.WaitForExit();
 		}

@@ -30,4 +30,20 @@ public class StartTests
 			Assert.Single(run.server.store.users);
 		}
 	}
+
+	[Fact]
+	public void TheBackKeyAtHomeAsksToQuitWhereNoStaysAndOkQuits()
+	{
+		const string Popup = "overlay/groupPopup/groupButtons/";
+		using (GameRun run = new GameRun())
+		{
+			string output = run.Play(GameRun.Lines(GameRun.SignUp, "back", "wait 1", "click " + Popup + "btnNo", "wait 1", "show home/Profile Button/panelInfo/txtName",
+				"back", "wait 1", "click " + Popup + "btnOk", "wait 2", "show home/Profile Button/panelInfo/txtName"));
+
+			string[] asked = output.Split("popup: popup_quitApp");
+			Assert.Equal(3, asked.Length);
+			Assert.Contains("text home/Profile Button/panelInfo/txtName", asked[1]);
+			Assert.DoesNotContain("text home/Profile Button", asked[2]);
+		}
+	}
 }

@@ -12,6 +12,9 @@
 //                               (Transform.Find, GetChild, GetComponent, GetComponentInChildren),
 //                               and components put on them start with placeholders in their null
 //                               serialized reference fields (those already there get them now).
+//   MarkChildrenComplete(go)    go's children are all that the scene has under it: a lookup of
+//                               a child it lacks finds nothing (lookups further down still make
+//                               placeholders).
 //   ScenePlaceholder(requested, placeholder)
 //                               the scene's components of the requested type are of the given
 //                               subclass: a placeholder made for the requested type is one.
@@ -23,6 +26,8 @@
 //                               pointer down and up events go to target (or the nearest parent
 //                               that takes them), and the pointer is on the link of that id in
 //                               target's text (none when null).
+//   Back()                      the device's back key, down for one frame
+//                               (Input.GetKeyDown(KeyCode.Escape)).
 //   BeginRealTime(), EndRealTime()
 //                               a hold that other stand-ins take while network work is pending:
 //                               game time then keeps to the wall clock (as it does while a WWW
@@ -77,6 +82,8 @@ namespace UnityEngine
 			foreach (Transform child in go.m_Transform.m_Children.ToArray()) FillFields(child.m_GameObject);
 		}
 
+		public static void MarkChildrenComplete(GameObject go) { go.m_ChildrenComplete = true; }
+
 		public static void ScenePlaceholder(Type requested, Type placeholder)
 		{
 			if (!requested.IsAssignableFrom(placeholder)) throw new ArgumentException(placeholder + " is no " + requested);
@@ -105,6 +112,12 @@ namespace UnityEngine
 			SendPointer<IPointerDownHandler>(target, h => h.OnPointerDown(pointer));
 			Engine.Step();
 			SendPointer<IPointerUpHandler>(target, h => h.OnPointerUp(pointer));
+		}
+
+		public static void Back()
+		{
+			Input.QueueKey(KeyCode.Escape);
+			Engine.Step();
 		}
 
 		static void SendPointer<T>(GameObject target, Action<T> send) where T : class, IEventSystemHandler

@@ -14,6 +14,9 @@ namespace UnityEngine
 		// Marked as a scene object (EngineHost.MarkScene, a placeholder, a copy of one, one taken
 		// out of the tree); the objects below it are scene objects too.
 		internal bool m_IsScene;
+		// Its children are all that the scene has under it (EngineHost.MarkChildrenComplete): a
+		// lookup of a child it lacks finds nothing, as in the engine.
+		internal bool m_ChildrenComplete;
 		// How many field placeholders away from a real scene object this one is.
 		internal int m_PlaceholderDepth;
 

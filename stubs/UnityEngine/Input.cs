@@ -1,8 +1,9 @@
 // Stand-in for UnityEngine.Input (with Touch, TouchPhase and KeyCode): there is no keyboard,
-// controller or touch screen here. The only pointer is the host's tap (EngineHost.Tap): the
-// mouse button goes down on one frame at the screen centre and up on the next, over the tapped
-// object (and the link of its text that the tap names); as on the device's touch screen it is
-// also one touch there, began on the first frame and ended on the next.
+// controller or touch screen here. The only key is the device's back key (Escape), down for one
+// frame when the host presses it (EngineHost.Back). The only pointer is the host's tap
+// (EngineHost.Tap): the mouse button goes down on one frame at the screen centre and up on the
+// next, over the tapped object (and the link of its text that the tap names); as on the device's
+// touch screen it is also one touch there, began on the first frame and ended on the next.
 namespace UnityEngine
 {
 	public enum KeyCode
@@ -42,6 +43,8 @@ namespace UnityEngine
 		static GameObject s_TapTarget;
 		static string s_TapLink;
 		static Vector3 s_MousePosition;
+		static KeyCode s_KeyPending;
+		static KeyCode s_KeyDown;
 
 		public static Vector3 mousePosition { get { return s_MousePosition; } }
 		public static int touchCount { get { return s_Tap == Tap.Down || s_Tap == Tap.Up ? 1 : 0; } }
@@ -61,7 +64,7 @@ namespace UnityEngine
 		public static bool GetMouseButton(int button) { return button == 0 && s_Tap == Tap.Down; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && s_Tap == Tap.Down; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && s_Tap == Tap.Up; }
-		public static bool GetKeyDown(KeyCode key) { return false; }
+		public static bool GetKeyDown(KeyCode key) { return key != KeyCode.None && key == s_KeyDown; }
 		public static float GetAxis(string axisName) { return 0f; }
 		public static bool GetButtonDown(string buttonName) { return false; }
 		public static bool GetButtonUp(string buttonName) { return false; }
@@ -79,8 +82,12 @@ namespace UnityEngine
 			s_Tap = Tap.Pending;
 		}
 
+		internal static void QueueKey(KeyCode key) { s_KeyPending = key; }
+
 		internal static void BeginFrame()
 		{
+			s_KeyDown = s_KeyPending;
+			s_KeyPending = KeyCode.None;
 			switch (s_Tap)
 			{
 				case Tap.Pending:

@@ -107,7 +107,7 @@ namespace UnityEngine
 				Transform next = current.FindChild(parts[i]);
 				if (next == null)
 				{
-					if (!m_GameObject.IsScene) return null;
+					if (!m_GameObject.IsScene || current.m_GameObject.m_ChildrenComplete) return null;
 					for (; i < parts.Length; i++) current = Placeholders.Child(current, parts[i]);
 					return current;
 				}
