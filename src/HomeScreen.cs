@@ -296,7 +296,6 @@ public class HomeScreen : BaseScreen
 				_avatarRing.Animation().preventDarken = true;
 				UIManager.overlay.tooltip.Open(Get<RectTransform>("Profile Button"), Data.tooltip.tip_homeProfileButton, 1.5f, OverlayTooltip.eEdge.top);
 				UIManager.overlay.tooltip.SetTooltipClosedCallback(CheckAutoOffer);
-				CheckForExistingGame();
 				return;
 			}
 		}
@@ -309,7 +308,6 @@ public class HomeScreen : BaseScreen
 				Settings.hasSeenStrangersModeMessage = true;
 				UIManager.overlay.tooltip.Open(BaseCore.Get<Transform>(_containerOver13, "btnOnline"), Data.tooltip.tip_homeGlobalDominationAvailable, 0.05f, OverlayTooltip.eEdge.top);
 				UIManager.overlay.tooltip.SetTooltipClosedCallback(CheckAutoOffer);
-				CheckForExistingGame();
 				return;
 			}
 		}

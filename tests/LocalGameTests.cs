@@ -158,6 +158,11 @@ public class LocalGameTests
 			run.Play(Lines(GameRun.SignUp, ToLobby("btnSingle"), "click overlay/btnNext", "wait 3"));
 			string left = SavedGame(run);
 			Assert.NotNull(left);
+			// The next visit home is the fifth, the one that also shows the profile tip.
+			string prefs = Path.Combine(run.dataDir, "PlayerPrefs.json");
+			System.Text.Json.Nodes.JsonNode settings = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(prefs));
+			settings["int"]["homeProfileTipCounter"] = 4;
+			File.WriteAllText(prefs, settings.ToJsonString());
 
 			string output = run.Play("wait 8", "click " + Popup + "btnOk", "wait 0.5");
 			string again = SavedGame(run);
