@@ -17,8 +17,8 @@ public class InfoScreensTests
 			string output = run.Play(GameRun.Lines(GameRun.SignUp, "show home/News Button",
 				"click home/Buttons Over 13/btnSingle", "wait 3", "click overlay/groupPopup/groupButtons/btnNo", "wait 2",
 				"click overlay/btnNext", "wait 2", "click overlay/groupPopup/groupButtons/btnOk", "wait 3", "click overlay/btnNext", "wait 6",
-				"click game/Footer/btnMore", "wait 1", "click game/Settings/Container/btnQuit", "wait 1", "click overlay/groupPopup/groupButtons/btnOk", "wait 3",
-				"click overlay/groupPopup/groupButtons/btnOk", "wait 2", "show news", "click overlay/btnBack", "wait 3"));
+				"click game/Footer/btnMore", "wait 1", "click game/Settings/Container/btnQuit", "wait 1", "click overlay/groupPopup/groupButtons/btnOk",
+				"until popup: popup_unreadNewsReadNow", "wait 0.5", "click overlay/groupPopup/groupButtons/btnOk", "wait 2", "show news", "click overlay/btnBack", "wait 3"));
 			string restart = run.Play("wait 8", "show home/News Button");
 
 			Assert.Contains("text home/News Button/iconNewItems/txt: 2", output);

@@ -73,7 +73,7 @@ public class LocalGameTests
 		{
 			// To the human's first turn (the bots' turns sped up); leaving the game saves it.
 			run.Play(Lines(GameRun.SignUp, ToLobby("btnSingle"), "click overlay/btnNext", "wait 8",
-				"click " + Ring + "btnSkip", "wait 2.5", "click " + Ring + "btnSkip", "wait 2.5"));
+				"click " + Ring + "btnSkip", "wait 3", "click " + Ring + "btnSkip", "wait 3", "click " + Ring + "btnSkip", "wait 3"));
 			string before = SavedGame(run);
 			string me = Array.IndexOf(Saved(before, GameState.eVariable.players_names), ServerStore.DisplayName(run.server.store.users.Values.Single())).ToString();
 			Assert.Equal(me, Saved(before, GameState.eVariable.selection_player)[0]);
@@ -97,7 +97,7 @@ public class LocalGameTests
 
 			// The game comes back; every troop to the attacker, on to the attack, then the attacker
 			// (the camera frames it) and the target.
-			run.Play("wait 8", "click " + Popup + "btnOk", "wait 3", "tap " + Map + attacker, "click game/Units/unitsScroller/btnOk", "wait 1",
+			run.Play("until popup: popup_gameLocalContinue", "wait 0.5", "click " + Popup + "btnOk", "wait 3", "tap " + Map + attacker, "click game/Units/unitsScroller/btnOk", "wait 1",
 				"click " + Ring + "btnNext", "wait 1", "tap " + Map + attacker, "wait 1", "tap " + Map + target, "wait 1",
 				"click game/Attack Tray/container/hoverSelect/btnAttack", "wait 6");
 			string after = SavedGame(run);
@@ -164,7 +164,7 @@ public class LocalGameTests
 			settings["int"]["homeProfileTipCounter"] = 4;
 			File.WriteAllText(prefs, settings.ToJsonString());
 
-			string output = run.Play("wait 8", "click " + Popup + "btnOk", "wait 0.5");
+			string output = run.Play("until popup: popup_gameLocalContinue", "wait 0.5", "click " + Popup + "btnOk", "wait 0.5");
 			string again = SavedGame(run);
 
 			Assert.Contains("popup: popup_gameLocalContinue", output);
