@@ -51,7 +51,7 @@ public class LocalGameTests
 		{
 			string output = run.Play(Lines(GameRun.SignUp,
 				ToLobby("btnSingle", "click " + MapSettings + "GameMode/Controls/btnNext", "click " + MapSettings + "AIDifficulty/Controls/btnPrevious"),
-				"click overlay/btnNext", "wait 8", Enumerable.Repeat(pass, 18).SelectMany(p => p), "click overlay/btnNext", "wait 3"));
+				"click overlay/btnNext", "wait 8", Enumerable.Repeat(pass, 22).SelectMany(p => p), "click overlay/btnNext", "wait 3"));
 
 			Assert.Contains("screen: game", output);
 			Assert.Contains("screen: gameEnd", output.Substring(output.IndexOf("screen: game")));
