@@ -40,14 +40,20 @@ public sealed class GameRun : IDisposable
 		return lines.ToArray();
 	}
 
-	/// <summary>The territories of the classic map, as its data file names them.</summary>
-	public static string[] Territories()
+	/// <summary>The territories of the classic map, as its data file holds them, in its order.</summary>
+	public static JsonElement[] Countries()
 	{
 		using (JsonDocument map = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "map_classic.json"))))
 		{
 			JsonElement countries = map.RootElement.GetProperty("children").EnumerateArray().First(e => e.GetProperty("name").GetString() == "countries");
-			return countries.GetProperty("children").EnumerateArray().Select(e => e.GetProperty("name").GetString()).ToArray();
+			return countries.GetProperty("children").EnumerateArray().Select(e => e.Clone()).ToArray();
 		}
+	}
+
+	/// <summary>The territories of the classic map, as its data file names them.</summary>
+	public static string[] Territories()
+	{
+		return Countries().Select(e => e.GetProperty("name").GetString()).ToArray();
 	}
 
 	/// <summary>

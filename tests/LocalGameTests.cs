@@ -79,20 +79,16 @@ public class LocalGameTests
 			Assert.Equal(me, Saved(before, GameState.eVariable.selection_player)[0]);
 			string[] owners = Saved(before, GameState.eVariable.players_countryPlayer);
 			string[] territories = Territories();
+			JsonElement[] countries = Countries();
 			// An attacker of the human's beside an enemy territory, as the map's data links them.
 			string attacker = null, target = null;
-			using (JsonDocument map = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "map_classic.json"))))
+			for (int i = 0; i < countries.Length && attacker == null; i++)
 			{
-				JsonElement countries = map.RootElement.GetProperty("children").EnumerateArray().First(e => e.GetProperty("name").GetString() == "countries");
-				foreach (JsonElement country in countries.GetProperty("children").EnumerateArray())
-				{
-					string name = country.GetProperty("name").GetString();
-					if (attacker != null || owners[Array.IndexOf(territories, name)] != me) continue;
-					JsonElement fields = country.GetProperty("components")[0].GetProperty("fields");
-					target = fields.GetProperty("links").EnumerateArray().Select(l => l.GetProperty("ref").GetString().Substring("countries/".Length))
-						.FirstOrDefault(l => owners[Array.IndexOf(territories, l)] != me);
-					if (target != null) attacker = name;
-				}
+				if (owners[i] != me) continue;
+				target = countries[i].GetProperty("components")[0].GetProperty("fields").GetProperty("links").EnumerateArray()
+					.Select(l => l.GetProperty("ref").GetString().Substring("countries/".Length))
+					.FirstOrDefault(l => owners[Array.IndexOf(territories, l)] != me);
+				if (target != null) attacker = territories[i];
 			}
 
 			// The game comes back; every troop to the attacker, on to the attack, then the attacker
