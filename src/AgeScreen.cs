@@ -43,8 +43,8 @@ public class AgeScreen : BaseScreen
 		if(UIManager.last != eState.helpCenter)
 		{
 			sliderAge.SelectedValue = 6;
-			// This differs from the scroller value of 6 until AgeUpdated fires.
-			Settings.age = 5;
+			// This matches the scroller value of 6 until AgeUpdated fires.
+			Settings.age = 6;
 		}
 
 		Data.tracking.t_Age_Gate.LogScreen(new Dimension[]{Dimension.Set(DimensionIndexes.USERID, RiskUser.UserID.ToString()), Dimension.Set(DimensionIndexes.ISPREMIUM, RiskUser.IsPremium.ToString())});
