@@ -180,8 +180,11 @@ public class Assets : MonoBehaviour {
 	/// Textures are destroyed before the cache is cleared, while their references are still held.
 	/// </summary>
 	public static void PurgeAvatarTextures () {
+		Texture2D missing = Get<Texture2D> ("AvatarMissing");
 		foreach (KeyValuePair<string, Texture2D> pair in avatarTextures) {
-			Destroy (pair.Value);
+			if (pair.Value != missing) {
+				Destroy (pair.Value);
+			}
 		}
 		avatarTextures.Clear ();
 		Resources.UnloadUnusedAssets ();
