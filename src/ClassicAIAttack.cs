@@ -490,9 +490,8 @@ public class ClassicAIAttack : AIAttack {
         info += "total " + AIDebug.FormatP(percentage);
 
         float p = Mathf.Abs(value - sweetSpot);
-        // When min equals max this divides by zero, and the single option gets NaN or infinity
-        // instead of 1.
-        float antiP = 1f - (p / (count_MoveUnitsMax - count_MoveUnitsMin));
+        // When min equals max there is a single option, and it scores 1.
+        float antiP = count_MoveUnitsMax > count_MoveUnitsMin ? 1f - (p / (count_MoveUnitsMax - count_MoveUnitsMin)) : 1f;
         
         return new AIParam<int>(value, antiP, info);
     }
