@@ -71,7 +71,6 @@ public class ClassicAIObjectives : AIObjectives {
             }
         }
 
-        objectives = new List<AIObjective>();
         foreach (Continent continent in PackManager.map.continents) {
             List<Country> list = new List<Country>();
             foreach (Country countryEnd in continent.countries) {
