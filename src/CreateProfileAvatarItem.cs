@@ -68,7 +68,7 @@ public class CreateProfileAvatarItem : BaseAvatarItem
 	
 	public void Deselect()
 	{
-		checkedToggle.isOn = true;
+		checkedToggle.isOn = false;
 	}
 
     public bool IsLocked()
