@@ -278,7 +278,7 @@ public class CreateProfileAvatarScreen : BaseScreen {
 		// The "nothing selected" marker shrinks to zero; Enter resets its scale to one.
 		TweenerExtentions.SetCurve (selectedNothing.DOScale (Vector3.zero, Data.ani.nameButtonPopin.duration * 0.5f), Data.ani.trayClose, "fade", Data.ani.nameButtonPopin.duration*.25f);
 		// Shows animated avatar
-		if(c.cardType <= RiskUser.SocialNetworkID.GameCenter) {
+		if(c.cardType == RiskUser.SocialNetworkID.Risk) {
 			selectedImageGameobject.SetActive (false);
 			selectedAnimatedAvatar.gameObject.SetActive (true);
 			selectedAnimatedAvatar.PopdownToNewAvatar(Data.avatars [c.riskImageIndex], Config.AvatarColor.Red);
