@@ -190,12 +190,17 @@ public class CreateProfileScreen : BaseScreen
 	{
 		if(error >= 0)
 		{
-			HandleError(error);
+			if(error == 21)
+				base.HandleError(error);
+			else
+				HandleError(error);
 		}
 		else
 		{
 			// With no attempt recorded (None), a successful logout does nothing more.
-			switch(_lastNetworkAttempt)
+			RiskUser.SocialNetworkID attempt = _lastNetworkAttempt;
+			_lastNetworkAttempt = RiskUser.SocialNetworkID.None;
+			switch(attempt)
 			{
 				case RiskUser.SocialNetworkID.Facebook: RiskUser.LoginFacebook(OnLinkedAccount, false, true); break;
 				case RiskUser.SocialNetworkID.GooglePlay: RiskUser.LoginGooglePlay(OnLinkedAccount, false, false); break;
