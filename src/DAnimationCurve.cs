@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 /// <summary>
 /// A set of labelled animation curves stored as one string.
@@ -47,25 +48,25 @@ public class DAnimationCurve {
 		int endIndex = int.Parse(elements[index++]);
 		var keys = new Keyframe[endIndex];
 		for(var i = 0; i < endIndex; i++){
-			float time = float.Parse(elements[index++]);
-			float value = float.Parse(elements[index++]);
-			float inTangent = float.Parse(elements[index++]);
-			float outTangent = float.Parse(elements[index++]);
+			float time = float.Parse(elements[index++], CultureInfo.InvariantCulture);
+			float value = float.Parse(elements[index++], CultureInfo.InvariantCulture);
+			float inTangent = float.Parse(elements[index++], CultureInfo.InvariantCulture);
+			float outTangent = float.Parse(elements[index++], CultureInfo.InvariantCulture);
 			keys[i] = new Keyframe(time, value, inTangent, outTangent);
 		}
 		return new AnimationCurve(keys);
 	}
 	
 	/// <summary>
-	/// Uses culture-dependent ToString, which must match float.Parse in Decode.
+	/// Uses invariant-culture ToString, which must match float.Parse in Decode.
 	/// </summary>
 	string Encode (AnimationCurve curve) {
 		var s = curve.keys.Length.ToString();
 		foreach(var key in curve.keys){
-			s += encodingSplitChar + key.time.ToString();
-			s += encodingSplitChar + key.value.ToString();
-			s += encodingSplitChar + key.inTangent.ToString();
-			s += encodingSplitChar + key.outTangent.ToString();
+			s += encodingSplitChar + key.time.ToString(CultureInfo.InvariantCulture);
+			s += encodingSplitChar + key.value.ToString(CultureInfo.InvariantCulture);
+			s += encodingSplitChar + key.inTangent.ToString(CultureInfo.InvariantCulture);
+			s += encodingSplitChar + key.outTangent.ToString(CultureInfo.InvariantCulture);
 		}
 		return s;
 	}
