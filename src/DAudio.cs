@@ -46,8 +46,8 @@ public class DAudio {
 	}
 
 	/// <summary>
-	/// Shared by every instance, so PlayMusic skips a track that is already current. It is never
-	/// cleared by StopMusic.
+	/// Shared by every instance, so PlayMusic skips a track that is already current. StopMusic
+	/// clears it.
 	/// </summary>
 	static string lastMusicId = string.Empty;
 
@@ -58,13 +58,15 @@ public class DAudio {
 		float volume, delay;
 		var clip = GetRandomAudioItem(out volume, out delay);
 		if(clip != null && volume > 0) Sfx.PlayMusic(clip, true, volume);
+		else lastMusicId = string.Empty;
 	}
 
 	public void StopMusic() {
 		// Only covers files that have already been parsed, so it does nothing before the first
 		// play.
+		if(id == lastMusicId) lastMusicId = string.Empty;
 		foreach(var s in parsedFiles){
-			var clip = Assets.Get<AudioClip>(s);
+			var clip = isResources ? Resources.Load<AudioClip>("Audio/" + s) : Assets.Get<AudioClip>(s);
 			Sfx.StopMusic(clip);
 		}
 	}
