@@ -101,7 +101,7 @@ public class DServerApi
 			return new List<object>(0);
 		}
 
-		List<object> value = (List<object>)loadedData[key];
+		List<object> value = loadedData[key] as List<object>;
 		if (value == null) {
 			Debug.LogWarning("The key '" + key + "' inside '" + id + "' is not a collection. Returning single item");
 			List<object> singleObject = new List<object>();
