@@ -492,7 +492,7 @@ public class GameAttackDices : BaseModule
 			int initialUnitsAttack = UnityEngine.Mathf.Min(3, countryAttacker.units - 1);
 			int initialUnitsADefend = UnityEngine.Mathf.Min(2, countryDefender.units);
 			int newUnitsAttack = initialUnitsAttack - (attackerIsLeft ? lossLeft : lossRight) - 1;
-			int newUnitsDefend = initialUnitsAttack - (!attackerIsLeft ? lossLeft : lossRight);
+			int newUnitsDefend = initialUnitsADefend - (!attackerIsLeft ? lossLeft : lossRight);
 
 			UIManager.game.attackPlayers.MoveFigure(countryAttacker.player, countryDefender.player, initialUnitsAttack, initialUnitsADefend, newUnitsAttack, newUnitsDefend);
 		}
