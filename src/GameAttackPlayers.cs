@@ -453,8 +453,8 @@ public class GameAttackPlayers : BaseModule
 		float scaleZero = 0.01f;
 		float scaleActive = 0.19f;
 
-		// Only figures whose active state changes are tweened, so calling this again for an
-		// already visible figure does not restart its pop-in.
+		// Only figures whose active state changes, or that are still scaling out, are tweened, so
+		// calling this again for an already visible figure does not restart its pop-in.
 		if (isVisible && !goFigure.activeSelf)
 		{
 			goFigure.SetActive(true);
@@ -465,10 +465,14 @@ public class GameAttackPlayers : BaseModule
 		{
 			// The figure stays active until the scale-out ends, so SetFigurePlacement still sees
 			// it as active and tweens it instead of snapping it.
-			goFigure.transform.DOScale(Vector3.one * scaleZero, Data.ani.gameAttackTrayFiguresOut.duration).SetCurve(Data.ani.gameAttackTrayFiguresOut, "scale").OnComplete(() =>
+			goFigure.transform.DOScale(Vector3.one * scaleZero, Data.ani.gameAttackTrayFiguresOut.duration).SetCurve(Data.ani.gameAttackTrayFiguresOut, "scale").SetId(goFigure).OnComplete(() =>
 			{
 				goFigure.SetActive(false);
 			});
+		}
+		else if (isVisible && DOTween.Kill(goFigure) > 0)
+		{
+			goFigure.transform.DOScale(Vector3.one * scaleActive, Data.ani.gameAttackTrayFiguresIn.duration).SetCurve(Data.ani.gameAttackTrayFiguresIn, "scale");
 		}
 	}
 

@@ -35,13 +35,18 @@ namespace DG.Tweening
 			TweenManager.Clear(destroy);
 		}
 
-		/// <summary>Kills the tweens whose target is the given object (completing them first if asked).</summary>
+		/// <summary>Kills the tweens whose target or id is the given object (completing them first if asked).</summary>
 		public static int Kill(object targetOrId, bool complete = false)
 		{
 			if (targetOrId == null) {
 				return 0;
 			}
 			return TweenManager.KillByTarget(targetOrId, complete);
+		}
+
+		public static bool IsTweening(object targetOrId)
+		{
+			return targetOrId != null && TweenManager.IsTweening(targetOrId);
 		}
 
 		public static Sequence Sequence()

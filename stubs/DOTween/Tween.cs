@@ -14,6 +14,8 @@ namespace DG.Tweening
 		/// DOKill find tweens by it, and a destroyed target kills its tween quietly.
 		/// </summary>
 		internal object target;
+		/// <summary>The id that SetId gives; DOTween.Kill and IsTweening find tweens by it too.</summary>
+		internal object id;
 		internal bool isIndependentUpdate;
 		internal bool autoKill = true;
 

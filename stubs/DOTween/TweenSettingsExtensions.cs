@@ -17,6 +17,14 @@ namespace DG.Tweening
 			return t;
 		}
 
+		public static T SetId<T>(this T t, object id) where T : Tween
+		{
+			if (t != null && t.active) {
+				t.id = id;
+			}
+			return t;
+		}
+
 		public static T SetEase<T>(this T t, Ease ease) where T : Tween
 		{
 			if (t != null && t.active) {

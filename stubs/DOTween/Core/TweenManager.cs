@@ -128,19 +128,34 @@ namespace DG.Tweening.Core
 			Despawn(t);
 		}
 
-		/// <summary>Kills the running tweens whose target is the given object.</summary>
+		/// <summary>Kills the running tweens whose target or id is the given object.</summary>
 		internal static int KillByTarget(object target, bool complete)
 		{
 			int killed = 0;
 			Tween[] tweens = activeTweens.ToArray();
 			for (int i = 0; i < tweens.Length; i++) {
 				Tween t = tweens[i];
-				if (t.active && !t.isSequenced && ReferenceEquals(t.target, target)) {
+				if (t.active && !t.isSequenced && IsMatch(t, target)) {
 					Kill(t, complete);
 					killed++;
 				}
 			}
 			return killed;
+		}
+
+		internal static bool IsTweening(object targetOrId)
+		{
+			for (int i = 0; i < activeTweens.Count; i++) {
+				if (activeTweens[i].active && IsMatch(activeTweens[i], targetOrId)) {
+					return true;
+				}
+			}
+			return false;
+		}
+
+		static bool IsMatch(Tween t, object targetOrId)
+		{
+			return ReferenceEquals(t.target, targetOrId) || Equals(t.id, targetOrId);
 		}
 
 		/// <summary>Kills every tween and, when asked, removes the updater (made again on next use).</summary>
