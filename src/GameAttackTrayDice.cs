@@ -145,9 +145,10 @@ public class GameAttackTrayDice
 			die.SetTextureIndex(orderInOrientation,GameManager.game.player.idxColor,true);
 			die.glow.gameObject.SetActive(isBlitz);
 
-			// Dice already shown are not scaled in again, so a repeated call with the same count
-			// leaves the animation alone.
-			if(visible && !die.isVisible){
+			// Dice already shown and not scaling out are not scaled in again, so a repeated call
+			// with the same count leaves the animation alone.
+			if(visible && (!die.isVisible || DOTween.IsTweening(die))){
+				DOTween.Kill(die);
 				die.Show();
 				// Scale starts just above zero, not at zero, so the transform never gets a
 				// degenerate scale.
@@ -158,7 +159,7 @@ public class GameAttackTrayDice
 				// The die is copied into its own local so the OnComplete callback hides this exact
 				// die once the tween ends.
 				GameDie currentDie=die;
-				die.container.DOScale(Vector3.one*valueStart,Data.ani.gameAttackTrayDiceOut.duration).SetCurve(Data.ani.gameAttackTrayDiceOut,"scale").OnComplete(()=>{currentDie.Hide();});
+				die.container.DOScale(Vector3.one*valueStart,Data.ani.gameAttackTrayDiceOut.duration).SetCurve(Data.ani.gameAttackTrayDiceOut,"scale").SetId(currentDie).OnComplete(()=>{currentDie.Hide();});
 			}
 		}
 	}
