@@ -151,6 +151,7 @@ public class GameAttackTrayDices {
 
 			if(visible && !isVisbleDice[i]){
 				isVisbleDice[i]=true;
+				diceGameObjects[i].transform.DOKill();
 				diceGameObjects[i].SetActive(true);
 				diceGameObjects[i].transform.localScale = Vector3.one*scaleMin;
 				
@@ -158,6 +159,7 @@ public class GameAttackTrayDices {
 
 			}else if(!visible && isVisbleDice[i]){
 				GameObject go = diceGameObjects[i];
+				isVisbleDice[i] = false;
 				// Copy of i captured by the closure so each OnComplete clears its own die's flag.
 				int idxVar = i;
 				// The die stays active at near-zero scale after scaling out; only the flag is
