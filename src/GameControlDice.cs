@@ -203,10 +203,11 @@ public class GameControlDice
 					DiceSimulator.instance.IncrementWonButLossOutcome();
 				}
 			}
-			// Unlike RollDiceOriginal, the defender is not credited with attacker losses here.
+			// As in RollDiceOriginal, the defender is credited with attacker losses here.
 			countryAttack.player.TrackWon(lossDefender);
 			countryAttack.player.TrackLost(lossAttacker);
 			countryDefense.player.TrackLost(lossDefender);
+			countryDefense.player.TrackWon(lossAttacker);
 			return true;
 		}
 		return RollDiceOriginal(countryAttack, countryDefense, ref diceAttack, ref diceDefense, ref lossAttacker, ref lossDefender, true);
