@@ -181,10 +181,14 @@ public class GameMapLabelInfo : GameMapBaseInfo
 						sprite = PackManager.map.spriteTroop.name;
 						Config.SetSpriteColor(_icon, _country.player.idxColor);
 					}
-					else
+					else if (_player != null)
 					{
 						sprite = "game_map_pieces";
 						Config.SetSpriteColor(_icon, _player.idxColor);
+					}
+					else
+					{
+						sprite = String.Empty;
 					}
 				}
 				else
