@@ -238,7 +238,7 @@ public class GamePlayerCast {
 
     UpdateDisplayedInfo();
 
-    UpdatePlayerInfo(isActive, true);
+    UpdatePlayerInfo(activePlayer, true);
   }
 
   /// <summary>
