@@ -12,7 +12,7 @@ public class GameScreen : BaseScreen
     #region Variables
     /// <summary>
     /// Latches the four-second warning so the sound plays once per turn; cleared again once
-    /// timeLeft rises above 4.
+    /// timeLeft rounds above 4.
     /// </summary>
     private bool _hasStartedTurnCountdown;
     /// <summary>
@@ -659,7 +659,7 @@ public class GameScreen : BaseScreen
             _hasStartedTurnCountdown = true;
             Data.audio.sfx_GameTimeWarning.Play();
         }
-        else if (_hasStartedTurnCountdown && GameManager.game.timeLeft > 4)
+        else if (_hasStartedTurnCountdown && Mathf.RoundToInt(GameManager.game.timeLeft) > 4)
         {
             _hasStartedTurnCountdown = false;
         }
