@@ -474,9 +474,9 @@ public class GameScreenCast : BaseScreenCast
     {
         UIManager.game.map.SetCastLabelsVisible(true);
         int playerIdx = uiPlayers.FindIndex(item => item.player == GameManager.game.player);
-        // FindIndex returns -1 when the current game player is not in uiPlayers, and indexing with
-        // -1 throws here.
-        CCrefreshColor = uiPlayers[playerIdx].player.color;
+        // FindIndex returns -1 when the current game player is not in uiPlayers, so the colour is
+        // only read when the player is found.
+        if (playerIdx != -1) CCrefreshColor = uiPlayers[playerIdx].player.color;
 
         Player appearPlayer = uiPlayers[0].player;
         bool appearPlayerChanged = false;
@@ -528,7 +528,7 @@ public class GameScreenCast : BaseScreenCast
 
         OnUpdateState();
         cgActiveStats.alpha = 0;
-        AnimateActivePlayerInfo(uiPlayers[currentPlayer].player);
+        if (currentPlayer != -1) AnimateActivePlayerInfo(uiPlayers[currentPlayer].player);
     }
     #endregion
 
