@@ -135,7 +135,8 @@ public class GameState{
 				if ( itemFieldParam != null ){
 					if(itemFieldParam.GetValue (item) == null)
 						Debug.LogWarning("Error: The key '"+key+"' not exists in array of " + objects.Length + "x");
-					value = itemFieldParam.GetValue (item).ToString ();
+					else
+						value = itemFieldParam.GetValue (item).ToString ();
 				}else{ 
 					// Get property?
 					PropertyInfo itemPropParam = itemType.GetProperty(key);
@@ -463,8 +464,8 @@ public class GameState{
 				if(gs.Contains(eVariable.players_countriesConquered)){
 					// read all players conquers
 					string[] playerCountriesList = gs.GetArray<string>(eVariable.players_countriesConquered);
-					if(playerCountriesList.Length == GameManager.players.Length){
-						for (int playerIndex = 0; playerIndex < GameManager.players.Length; playerIndex++) {
+					if(playerCountriesList.Length == players.Length){
+						for (int playerIndex = 0; playerIndex < players.Length; playerIndex++) {
 							List<Country> conquered = new List<Country>();
 							if(!String.IsNullOrEmpty(playerCountriesList[playerIndex])){
 								string[] ar = playerCountriesList[playerIndex].Split(new[]{","}, StringSplitOptions.None);
@@ -478,7 +479,7 @@ public class GameState{
 									}
 								}
 							}
-							GameManager.players[playerIndex].countriesConquered = conquered;
+							players[playerIndex].countriesConquered = conquered;
 						}
 					}
 				}
