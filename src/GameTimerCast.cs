@@ -59,8 +59,8 @@ public class GameTimerCast : MonoBehaviour
 	public void SetTime(float time)
 	{
 		timer = time;
-		// Only a rise in time forces a redraw here. A lower time is redrawn by Update.
-		if (timer > seconds)
+		// A rise in time, or a time at or below zero, forces a redraw here. A lower positive time is redrawn by Update.
+		if (timer > seconds || timer <= 0)
 		{
 			UpdateDisplay();
 		}
