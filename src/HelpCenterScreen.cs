@@ -239,6 +239,8 @@ public class HelpCenterScreen : BaseScreen
       pageContent = new List<TMPro.TextMeshProUGUI>();
     }
 
+    UnloadPageContent(page);
+
     contentTemplate = BaseCore.Get<TMPro.TextMeshProUGUI>(pages[(int)page], "scroller/container/txt");
     // The layout components stay on only while the text is filled in. They are turned off at the
     // end so the settled sizes are kept.
