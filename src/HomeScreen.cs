@@ -476,8 +476,9 @@ public class HomeScreen : BaseScreen
 	
 	public void UpdateFriendRequests(bool forceRefresh)
 	{
-		// Subscribes on every call, and Enter plus each security check call this, so the handler
-		// can be attached several times until Exit removes one.
+		// Subscribes on every call, and Enter plus each security check call this; any earlier
+		// subscription is removed first, so the handler stays attached once until Exit removes it.
+		RiskUser.OnFriendsOrNotificationsChanged -= OnFriendRequestsUpdated;
 		RiskUser.OnFriendsOrNotificationsChanged += OnFriendRequestsUpdated;
 		OnFriendRequestsUpdated();
 		RiskUser.CheckForFriendAndInviteChanges();
