@@ -52,9 +52,13 @@ public class HoverLeaderboardSelect : InvisibleHoverSelectable
     {
         int count = (UIManager.current as LeaderboardScreen).GetLeaderboardsCount();
 
+        if (count == 0)
+            return;
+
         // Keeps the index in 4..count-4, so the cursor stays four rows from either end. With fewer
-        // than eight rows the upper bound is below 4.
-        currentIndex = Mathf.Clamp(currentIndex + direction * 5, 4, count - 4);
+        // than eight rows both bounds are held inside the existing rows.
+        int low = Mathf.Min(4, count - 1);
+        currentIndex = Mathf.Clamp(currentIndex + direction * 5, low, Mathf.Max(low, count - 4));
         pos.y = (UIManager.current as LeaderboardScreen).GetLeaderboardItemYPos(currentIndex);
         transform.localPosition = pos;
     }
