@@ -211,7 +211,7 @@ public class HoverManager
             )
         {
             //Set focus when no item
-            bool noAnySelectable = EventSystem.current.currentSelectedGameObject == null || !EventSystem.current.currentSelectedGameObject.activeInHierarchy;
+            bool noAnySelectable = EventSystem.current != null && (EventSystem.current.currentSelectedGameObject == null || !EventSystem.current.currentSelectedGameObject.activeInHierarchy);
             if (EventSystem.current != null && selectableLastActive != null && noAnySelectable)
             {
                 SetFocus(selectableLastActive, false);
