@@ -21,11 +21,13 @@ public class HoverSlider : Slider
 	public override void OnSelect(BaseEventData eventData)
 	{
 		base.OnSelect(eventData);
+		hover.SetFocus(true);
 	}
 
 	public override void OnDeselect(BaseEventData eventData)
 	{
 		base.OnDeselect(eventData);
+		hover.SetFocus(false);
 	}
 
     void OnValueChanged(float value)
