@@ -216,8 +216,7 @@ public class LocalNotificationManager : MonoBehaviour
 
     #region Local internal handlers
     /// <summary>
-    /// Every branch that can come from the startup path reports to startupCallback except the
-    /// reengagement branch, which invokes nothing.
+    /// Every branch that can come from the startup path reports to startupCallback.
     /// </summary>
     void OnProcessLocalNotification(int notificationID)
     {
@@ -247,6 +246,8 @@ public class LocalNotificationManager : MonoBehaviour
             // These are cancelled on app restart.  So these can be ignored
             else if (notificationID == reengage2Days || notificationID == reengage5Days || notificationID == reengage10Days)
             {
+                if (startupCallback != null)
+                    startupCallback(false);
             }
 
             else
