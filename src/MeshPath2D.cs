@@ -214,6 +214,8 @@ public class MeshPath2D
         {
             int now  = i;
             int next = (i+1)%path2D.length;
+            if( i == path2D.length -1 && i > 0 )
+                next = i -1;
 
             Vector3 p_now  = new Vector3( path2D[now].x , 0 , path2D[now].y );
             Vector3 p_next = new Vector3( path2D[next].x, 4 , path2D[next].y );
