@@ -238,7 +238,7 @@ public class NetworkRisk : Photon.PunBehaviour
 		string times = string.Empty;
         
 		foreach (Player player in GameManager.players) {
-			times += player.idxPlayer + ":" + player.TimeInactive + ":" + player.hasSendInactiveWarning + "|";
+			times += player.idxPlayer + ":" + player.TimeInactive.ToString (System.Globalization.CultureInfo.InvariantCulture) + ":" + player.hasSendInactiveWarning + "|";
 		}
 
 		RPC_All ("RPC_SendActivityTimes", playerIndex, times);
@@ -259,7 +259,7 @@ public class NetworkRisk : Photon.PunBehaviour
 				string[] values = timeItem.Split (':');
 				int index = int.Parse (values [0]);
                 
-				float t = float.Parse (values [1]);
+				float t = float.Parse (values [1], System.Globalization.CultureInfo.InvariantCulture);
 				bool state = bool.Parse (values [2]);
 
 				GameManager.players [index].timeLastTouch = Time.unscaledTime - t;
