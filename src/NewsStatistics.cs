@@ -35,5 +35,7 @@ public class NewsStatistics
 
         fortiifedThisTurn = false;
         tradedCardsThisTurn = false;
+        alliancesBrokenThisTurn = 0;
+        moodChangesThisTurn = 0;
     }
 }
