@@ -283,6 +283,9 @@ public class OverlayPopup : BaseModule
 		_isOpen = false;
 		isTransitioning = true;
 
+		if (lastCaroutine != null)
+			UIManager.instance.StopCoroutine(lastCaroutine);
+
 		// The screen fade is always turned off here, even for popups that never turned it on.
 		UIManager.overlay.FadeScreen(false, Data.ani.popupIn.duration);
 		lastTween = DOTween.To(() => rt.anchoredPosition, x => rt.anchoredPosition = x, Vector2.zero, Data.ani.popupOut.duration)
@@ -332,6 +335,7 @@ public class OverlayPopup : BaseModule
 		yield return UIManager.instance.StartCoroutine(ToolsCoroutine.WaitForRealSeconds(t));
 
 		// Close runs before the timeout callback, so the callback sees isOpen already false.
+		lastCaroutine = null;
 		Close ();
 
 		if (onButtonClick != null)
