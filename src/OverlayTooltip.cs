@@ -23,6 +23,7 @@ public class OverlayTooltip : BaseModule
 	TextMeshProUGUI txtTitle;
 	Tweener lastTweenA;
 	Tweener lastTweenB;
+	Tween delayedOpen;
 	float timeOpenStart;
 	float timeCloseStart;
 	
@@ -61,6 +62,7 @@ public class OverlayTooltip : BaseModule
 
 	public void Open(Tooltip tooltip, params object[] arguments)
 	{
+		if (Time.time - timeOpenStart <= tFade || isOpen) return;
 		activeTooltip = tooltip;
 		tooltipParent = tooltip.transform.parent;
 		Open(Data.tooltip[tooltip.id], tooltip.target, 0, tooltip.eEdge, arguments);
@@ -102,7 +104,8 @@ public class OverlayTooltip : BaseModule
 		canvasGroup.alpha = 1;
 
 		// delay autoscroll and tooltip open until everything is set
-		DOVirtual.DelayedCall (delay, () =>  {
+		delayedOpen = DOVirtual.DelayedCall (delay, () =>  {
+			delayedOpen = null;
 			Vector2 dir = SetLayout(rt, edge);
 
 			// Start offset is one full container plus arrow size along the chosen direction. It
@@ -202,6 +205,10 @@ public class OverlayTooltip : BaseModule
 		if (!isOpen) return;
 
 		timeCloseStart = Time.time;
+		if (delayedOpen != null) {
+			delayedOpen.Kill ();
+			delayedOpen = null;
+		}
 	
 		// Reset the target we originally modifed so its not affected if our tooltip gets destroyed while its active
 		if (target != null) {
@@ -229,12 +236,14 @@ public class OverlayTooltip : BaseModule
 
 		// Reset the tooltip we originally modifed so its not affected if our tooltip gets destroyed while its active
 		if (activeTooltip != null) {
-			activeTooltip.transform.SetParent (tooltipSentinel.parent);
-			activeTooltip.transform.SetSiblingIndex (tooltipSentinel.GetSiblingIndex ());
-			activeTooltip.transform.localPosition = tooltipSentinel.localPosition;
-			activeTooltip.transform.localRotation = tooltipSentinel.localRotation;
-			activeTooltip.transform.localScale = tooltipSentinel.localScale;
-			tooltipSentinel.SetParent (go.transform);
+			if (activeTooltip.transform.parent == go.transform) {
+				activeTooltip.transform.SetParent (tooltipSentinel.parent);
+				activeTooltip.transform.SetSiblingIndex (tooltipSentinel.GetSiblingIndex ());
+				activeTooltip.transform.localPosition = tooltipSentinel.localPosition;
+				activeTooltip.transform.localRotation = tooltipSentinel.localRotation;
+				activeTooltip.transform.localScale = tooltipSentinel.localScale;
+				tooltipSentinel.SetParent (go.transform);
+			}
 
 			// The tooltip is notified only after it is back in its own hierarchy.
 			activeTooltip.OnCloseToolTip ();
