@@ -87,7 +87,7 @@ public class PhotonUser
         this.userId = GetCustomProperty<long>(photonPlayer, "userId");
         this.deviceId = GetCustomProperty<string>(photonPlayer, "deviceId");
         this.serverSession = GetCustomProperty<string>(photonPlayer, "serverSession");
-        this.name = GetCustomProperty<string>(photonPlayer, "name");
+        this.name = GetCustomProperty<string>(photonPlayer, "name", string.Empty);
         this.rank = GetCustomProperty<int>(photonPlayer, "rank");
         this.isAdult = GetCustomProperty<bool>(photonPlayer, "isAdult", true);
         this.avatarIdx = GetCustomProperty<int>(photonPlayer, "avatarIdx");
