@@ -22,7 +22,7 @@ public class RatingTranslationComponent : TranslationComponent {
 			return;
 		}
 
-		if (!Application.isPlayer) {
+		if (!Application.isPlaying) {
 			Gizmos.color = Color.cyan;
 			Rect rect = GetRect (true);
 			Vector3 pos = new Vector3 (rect.x - rect.width / 2f, rect.y + rect.height / 2f) + Vector3.up*24f;
