@@ -44,6 +44,8 @@ public class UiSettingsPlayersUi
 
 	private Tweener activeTween;
 
+	private bool activeTweenIsPopOut;
+
 	private Tweener waitingTween;
 
 	private Tweener emptyTween;
@@ -201,6 +203,12 @@ public class UiSettingsPlayersUi
 	public void ActivateState(int i, bool forced = false)
 	{
 		GameObject obj = goStates[i];
+		if (i == 2 && activeTweenIsPopOut && activeTween != null)
+		{
+			activeTween.Kill(true);
+			activeTween = null;
+			activeTweenIsPopOut = false;
+		}
 		// This skips the pop-in again when the panel is already showing and an active tween was
 		// recorded. Passing forced makes it replay.
 		if (obj.activeSelf && !forced && activeTween != null && (goStates[0].activeSelf || goStates[1].activeSelf || goStates[2].activeSelf))
@@ -236,6 +244,7 @@ public class UiSettingsPlayersUi
 			component3.DOAnchorPos(to, Data.ani.lobbyActivePopIn.duration, false).SetCurve(Data.ani.lobbyActivePopIn, "posY", 0f, false);
 			((Component)component3).transform.localScale = new Vector3(0f, 0f, 1f);
 			((Transform)component3).DOScaleY(1f, Data.ani.lobbyActivePopIn.duration).SetCurve(Data.ani.lobbyActivePopIn, "scaleY", 0f, false);
+			activeTweenIsPopOut = false;
 			activeTween = ((Transform)component3).DOScaleX(1f, Data.ani.lobbyActivePopIn.duration).SetCurve(Data.ani.lobbyActivePopIn, "scaleX", 0f, false);
 		}
 	}
@@ -313,6 +322,7 @@ public class UiSettingsPlayersUi
 			// activeTween is replaced by the pop-out tween, so a following ActivateState(2) kills
 			// it and completes it, which runs OnComplete and hides the panel before it shows
 			// again.
+			activeTweenIsPopOut = true;
 			activeTween = ((Transform)component3).DOScaleX(0f, Data.ani.lobbyActivePopOut.duration).SetCurve(Data.ani.lobbyActivePopOut, "scaleX", 0f, true).OnComplete(delegate
 			{
 				activeState.SetActive(false);
