@@ -886,12 +886,11 @@ public static class RiskUser
     /// </summary>
     public static void SetAvatar(SocialNetworkID socialProfileAvatar, Texture2D socialTexture, DServerApi.delegateLoaded OnAvatarSetComplete)
     {
-        // This error goes to whatever callback was stored earlier, because OnAvatarSetComplete has
-        // not been assigned yet.
+        // This error goes straight to OnAvatarSetComplete.
         if (socialTexture == null || socialTexture == Assets.Get<Texture2D>("AvatarMissing"))
         {
-            if (genericCallback != null)
-                genericCallback(null, (int)RiskErrorCode.NO_TEXTURE_TO_SET);
+            if (OnAvatarSetComplete != null)
+                OnAvatarSetComplete(null, (int)RiskErrorCode.NO_TEXTURE_TO_SET);
             return;
         }
 
@@ -935,11 +934,11 @@ public static class RiskUser
 
     public static void CheckForFriendAndInviteChanges(DServerApi.delegateLoaded callback = null)
     {
-        // Only one check runs at a time. A second caller gets success at once, but through the
-        // callback of the check already running, not through its own.
+        // Only one check runs at a time. A second caller gets success at once through its own
+        // callback.
         if (checkingFriendsChanges)
         {
-            if (loadFriendsCallback != null) loadFriendsCallback(null, -1);
+            if (callback != null) callback(null, -1);
             return;
         }
 
@@ -1211,7 +1210,7 @@ public static class RiskUser
     /// <param name="friendName">Friend name to block</param>
     public static void BlockFriend(FindRiskFriendCallback callback, string friendName)
     {
-        findFriendCallback = callback;
+        genericCallback = (item, error) => { if (callback != null) callback(item, error, pendingAddBlockFriend); };
         pendingAddBlockFriend = GetFriendData(friendName);
         Data.serverApi.friendsRemove.Call(OnFriendBlocked, 0, friendName);
     }
@@ -1223,7 +1222,7 @@ public static class RiskUser
     /// <param name="friendID">Friend id to block</param>
     public static void BlockFriend(FindRiskFriendCallback callback, long friendID)
     {
-        findFriendCallback = callback;
+        genericCallback = (item, error) => { if (callback != null) callback(item, error, pendingAddBlockFriend); };
         pendingAddBlockFriend = GetFriendData(friendID);
         Data.serverApi.friendsRemove.Call(OnFriendBlocked, friendID);
     }
@@ -1634,12 +1633,11 @@ public static class RiskUser
                     }
                 }
             }
-            // When a Risk avatar is chosen, profileAvatar is set to the "AvatarMissing" asset
-            // rather than the thumbnail.
+            // When a Risk avatar is chosen, profileAvatar is set to its thumbnail.
             if (pendingRiskAvatar != -1 && pendingAvatarTexture == null)
             {
                 pendingAvatarTexture = Assets.Get<Texture2D>("AvatarMissing");
-                profileAvatar =  pendingAvatarTexture;
+                profileAvatar = Data.avatars[pendingRiskAvatar].GetThumbnail();
             }
         }
         if (genericCallback != null)
@@ -2367,9 +2365,8 @@ public static class RiskUser
             Debug.Log("FB Logged in");
             SPFacebook.OnUserDataRequestCompleteAction += OnPluginFacebookUserInfoLoaded;
             SA_Singleton<SPFacebook>.Instance.LoadUserData();
-            // LoginFacebook is called again straight away and also after the user data loads. Each
-            // call re-checks the state and picks the next step.
-            LoginFacebook(genericCallback, lastLoginCheckAccountExists, true);
+            // LoginFacebook is called again after the user data loads. It re-checks the state and
+            // picks the next step.
         }
         else
         {
@@ -2496,11 +2493,11 @@ public static class RiskUser
 
         Debug.Log("Android push token returned - Token: '" + result.RegistrationDeviceId + "' - reg = '" + SA_Singleton<GoogleCloudMessageService>.Instance.registrationId + "'");
         if (result.isSuccess || !string.IsNullOrEmpty(result.RegistrationDeviceId))
-            OnGotPushToken(result.RegistrationDeviceId);
+            OnGotPushToken(result.RegistrationDeviceId, genericCallback);
         else if (!string.IsNullOrEmpty(SA_Singleton<GoogleCloudMessageService>.Instance.registrationId))
-            OnGotPushToken(SA_Singleton<GoogleCloudMessageService>.Instance.registrationId);
+            OnGotPushToken(SA_Singleton<GoogleCloudMessageService>.Instance.registrationId, genericCallback);
         else
-            OnGotPushToken(string.Empty);
+            OnGotPushToken(string.Empty, genericCallback);
     }
     #endregion
 
