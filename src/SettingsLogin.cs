@@ -104,11 +104,13 @@ public class SettingsLogin : TextEntryErrorModule
 		else if (errorCode == 21)
 		{
 			// login attemps limit reached, so log user on as a guest then retry log in.
+			string password = passwordInput.text;
 			RiskUser.Logout((item, error) => {
 				if (error >= 0) {
 					HandleError (error);
 				}
 				else {
+					passwordInput.text = password;
 					AttempLogin ();
 				}
 			});
