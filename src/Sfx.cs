@@ -26,6 +26,11 @@ public class SfxInstance : ISession
     float tweenFloat;
 
     /// <summary>
+    /// pending delayed call that frees the instance
+    /// </summary>
+    Tween freeTween;
+
+    /// <summary>
     /// Create
     /// </summary>
     public void Init()
@@ -71,7 +76,7 @@ public class SfxInstance : ISession
         }
 
         // play and free after
-        DOVirtual.DelayedCall(clip.length * 1.2f + delay, OnComplete).SetUpdate(true);
+        freeTween = DOVirtual.DelayedCall(clip.length * 1.2f + delay, OnComplete).SetUpdate(true);
     }
 
     /// <summary>
@@ -88,6 +93,8 @@ public class SfxInstance : ISession
     /// </summary>
     public void Stop()
     {
+        if (freeTween != null) freeTween.Kill();
+        freeTween = null;
         audioSource.Stop();
         OnComplete();
     }
@@ -97,6 +104,7 @@ public class SfxInstance : ISession
     /// </summary>
     void OnComplete()
     {
+        freeTween = null;
         audioSource.Stop();
 
         go.name = "free";
@@ -209,6 +217,7 @@ public class Sfx : MonoBehaviour
             // fade in this one
             if (pair.Key == audioClip)
             {
+                pair.Value.DOKill();
                 if (pair.Value.volume < 1f)
                     pair.Value.DOFade(volumeMusic * volume, time).SetUpdate(true);
             }
