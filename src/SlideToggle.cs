@@ -117,6 +117,10 @@ public class SlideToggle : HoverToggle, IBeginDragHandler, IDragHandler, IEndDra
 
     public void OnBeginDrag(PointerEventData eventData)
     {
+        if (!IsInteractable())
+        {
+            return;
+        }
         // Stops running tweens so they don't overwrite positions set by OnDrag.
         if (tSlide != null)
         {
@@ -146,8 +150,11 @@ public class SlideToggle : HoverToggle, IBeginDragHandler, IDragHandler, IEndDra
             // the knob width less twice xOffset.
             targetGraphic.rectTransform.anchoredPosition =
                 new Vector2(rectTransform.rect.width * (normDragOffset - 0.5f) - ((targetGraphic.rectTransform.rect.width * 0.5f - xOffset * 2) * ((normDragOffset * 2 - 1))), targetGraphic.rectTransform.anchoredPosition.y);
-            fillGraphic.enabled = true;
-            fillGraphic.rectTransform.anchorMax = new Vector2(Mathf.Max(normDragOffset, 0.35f), fillGraphic.rectTransform.anchorMax.y);
+            if (fillGraphic != null)
+            {
+                fillGraphic.enabled = true;
+                fillGraphic.rectTransform.anchorMax = new Vector2(Mathf.Max(normDragOffset, 0.35f), fillGraphic.rectTransform.anchorMax.y);
+            }
         }
     }
 
