@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using UnityEngine;
 
@@ -50,7 +51,7 @@ public class SvgTools
     {
         int count = GetCount(svg, key);
         string[] tags = new string[count];
-        int offset = 0;
+        int offset = -1;
         for (int i = 0; i < count; i++)
         {
             offset = svg.IndexOf(key, offset + 1);
@@ -144,7 +145,7 @@ public class SvgTools
     {
         if (vars.ContainsKey(key))
         {
-            return Mathf.Round(float.Parse(vars[key]) * 100f) / 100f;
+            return Mathf.Round(float.Parse(vars[key], CultureInfo.InvariantCulture) * 100f) / 100f;
         }
         else
         {
