@@ -145,11 +145,16 @@ public class Ticker : MonoBehaviour
         {
             isAnimating = false;
         }
+        txtA.DOKill();
+        txtA.rectTransform.DOKill();
+        txtB.DOKill();
+        txtB.rectTransform.DOKill();
 
         currentCount = txtA;
         newCount = txtB;
-        // Puts the visible text back at the resting offset; any tween still running is not killed
-        // here.
+        newCount.color = new Color(newCount.color.r, newCount.color.g, newCount.color.b, 0);
+        // Puts the visible text back at the resting offset; any tween still running is killed
+        // above.
         currentCount.rectTransform.anchoredPosition = new Vector2(newCount.rectTransform.anchoredPosition.x, verticalOffset);
 
         currentCount.text = newIndex.ToString();
@@ -218,6 +223,7 @@ public class Ticker : MonoBehaviour
         // Hides the incoming text using the current text's colour with alpha set to 0.
         newCount.color = new Color(currentCount.color.r, currentCount.color.g, currentCount.color.b, 0);
         valueQueue.Clear();
+        currentIndex = newIndex;
     }
 
     public void SetText(string text, bool cycleDown = true)
