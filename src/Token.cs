@@ -39,8 +39,9 @@ public class Token : MonoBehaviour
 
     public void Begin()
     {
-        // Begin runs again each time a popup closes, so this handler is added again on every call;
-        // Kill removes only one copy.
+        // Begin runs again each time a popup closes, so the handler is removed before it is added,
+        // keeping a single copy that Kill removes.
+        UIManager.overlay.popup.onPopupOpen -= PopupOpened;
         UIManager.overlay.popup.onPopupOpen += PopupOpened;
         if (coinRotTween != null) { coinRotTween.Kill(false); }
         if (coinScaleTween != null) { coinScaleTween.Kill(false); }
