@@ -208,7 +208,7 @@ public class UiCGamePlayersUi {
 			prevActive = true;
 
 		UpdateDisplayedInfo();
-		UpdatePlayerInfo(isActive, true);
+		UpdatePlayerInfo(activePlayer, true);
 	}
 
 	public void SetupAvatar(int index)
