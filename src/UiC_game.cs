@@ -488,9 +488,9 @@ public class UiC_game : UiC
 		
 		//Change from arrows to avatars
 		int i = uiPlayers.FindIndex (item => item.player == GameManager.game.player);
-		// Assumes the active player is still listed. If not, FindIndex returns -1 and the indexing
-		// throws.
-		CCrefreshColor = uiPlayers[i].player.color;
+		// The colour is taken here only while the active player is still listed.
+		if (i != -1)
+			CCrefreshColor = uiPlayers[i].player.color;
 
 	    Player activePlayerAvatar = uiPlayers [0].player;
         bool removedPlayer = false;
@@ -539,7 +539,8 @@ public class UiC_game : UiC
 		
 		// fix the other tiles animations
 		cgActiveStats.alpha = 0;
-		AnimateActivePlayerInfo (uiPlayers[currentPlayer].player);
+		if (currentPlayer >= 0)
+			AnimateActivePlayerInfo (uiPlayers[currentPlayer].player);
 	}
 	
 	public void SetPlayerAnimation (Player p, DAvatar.AvatarAnimationType type)
@@ -1125,9 +1126,9 @@ public class UiC_game : UiC
 						activePlayer.UpdateActiveCards();
 						currentCard.GetComponent<CanvasGroup>().alpha = 0f;
 					});
-					// Only the last card shown schedules the close, so the panel hides once, after
-					// every card has moved.
-					if(i == cardShow-1)
+					// Only the first card, which leaves last, schedules the close, so the panel
+					// hides once, after every card has moved.
+					if(i == 0)
 					{
 						DOVirtual.DelayedCall(part2Delay+Data.ani.cardPopOut.duration+Data.ani.cardPopOut.delay, () => 
 						                      {
@@ -1151,6 +1152,7 @@ public class UiC_game : UiC
 						RectTransform inactiveCardTarget = uiPlayers[playerIndex].inactiveCardTarget;
 						Transform inactiveCardParent = inactiveCardTarget.parent;
 
+						bool closesAnnouncement = (i == 0);
 						// Waits for the panel shift so the target slot is read after it has
 						// settled in place.
 						DOVirtual.DelayedCall(Data.ani.castPanelShiftVerticalDown.duration, () =>
@@ -1170,6 +1172,7 @@ public class UiC_game : UiC
 									currentCard.GetComponent<CanvasGroup>().alpha = 0f;
 								});
 
+								if(closesAnnouncement)
 								DOVirtual.DelayedCall(part2Delay+Data.ani.cardPopOut.duration+Data.ani.cardPopOut.delay,
 								                      () => 
 								                      {
