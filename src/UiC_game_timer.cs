@@ -49,12 +49,12 @@ public class UiC_game_timer : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The display is refreshed here only when the time goes up; a lower value is drawn by Update
-	/// on its next tick.
+	/// The display is refreshed here when the time goes up or reaches zero; any other lower value
+	/// is drawn by Update on its next tick.
 	/// </summary>
 	public void SetTime(float time) {
 		timer = time;
-		if (timer > seconds) {
+		if (timer > seconds || timer <= 0) {
 			UpdateDisplay();
 		}
 	}
