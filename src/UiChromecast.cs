@@ -53,7 +53,7 @@ public class UiChromecast : MonoBehaviour
                 Debug.LogError("CastRemoveDisplayManager not found!, assign in component");
             }
         }
-        else
+        if (castRemoteDisplayManager != null)
         {
             castRemoteDisplayManager.RemoteDisplaySessionStartEvent.AddListener(OnRemoteDisplaySessionStart);
             castRemoteDisplayManager.RemoteDisplaySessionEndEvent.AddListener(OnRemoteDisplaySessionEnd);
