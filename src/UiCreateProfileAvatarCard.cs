@@ -72,7 +72,7 @@ public class UiCreateProfileAvatarCard : BaseAvatarCard
 
 	public void Deselect()
 	{
-		this.checkedToggle.isOn = true;
+		this.checkedToggle.isOn = false;
 	}
 
 	public bool IsLocked()
