@@ -288,8 +288,8 @@ public class UiManager : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Goto returns at once when its target equals the previous call's target, even if that screen
-	/// has since been left.
+	/// Goto returns at once when its target equals the last recorded target (the previous call's
+	/// target, or tokensRestored after a redirect), even if that screen has since been left.
 	/// </summary>
 	public static void Goto( Ui.eState target, bool isHistory = true, bool doFade = true )
 	{
@@ -401,6 +401,7 @@ public class UiManager : MonoBehaviour
 				last = target;
 				listPrevious.Insert( 0, Get<Ui>( target ) );
 				target = Ui.eState.tokensRestored;
+				lastTargetCall = target;
 
 			}
 		}
