@@ -256,6 +256,7 @@ public class UiModule_announcement : UiModule
 				{
 					listCalls.Remove(tempCall);
 				}
+				if (temp.Contains(lastAnnoucementCall)) lastAnnoucementCall = null;
 				temp.Clear();
 			}
 		}
@@ -535,6 +536,7 @@ public class UiModule_announcement : UiModule
 	}
 	private void CloseAvatar()
 	{
+		if (lastTweenDelayedCall != null) lastTweenDelayedCall.Kill();
 		avatar.Animation().PlayRandomAnimation(DAvatar.AvatarAnimationType.popdown, 0, false);
 		
 		panelRing.DOAnchorPos(new Vector2(0, -150), Data.ani.homePopout.duration).SetCurve(Data.ani.homePopout, "y", 0.2f);
