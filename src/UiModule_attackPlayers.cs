@@ -433,6 +433,8 @@ public class UiModule_attackPlayers : UiModule
     }
     public void ShowAvatars()
     {
+        sideRectTransforms[0].DOKill();
+        sideRectTransforms[1].DOKill();
         sideRectTransforms[0].gameObject.SetActive(true);
         sideRectTransforms[1].gameObject.SetActive(true);
         
