@@ -96,10 +96,12 @@ public class UiModule_login : UiModule_TextEntryErrorBase
         else if(errorCode == 21)  { // Already logged in error - should auto log out and then try again most times, so this shouldn't be seen
             // Logs out and retries the login; a failure here goes back through this handler and
             // can repeat the cycle.
+            string password = passwordInput.text;
             RiskUser.Logout((item, error) => {
                 if(error >= 0) {
                     HandleError(error);
                 } else {
+                    passwordInput.text = password;
                     AttempLogin();
                 }
             });
