@@ -565,11 +565,11 @@ public class UiModule_map : UiModule
     {
         foreach (UiModule_mapUiLabel_Cast l in labelsCast)
         {
-            l.ForceVisible(true);
+            l.ForceVisible(isVisible);
         }
         foreach (UiModule_mapUiContinent_Cast l in labelsCastContinents)
         {
-            l.ForceVisible(true);
+            l.ForceVisible(isVisible);
         }
     }
 }
