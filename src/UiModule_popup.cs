@@ -235,6 +235,7 @@ public class UiModule_popup : UiModule {
 	public void Close() {
 		_isOpen = false;
 		isTransitioning = true;
+		if (lastCaroutine != null) UiManager.instance.StopCoroutine (lastCaroutine);
 
 		// The fade-out reuses the popupIn duration.
 		UiManager.overlay.FadeScreen (false, Data.ani.popupIn.duration);
@@ -266,6 +267,7 @@ public class UiModule_popup : UiModule {
 		// Waits in real seconds so a paused time scale does not hold the popup open. It closes
 		// before reporting timeout.
 		yield return UiManager.instance.StartCoroutine(ToolsCoroutine.WaitForRealSeconds(t));
+		lastCaroutine = null;
 		Close ();
 		if(onButtonClick != null) onButtonClick(eResponse.timeout);
 	}
