@@ -119,7 +119,7 @@ public class UiModule_settingsMap : UiModule
 		{
 			num = (num - 1 + length) % length;
 		}
-		GameManager.gameMode = GameManager.eGameMode.worldDomination;
+		GameManager.gameMode = (GameManager.eGameMode)num;
 	}
 
 	private void OnClickNextPrev_BotDifficulty(bool isNext)
