@@ -11,6 +11,7 @@ public class UiModule_spinner : UiModule {
 
 	public bool IsOpen { get; private set; }
 	private Tweener panelTween;
+	private bool isScreenFaded;
 
 	public override void Init () {
 		base.Init ();
@@ -47,6 +48,7 @@ public class UiModule_spinner : UiModule {
 		// from the first call.
 		if (!IsOpen) {
 			IsOpen = true;
+			isScreenFaded = isFadeScreen;
 			if (isFadeScreen) {
 				UiManager.overlay.FadeScreen (true, Data.ani.popupIn.duration);
 			}
@@ -63,7 +65,10 @@ public class UiModule_spinner : UiModule {
 		// Does nothing when already closed, so the screen fade is not released twice.
 		if (IsOpen) {
 			IsOpen = false;
-			UiManager.overlay.FadeScreen (false, Data.ani.popupIn.duration);
+			if (isScreenFaded) {
+				isScreenFaded = false;
+				UiManager.overlay.FadeScreen (false, Data.ani.popupIn.duration);
+			}
 			if (panelTween != null) panelTween.Kill (false);
 			go.SetActive (false);
 			group.interactable = false;
