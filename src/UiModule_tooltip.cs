@@ -43,6 +43,7 @@ public class UiModule_tooltip : UiModule
 	/// </summary>
 	private Vector3 offsetPosTween = Vector3.zero;
 	private CmpTooltip activeTooltip;
+	private Tween delayedOpen;
 	private Transform tooltipParent;
 	private RectTransform tooltipSentinel;
     private System.Action onTooltipClosed;
@@ -73,6 +74,10 @@ public class UiModule_tooltip : UiModule
 
     public void Open(CmpTooltip tooltip, params object[] arguments)
     {
+		if (Time.time - timeOpenStart <= tFade || isOpen)
+		{
+			return;
+		}
 		activeTooltip = tooltip;
 		tooltipParent = tooltip.transform.parent;
 		// The CmpTooltip overload also moves the tooltip's own icon above the overlay, along with
@@ -118,8 +123,9 @@ public class UiModule_tooltip : UiModule
         canvasGroup.blocksRaycasts = true;
         canvasGroup.alpha = 1f;
 
-		DOVirtual.DelayedCall(delay, ()=>
+		delayedOpen = DOVirtual.DelayedCall(delay, ()=>
 		{
+			delayedOpen = null;
 			{
 				// Starts the bubble one container-plus-arrow size away on the chosen side and
 				// slides it in to rest.
@@ -225,6 +231,12 @@ public class UiModule_tooltip : UiModule
 
 		timeCloseStart = Time.time;
 
+		if(delayedOpen != null && delayedOpen.IsActive())
+		{
+			delayedOpen.Kill();
+			delayedOpen = null;
+		}
+
 
 		if(target != null)
 		{
@@ -260,13 +272,16 @@ public class UiModule_tooltip : UiModule
 
 		if(activeTooltip != null)
 		{
-			activeTooltip.transform.SetParent(tooltipSentinel.parent);
-			activeTooltip.transform.SetSiblingIndex(tooltipSentinel.GetSiblingIndex());
-			activeTooltip.transform.localPosition = tooltipSentinel.localPosition;
-			activeTooltip.transform.localRotation = tooltipSentinel.localRotation;
-			activeTooltip.transform.localScale = tooltipSentinel.localScale;
+			if(activeTooltip.transform.parent == go.transform)
+			{
+				activeTooltip.transform.SetParent(tooltipSentinel.parent);
+				activeTooltip.transform.SetSiblingIndex(tooltipSentinel.GetSiblingIndex());
+				activeTooltip.transform.localPosition = tooltipSentinel.localPosition;
+				activeTooltip.transform.localRotation = tooltipSentinel.localRotation;
+				activeTooltip.transform.localScale = tooltipSentinel.localScale;
 
-			tooltipSentinel.SetParent(go.transform);
+				tooltipSentinel.SetParent(go.transform);
+			}
 
 			activeTooltip.OnCloseToolTip();
 			activeTooltip = null;
@@ -407,7 +422,7 @@ public class UiModule_tooltip : UiModule
 		else if(edge == eEdge.topOrBottom)
 		{
 			float biggest = Mathf.Max(padding.x, Mathf.Max(padding.y, Mathf.Max(padding.w, padding.z)));
-			if(padding.y == biggest)
+			if(padding.y >= padding.w)
 			{
 				edge = eEdge.top;
 			}
@@ -419,7 +434,7 @@ public class UiModule_tooltip : UiModule
 		else if(edge == eEdge.leftOrRight)
 		{
 			float biggest = Mathf.Max(padding.x, Mathf.Max(padding.y, Mathf.Max(padding.w, padding.z)));
-			if(padding.x == biggest)
+			if(padding.x >= padding.z)
 			{
 				edge = eEdge.left;
 			}
