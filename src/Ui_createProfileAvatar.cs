@@ -142,6 +142,11 @@ public class Ui_createProfileAvatar : Ui
 	{
 		savingAvatar = false;
 		UiManager.overlay.spinner.Close();
+		if (error != -1)
+		{
+			HandleError(error);
+			return;
+		}
 		if (RiskUser.NewUser)
 		{
 			// For new users the next step follows a fixed order: the limited tokens screen first,
