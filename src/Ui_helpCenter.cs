@@ -122,6 +122,7 @@ public class Ui_helpCenter : Ui
     /// </summary>
     private void OpenPage(HelpCenterPages page)
     {
+        if (currentPage >= HelpCenterPages.Troubleshooting) UnloadPageContent(currentPage);
         currentPage = page;
         for (int c = 0; c < pages.Length; c++)
         {
