@@ -425,7 +425,8 @@ public class Ui_home : Ui {
     /// </summary>
     public void UpdateFriendRequests(bool forceRefresh) {
         // The handler is removed in Exit. Repeated calls while home stays open, from Enter and the
-        // security check paths, each add it again.
+        // security check paths, replace it rather than adding it again.
+        RiskUser.OnFriendsOrNotificationsChanged -= OnFriendRequestsUpdated;
         RiskUser.OnFriendsOrNotificationsChanged += OnFriendRequestsUpdated;
         OnFriendRequestsUpdated();
         RiskUser.CheckForFriendAndInviteChanges();
