@@ -167,7 +167,7 @@ public class Ui_multiplayer : Ui
                     {
                         UiManager.overlay.spinner.Close();
                     }
-                }, Data.copy.popup_tokensJoinOk, Settings.GetTokenCost(Config.setupGameType)
+                }, Data.copy.popup_tokensJoinOk, Settings.GetTokenCost(isFriends ? Config.eGameSetupType.friendsJoin : Config.eGameSetupType.onlineJoin)
             );
         }
     }
