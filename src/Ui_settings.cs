@@ -1260,8 +1260,8 @@ public class Ui_settings : Ui
     private void OnCloseLocalGamesMessage(UiModule_popup.eResponse response)
     {
         Settings.hasSeenLocalDiscoveryMessage = true;
-        this.ignoreDiscoverGamesChange = true;
         this.discovergamesSetting = response == UiModule_popup.eResponse.confirm;
+        this.ignoreDiscoverGamesChange = this.toggleDiscover.isOn != discovergamesSetting;
         this.toggleDiscover.isOn = discovergamesSetting;
     }
 
