@@ -25,6 +25,9 @@ namespace UnityConsole {
         }
 
         public static void Error(string message, params object[] args) {
+            if (args != null && args.Length > 0) {
+                message = string.Format(message, args);
+            }
             Debug.LogError(message);
         }
     }
