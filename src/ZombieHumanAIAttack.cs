@@ -606,8 +606,8 @@ public class ZombieHumanAIAttack : AIAttack
         description += "total " + AIDebug.FormatP(percentMovement);
 
         float progress = Mathf.Abs(value - sweet);
-        // Linear falloff from the sweet spot; when min equals max this divides by zero.
-        float percent = 1f - progress / (maximum - minimum);
+        // Linear falloff from the sweet spot; when min equals max the only option scores 1.
+        float percent = maximum > minimum ? 1f - progress / (maximum - minimum) : 1f;
 
         return new AIParam<int>(value, percent, new object[]
         {
