@@ -559,8 +559,8 @@ public class ZombieAIAttack : AIAttack
 
         float diff = Mathf.Abs(value - sweetValue);
         // Linear falloff: on the sweet value the score is 1, at the far end of the range it
-        // reaches 0; when min equals max the division is by zero.
-        float diffP = 1f - (diff / (max - min));
+        // reaches 0; when min equals max the only option scores 1.
+        float diffP = max > min ? 1f - (diff / (max - min)) : 1f;
         return new AIParam<int>(value, diffP, debug);
     }
 
