@@ -101,9 +101,6 @@ public class ZombieAIObjectives : AIObjectives
 				}
 			}
 		}
-		// The list is rebuilt, so a possible weakest-player goal without cards is dropped and not
-		// weighed against the rest.
-		list = new List<AIObjective>();
 		foreach (Continent continent in PackManager.map.continents)
 		{
 			List<Country> list2 = new List<Country>();
