@@ -80,9 +80,6 @@ public class ZombieHumanAIObjectives : AIObjectives
                     return objective; // take the risk
             }
         }
-        // The list is reset here, so a weakest-player objective that did not return early is
-        // discarded rather than compared with the others.
-        objectives = new List<AIObjective>();
 
 
         foreach (Continent continent in PackManager.map.continents)
