@@ -234,6 +234,7 @@ public class GameControlDices
         countryAttack.player.TrackWon(lossDefender);
         countryAttack.player.TrackLost(lossAttacker);
         countryDefense.player.TrackLost(lossDefender);
+        countryDefense.player.TrackWon(lossAttacker);
 
         return true;
     }
