@@ -488,7 +488,7 @@ public class Ui_game : Ui {
     } else if (Mathf.RoundToInt(GameManager.game.timeLeft) == 4 && !hasStartedTurnCountdown) {
       Data.audio.sfx_GameTimeWarning.Play();
       hasStartedTurnCountdown = true;
-    } else if (hasStartedTurnCountdown && GameManager.game.timeLeft > 4) {
+    } else if (hasStartedTurnCountdown && Mathf.RoundToInt(GameManager.game.timeLeft) > 4) {
       hasStartedTurnCountdown = false;
     }
   }
