@@ -1082,9 +1082,9 @@ public class GameScreenCast : BaseScreenCast
                             currentCard.GetComponent<CanvasGroup>().alpha = 0;
                         });
 
-                    // Only the last card schedules closing the announcement, and it leaves first,
-                    // so the close can come before the other cards finish.
-                    if (i == cardCount - 1)
+                    // Only the first card schedules closing the announcement, and it leaves last,
+                    // so the close comes after every card has moved.
+                    if (i == 0)
                     {
                         DOVirtual.DelayedCall(part2Delay + Data.ani.cardPopOut.duration + Data.ani.cardPopOut.delay, () =>
                         {
@@ -1105,6 +1105,7 @@ public class GameScreenCast : BaseScreenCast
 
                         var inactiveCardTarget = uiPlayers[idx].inactiveCardTarget;
                         var inactiveCardParent = inactiveCardTarget.parent;
+                        bool closesAnnouncement = i == 0;
                         DOVirtual.DelayedCall(Data.ani.castPanelShiftVerticalDown.duration, () =>
                         {
                             // The target is briefly re-parented under the card group to read its
@@ -1128,8 +1129,8 @@ public class GameScreenCast : BaseScreenCast
                                     currentCard.GetComponent<CanvasGroup>().alpha = 0;
                                 });
 
-                            // Every card schedules this close, so the announcement is cleared
-                            // several times.
+                            // Only the first card, which leaves last, closes the announcement.
+                            if (closesAnnouncement)
                             DOVirtual.DelayedCall(part2Delay + Data.ani.cardPopOut.duration + Data.ani.cardPopOut.delay, () =>
                             {
                                 HideAnnouncementText(Data.ani.cardFadeOut.duration);
