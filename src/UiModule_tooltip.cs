@@ -421,7 +421,6 @@ public class UiModule_tooltip : UiModule
 		}
 		else if(edge == eEdge.topOrBottom)
 		{
-			float biggest = Mathf.Max(padding.x, Mathf.Max(padding.y, Mathf.Max(padding.w, padding.z)));
 			if(padding.y >= padding.w)
 			{
 				edge = eEdge.top;
@@ -433,7 +432,6 @@ public class UiModule_tooltip : UiModule
 		}
 		else if(edge == eEdge.leftOrRight)
 		{
-			float biggest = Mathf.Max(padding.x, Mathf.Max(padding.y, Mathf.Max(padding.w, padding.z)));
 			if(padding.x >= padding.z)
 			{
 				edge = eEdge.left;
