@@ -387,17 +387,15 @@ public class OverlayTooltip : BaseModule
 				edge = eEdge.bottom;
 			}
 		} else if (edge == eEdge.topOrBottom) {
-			float valHigh = Mathf.Max (dist.x, Mathf.Max (dist.y, Mathf.Max (dist.w, dist.z)));
-			// Chooses top only if top is the largest gap among all four, not just among top and
-			// bottom. Otherwise it falls back to bottom.
-			if (dist.y == valHigh) {
+			// Chooses top when the top gap is at least the bottom gap. Otherwise it falls back to
+			// bottom.
+			if (dist.y >= dist.w) {
 				edge = eEdge.top;
 			} else {
 				edge = eEdge.bottom;
 			}
 		} else if (edge == eEdge.leftOrRight) {
-			float valHigh = Mathf.Max (dist.x, Mathf.Max (dist.y, Mathf.Max (dist.w, dist.z)));
-			if (dist.x == valHigh) {
+			if (dist.x >= dist.z) {
 				edge = eEdge.left;
 			} else {
 				edge = eEdge.right;
