@@ -12,6 +12,7 @@ public class OverlaySpinner : BaseModule
 	TextMeshProUGUI txt;
 	Transform maskHide;
 	Tweener panelTween;
+	bool isScreenFaded;
 
 	public bool IsOpen { get; private set; }
 
@@ -58,6 +59,7 @@ public class OverlaySpinner : BaseModule
 		if (!IsOpen)
 		{
 			IsOpen = true;
+			isScreenFaded = isFadeScreen;
 			
 			if (isFadeScreen)
 			{
@@ -82,7 +84,11 @@ public class OverlaySpinner : BaseModule
 		if (IsOpen)
 		{
 			IsOpen = false;
-			UIManager.overlay.FadeScreen(false, Data.ani.popupIn.duration);
+			if (isScreenFaded)
+			{
+				isScreenFaded = false;
+				UIManager.overlay.FadeScreen(false, Data.ani.popupIn.duration);
+			}
 			
 			if (panelTween != null)
 				panelTween.Kill();
