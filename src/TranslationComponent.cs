@@ -107,7 +107,7 @@ public class TranslationComponent : MonoBehaviour {
         if (this == null || gameObject == null || !gameObject.activeSelf) {
             return;
         }
-		if (!Application.isPlayer) {
+		if (!Application.isPlaying) {
 			// Magenta marks an id not found in the copy data.
 			Gizmos.color = isMatched ? Color.cyan : Color.magenta;
 			Rect rect = GetRect (true);
