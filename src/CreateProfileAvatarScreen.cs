@@ -125,12 +125,16 @@ public class CreateProfileAvatarScreen : BaseScreen {
 	}
 
 	/// <summary>
-	/// Runs on both success and failure, since the error code is not checked; savingAvatar is
-	/// cleared so Next and Back work again.
+	/// Runs on both success and failure; savingAvatar is cleared so Next and Back work again, and an
+	/// error goes to HandleError instead of moving on.
 	/// </summary>
 	void OnAvatarSet(DServerApi item, int error) {
 		savingAvatar = false;
 		UIManager.overlay.spinner.Close ();
+		if (error != -1) {
+			HandleError (error);
+			return;
+		}
 
 		if (RiskUser.NewUser) {
 			if(Settings.tokensState == TokensState.Limited)
