@@ -1225,10 +1225,10 @@ public class SettingsScreen : BaseScreen {
 	private void OnCloseLocalGamesMessage(OverlayPopup.eResponse response)
 	{
 		Settings.hasSeenLocalDiscoveryMessage = true;
-		// Set before the toggle is rewritten, so the change event caused here doesn't reopen the
-		// popup.
-		ignoreDiscoverGamesChange = true;	
 		discovergamesSetting = response == OverlayPopup.eResponse.confirm;
+		// Set before the toggle is rewritten, and only when that raises the change event, so the
+		// event caused here doesn't reopen the popup and a later tap isn't swallowed.
+		ignoreDiscoverGamesChange = toggleDiscover.isOn != discovergamesSetting;
 		toggleDiscover.isOn = discovergamesSetting;
 	}
 
