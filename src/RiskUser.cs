@@ -1377,11 +1377,12 @@ public static class RiskUser
         GooglePlayUrl = string.Empty;
         GameCenterUrl = string.Empty;
         cachedAvatarURL = string.Empty;
-        if (facebookAvatar != null)
+        Texture2D missing = Assets.Get<Texture2D>("AvatarMissing");
+        if (facebookAvatar != null && facebookAvatar != missing)
             Object.Destroy(facebookAvatar);
-        if (googlePlayAvatar != null)
+        if (googlePlayAvatar != null && googlePlayAvatar != missing)
             Object.Destroy(googlePlayAvatar);
-        if (gameCenterAvatar != null)
+        if (gameCenterAvatar != null && gameCenterAvatar != missing)
             Object.Destroy(gameCenterAvatar);
         pushNotifications = false;
         friends.Clear();
@@ -1964,7 +1965,7 @@ public static class RiskUser
     {
         // Only textures from a social source with a URL are destroyed. Risk avatar thumbnails and
         // the shared "AvatarMissing" asset are just dropped, not destroyed.
-        if (profileAvatar != null && avatarSource >= SocialNetworkID.Facebook && !string.IsNullOrEmpty(avatarUrl))
+        if (profileAvatar != null && profileAvatar != Assets.Get<Texture2D>("AvatarMissing") && avatarSource >= SocialNetworkID.Facebook && !string.IsNullOrEmpty(avatarUrl))
         {
             Debug.Log("Destroying social avatar");
             Debug.Log("source:"+avatarSource);
