@@ -293,7 +293,7 @@ public class GameAnnouncement : BaseModule
 				{
 					_listCalls.Remove(c);
 				}
-
+				if (toDelete.Contains(_lastAnnoucementCall)) _lastAnnoucementCall = null;
 				toDelete.Clear();
 			}
 		}
