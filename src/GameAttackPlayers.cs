@@ -425,6 +425,8 @@ public class GameAttackPlayers : BaseModule
 
 	public void ShowAvatars()
 	{
+		_sideRectTransforms[0].DOKill();
+		_sideRectTransforms[1].DOKill();
 		_sideRectTransforms[0].gameObject.SetActive(true);
 		_sideRectTransforms[1].gameObject.SetActive(true);
 		_sideRectTransforms[0].DOAnchorPos(new Vector2(220, 0), 0.5f, false).SetDelay(0.25f);
