@@ -441,6 +441,7 @@ public class UiModule_attackTray : UiModule
       if (isVisible && !isVisbleDice[i])
       {
         isVisbleDice[i] = true;
+        this.diceGameObjects[i].transform.DOKill();
         this.diceGameObjects[i].SetActive(true);
         this.diceGameObjects[i].transform.localScale = Vector3.one * sizeStart;
         this.diceGameObjects[i].transform.DOScale(Vector3.one * sizeEnd, Data.ani.gameAttackTrayDiceIn.duration).SetCurve(Data.ani.gameAttackTrayDiceIn, "scale");
@@ -451,8 +452,9 @@ public class UiModule_attackTray : UiModule
         // The loop variable is copied so the completion callback clears this slot and not whatever
         // i holds when the tween ends.
         int idxVar = i;
-        // The flag stays true until the scale-out finishes, and the GameObject is left active at
-        // near-zero scale rather than deactivated.
+        isVisbleDice[i] = false;
+        // The flag is cleared at once, so a show request during the scale-out is not skipped, and
+        // the GameObject is left active at near-zero scale rather than deactivated.
         this.diceGameObjects[i].transform.DOScale(Vector3.one * sizeStart, Data.ani.gameAttackTrayDiceOut.duration).SetCurve(Data.ani.gameAttackTrayDiceOut, "scale").OnComplete(delegate
         {
           isVisbleDice[idxVar] = false;
