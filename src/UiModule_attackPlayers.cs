@@ -296,8 +296,8 @@ public class UiModule_attackPlayers : UiModule
     {
         float scaleMin = 0.01f;
         float scaleMax = 0.19f;
-        // Only a change of state animates, so calling again with the same visibility does not
-        // restart the pop-in or pop-out.
+        // Only a change of state, or a figure still shrinking, animates, so calling again with the
+        // same visibility does not restart the pop-in or pop-out.
         if (isVisible && !goFigure.activeSelf)
         {
             goFigure.SetActive(true);
@@ -311,10 +311,16 @@ public class UiModule_attackPlayers : UiModule
             // time still treats it as visible.
             goFigure.transform.DOScale(Vector3.one * scaleMin, Data.ani.gameAttackTrayFiguresOut.duration)
                 .SetCurve(Data.ani.gameAttackTrayFiguresOut, "scale")
+                .SetId(goFigure)
                 .OnComplete(() =>
                 {
                     goFigure.SetActive(false);
                 });
+        }
+        else if (isVisible && DOTween.Kill(goFigure) > 0)
+        {
+            goFigure.transform.DOScale(Vector3.one * scaleMax, Data.ani.gameAttackTrayFiguresIn.duration)
+                .SetCurve(Data.ani.gameAttackTrayFiguresIn, "scale");
         }
     }
 
