@@ -198,7 +198,7 @@ public class SvgTools
             string transform = Variables["transform"];
             transform = transform.Substring(transform.IndexOf("(")+1, transform.LastIndexOf(")") - transform.IndexOf("(") - 1);
             transform = transform.Trim();
-            return Array.ConvertAll<string, float>(transform.Split(new string[]{","},StringSplitOptions.None),float.Parse);
+            return Array.ConvertAll<string, float>(transform.Split(new string[]{","},StringSplitOptions.None),s => float.Parse(s, CultureInfo.InvariantCulture));
         }
         else
         {
@@ -211,7 +211,7 @@ public class SvgTools
         if (Variables.ContainsKey("x") && Variables.ContainsKey("y") && Variables.ContainsKey("width") && Variables.ContainsKey("height"))
         {
             // Height is negated, so height="50" gives -50.
-            Rect vectorMatrix = new Rect(float.Parse(Variables["x"]), float.Parse(Variables["y"]), float.Parse(Variables["width"]), float.Parse(Variables["height"])*-1f);
+            Rect vectorMatrix = new Rect(float.Parse(Variables["x"], CultureInfo.InvariantCulture), float.Parse(Variables["y"], CultureInfo.InvariantCulture), float.Parse(Variables["width"], CultureInfo.InvariantCulture), float.Parse(Variables["height"], CultureInfo.InvariantCulture)*-1f);
             return vectorMatrix;
         }
         else
