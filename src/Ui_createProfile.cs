@@ -138,12 +138,17 @@ public class Ui_createProfile : Ui
 		// values mean success.
 		if (error >= 0)
 		{
-			HandleError(error);
+			if (error == 21)
+				base.HandleError(error);
+			else
+				HandleError(error);
 			return;
 		}
-		// With None (no social attempt since Enter) no case matches, so the logout ends without a
-		// retry.
-		switch (lastNetworkAttempt)
+		// With None (no social attempt since Enter, or a retry already made) no case matches, so
+		// the logout ends without a retry.
+		RiskUser.SocialNetworkID attempt = lastNetworkAttempt;
+		lastNetworkAttempt = RiskUser.SocialNetworkID.None;
+		switch (attempt)
 		{
 		case RiskUser.SocialNetworkID.Facebook:
 			RiskUser.LoginFacebook(OnLinkedAccount, false, true);
