@@ -39,7 +39,7 @@ public class Ui_age : Ui
         if (UiManager.last != eState.helpCenter)
         {
             sliderAge.SelectedValue = 6;
-            Settings.age = (int)sliderAge.SelectedValue;
+            Settings.age = sliderAge.SelectedValue;
         }
 
         // Logs the screen view with the user id and premium flag as dimensions.
