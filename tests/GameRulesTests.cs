@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -116,5 +117,26 @@ public class GameRulesTests
 		Share(countries, human, 21, bot);
 		countries[41].units = 5;
 		Assert.Same(bot, mode.GetWinnerPlayer());
+	}
+
+	[Fact]
+	public void ABotThatTakesATerritoryFromTwoTroopsMovesItsSpareTroopIn()
+	{
+		Country[] countries = LoadClassicMap().countries;
+		Player human = new Player("human");
+		Player bot = new Player("bot");
+		bot.SetupAI(AI.Type.classic, AI.Difficulty.easy);
+		GameManager.players = new[] { human, bot };
+		GameManager.game = new ClassicGameControl(1, countries);
+		Share(countries, bot, 21, human);
+		Country start = countries.First(c => c.player == bot && c.links.Any(l => l.player == human));
+		Country target = start.links.First(l => l.player == human);
+		start.units = 2;
+
+		// With two troops the only move after a win is the one troop that may leave.
+		AIHelper.dGetValueCall<int> moveUnits = (AIHelper.dGetValueCall<int>)typeof(ClassicAIAttack)
+			.GetMethod("GetMoveUnitsAmount", BindingFlags.NonPublic | BindingFlags.Instance)
+			.CreateDelegate(typeof(AIHelper.dGetValueCall<int>), bot.currentAI.attack);
+		Assert.Equal(1, bot.currentAI.helper.GetChoice("How many units to move if we win?", new object[] { 1, 1, start, target }, moveUnits, 1));
 	}
 }
