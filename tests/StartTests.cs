@@ -13,6 +13,15 @@ public class StartTests
 			Assert.Contains("screen: age", output);
 			Assert.DoesNotContain("Exception", output);
 		}
+		// A system that writes numbers with a decimal comma boots the same way.
+		using (GameRun run = new GameRun())
+		{
+			run.settings["LC_ALL"] = "fr_FR.UTF-8";
+			string output = run.Play("wait 8");
+
+			Assert.Contains("screen: age", output);
+			Assert.DoesNotContain("Exception", output);
+		}
 	}
 
 	[Fact]
