@@ -521,23 +521,23 @@ public class AIHelper
 
   public Dictionary<Continent,float> GetContinentOwnerships(Player playerTarget)
   {
-    Dictionary<Continent,float> races = new Dictionary<Continent, float>();
+    Dictionary<Continent,float> ownerships = new Dictionary<Continent, float>();
 
     foreach(Continent continent in PackManager.map.continents)
     {
       float strength = GetContinentOwnership(continent,playerTarget);
-      races.Add(continent,strength);
+      ownerships.Add(continent,strength);
     }
     
-    KeyValuePair<Continent,float>[] sorted = races.OrderByDescending(o => o.Value).ToArray();
+    KeyValuePair<Continent,float>[] sorted = ownerships.OrderByDescending(o => o.Value).ToArray();
     
-    races = new Dictionary<Continent, float>(); // Fill sorted list
+    ownerships = new Dictionary<Continent, float>(); // Fill sorted list
     foreach(var entry in sorted)
     {
-      races.Add(entry.Key,entry.Value);
+      ownerships.Add(entry.Key,entry.Value);
     }
 
-    return races;
+    return ownerships;
   }
 
   public Player GetContinentStrongestPlayer(Continent continent)

@@ -213,7 +213,7 @@ public class AttackProbability
             sum = sum / 6;
         }
 
-        // Sorted by ascending count, so ropes gets the four face indices the local player has
+        // Sorted by ascending count, so leastRolledFaces gets the four face indices the local player has
         // rolled least.
         distributionDice.Sort((firstPair, nextPair) =>
         {
@@ -227,11 +227,11 @@ public class AttackProbability
             sideA.Clear();
             sideD.Clear();
 
-            int[] ropes = new int[4];
+            int[] leastRolledFaces = new int[4];
 
             for (int n = 0; n < 4; n++)
             {
-                ropes[n] = distributionDice[n].Key;
+                leastRolledFaces[n] = distributionDice[n].Key;
             }
 
             for (int n = 0; n < attackForce; n++)
@@ -240,7 +240,7 @@ public class AttackProbability
                 {
                     // Only the local player's own side is biased. Attack dice use slots 0 to 2 and
                     // defense dice use slots 3 and 4.
-                    sideA.Add(dice[n].Roll(ropes));
+                    sideA.Add(dice[n].Roll(leastRolledFaces));
                 }
                 else
                 {
@@ -253,7 +253,7 @@ public class AttackProbability
             {
                 if (countryDefense.player == player && isPlayerDevice == true)
                 {
-                    sideD.Add(dice[n + 3].Roll(ropes));
+                    sideD.Add(dice[n + 3].Roll(leastRolledFaces));
                 }
                 else
                 {

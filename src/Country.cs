@@ -475,8 +475,8 @@ public class Country : MonoBehaviour
 	}
 	private string DebugColor(Color color)
 	{
-		string strr = ToolsColor.ColorToHex_24bit(color);
-		return "<color=#" + strr + ">#" + strr + "</color>";
+		string hex = ToolsColor.ColorToHex_24bit(color);
+		return "<color=#" + hex + ">#" + hex + "</color>";
 	}
 	public void UpdateColors()
 	{

@@ -542,13 +542,13 @@ public class GameInput : BaseModule
 				// tvOS the hover stays on the source.
 				if (country.highlighted == false || country == selectedCountries[0]) 
 				{
-					Country vest = country == selectedCountries[0] ? country : null;
+					Country keepHovered = country == selectedCountries[0] ? country : null;
                     Clear();
 					UIManager.game.OnUpdateState();
 
-					if (Platform.isTvOS && vest != null)
+					if (Platform.isTvOS && keepHovered != null)
 					{
-                        countryHover = vest;
+                        countryHover = keepHovered;
                     }
 
 					return;

@@ -366,9 +366,9 @@ public class Player : PhotonUser {
 
             foreach (Continent c in continents)
             {
-                foreach (Country país in c.countries)
+                foreach (Country country in c.countries)
                 {
-                    if (countriesOwn.Contains(país))
+                    if (countriesOwn.Contains(country))
                     {
                         if (!countOwnedByContinent.ContainsKey(c)) { countOwnedByContinent.Add(c, 1); }
                         else { countOwnedByContinent[c]++; }

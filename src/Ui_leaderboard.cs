@@ -103,10 +103,10 @@ public class Ui_leaderboard : Ui
                 Dimension.Set(DimensionIndexes.ISPREMIUM, RiskUser.IsPremium.ToString())
             });
 
-        var hore = Get<HoverLeaderboardSelect>("scrollPanel/Mask/Content/NavSelector");
-        hore.Reset();
+        var navSelector = Get<HoverLeaderboardSelect>("scrollPanel/Mask/Content/NavSelector");
+        navSelector.Reset();
         hoverManager.AddAutoScroll(scrollPanel);
-        hoverManager.SetFocus(hore, true);
+        hoverManager.SetFocus(navSelector, true);
         UiManager.overlay.BtnBack.hover.canTriggerAutoscroll = false;
 	}
 
