@@ -9,8 +9,7 @@ public class PlayerSelectScreenCast : SettingsScreenCast
 {
 
     /// <summary>
-    /// The slot count is fixed. SetPlayers also loops over a hard-coded 6, so the two must stay
-    /// equal.
+    /// The slot count is fixed.
     /// </summary>
     const int maxPlayers = 6;
     PlayerSelectItemCast[] arrayUi = new PlayerSelectItemCast[maxPlayers];
@@ -106,7 +105,6 @@ public class PlayerSelectScreenCast : SettingsScreenCast
     {
         base.Update();
 			
-        int maxPlayers = 6;
         for (int i = 0; i < maxPlayers; i++)
         {
             if (arrayUi[i] != null && arrayUi[i].state == PlayerSelectItem.eState.waiting)
@@ -164,9 +162,9 @@ public class PlayerSelectScreenCast : SettingsScreenCast
     {
         int numberOfPlayers = 0;
         // This reads Count before the null check in the loop, so a null list throws here.
-        int maxPlayers = currentPlayers.Count;
+        int slotCount = currentPlayers.Count;
 			
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < maxPlayers; i++)
         {
             if (currentPlayers != null && i < currentPlayers.Count)
             {
@@ -194,7 +192,7 @@ public class PlayerSelectScreenCast : SettingsScreenCast
             }
         }
         // The ticker gets the number of joined players and the total slot count from the list.
-        UpdatePlayerTicker(numberOfPlayers, maxPlayers);
+        UpdatePlayerTicker(numberOfPlayers, slotCount);
 
     }
 	
