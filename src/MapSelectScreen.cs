@@ -280,7 +280,7 @@ public class MapSelectScreen : BaseScreen
                 Data.copy.mapPack_name_tutorial.copy,
                 -1,
                 Data.copy.eSetup_auto.copy,
-                Data.copy.eTurnTime_seconds.ToArray()[6],
+                Data.copy.eTurnTime_seconds.ToArray()[(int)GameManager.eTurnTime.unlimited],
                 Data.copy.eCardValue_fixed.copy,
                 null,
                 null,

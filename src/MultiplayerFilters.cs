@@ -385,22 +385,22 @@ public class MultiplayerFilters : BaseModule
         str = Data.copy.ui_gameSelect_Filters_All.copy;
         break;
       case MultiplayerFilters.FilterTurnTimer.Seconds60:
-        str = Data.copy.eTurnTime_seconds.ToArray()[0];
+        str = Data.copy.eTurnTime_seconds.ToArray()[(int)GameManager.eTurnTime.seconds60];
         break;
       case MultiplayerFilters.FilterTurnTimer.Seconds90:
-        str = Data.copy.eTurnTime_seconds.ToArray()[1];
+        str = Data.copy.eTurnTime_seconds.ToArray()[(int)GameManager.eTurnTime.seconds90];
         break;
       case MultiplayerFilters.FilterTurnTimer.Seconds120:
-        str = Data.copy.eTurnTime_seconds.ToArray()[2];
+        str = Data.copy.eTurnTime_seconds.ToArray()[(int)GameManager.eTurnTime.seconds120];
         break;
       case MultiplayerFilters.FilterTurnTimer.Minutes3:
-        str = Data.copy.eTurnTime_seconds.ToArray()[3];
+        str = Data.copy.eTurnTime_seconds.ToArray()[(int)GameManager.eTurnTime.minutes3];
         break;
       case MultiplayerFilters.FilterTurnTimer.Minutes5:
-        str = Data.copy.eTurnTime_seconds.ToArray()[4];
+        str = Data.copy.eTurnTime_seconds.ToArray()[(int)GameManager.eTurnTime.minutes5];
         break;
       case MultiplayerFilters.FilterTurnTimer.Minutes8:
-        str = Data.copy.eTurnTime_seconds.ToArray()[5];
+        str = Data.copy.eTurnTime_seconds.ToArray()[(int)GameManager.eTurnTime.minutes8];
         break;
     }
     return str;

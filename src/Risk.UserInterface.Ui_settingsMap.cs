@@ -311,7 +311,7 @@ public class Ui_settingsMap : Ui
 		{
 			// Tutorial games always use fixed values: mode 3, automatic setup, the seventh
 			// turn-time option and fixed card values.
-			UiChromecast.settingsMap.UpdateInfo(Data.copy.mapPack_name_tutorial.copy, 3, Data.copy.eSetup_auto.copy, Data.copy.eTurnTime_seconds.ToArray()[6], Data.copy.eCardValue_fixed.copy, null, null);
+			UiChromecast.settingsMap.UpdateInfo(Data.copy.mapPack_name_tutorial.copy, 3, Data.copy.eSetup_auto.copy, Data.copy.eTurnTime_seconds.ToArray()[(int)GameManager.eTurnTime.unlimited], Data.copy.eCardValue_fixed.copy, null, null);
 		}
 		else
 		{
