@@ -9,13 +9,13 @@ using DG.Tweening;
 /// </summary>
 public class GameEndFriends : BaseModule
 {
-    GameObject[] goPlayers = new GameObject[6];
-    CharacterAnimation[] characterAnimations = new CharacterAnimation[6];
-    AvatarRing[] avatars = new AvatarRing[6];
-    HoverButton[] btnInvites = new HoverButton[6];
-    Image[] imgGreyTick = new Image[6];
-    Image[] imgGreenTick = new Image[6];
-    bool[] friendsInvited = new bool[6];
+    GameObject[] goPlayers = new GameObject[GameManager.PLAYERS_MAX];
+    CharacterAnimation[] characterAnimations = new CharacterAnimation[GameManager.PLAYERS_MAX];
+    AvatarRing[] avatars = new AvatarRing[GameManager.PLAYERS_MAX];
+    HoverButton[] btnInvites = new HoverButton[GameManager.PLAYERS_MAX];
+    Image[] imgGreyTick = new Image[GameManager.PLAYERS_MAX];
+    Image[] imgGreenTick = new Image[GameManager.PLAYERS_MAX];
+    bool[] friendsInvited = new bool[GameManager.PLAYERS_MAX];
 
     Player[] playerFriends;
 
@@ -33,7 +33,7 @@ public class GameEndFriends : BaseModule
         // Card 0 is the template from the prefab; cards 1 to 5 are cloned from it in Init.
         GameObject card0 = Get<Transform>(go, "scrollContent/player0").gameObject;
 
-        for (n = 0; n < 6; n++)
+        for (n = 0; n < GameManager.PLAYERS_MAX; n++)
         {
             GameObject goCard;
             if (n == 0)
@@ -186,7 +186,7 @@ public class GameEndFriends : BaseModule
 
         // All six cards are reset, hidden ones too, so ticks and invite flags from an earlier game
         // never carry over.
-        for (int n = 0; n < 6; n++)
+        for (int n = 0; n < GameManager.PLAYERS_MAX; n++)
         {
             if (n < playerFriends.Length)
             {
@@ -217,7 +217,7 @@ public class GameEndFriends : BaseModule
     void SetPlayer(int idxCard, Player player)
     {
         // Card indexes of six or more are ignored.
-        if (idxCard >= 6) return;
+        if (idxCard >= GameManager.PLAYERS_MAX) return;
 
         GameObject goCard = goPlayers[idxCard];
         // A card left raised is moved back to the row position.

@@ -4,8 +4,8 @@ using UnityEngine;
 using UnityEngine.UI;
 public class GameScreenCast : BaseScreenCast
 {
-    private GamePlayerCast[] players = new GamePlayerCast[6];
-    private GamePlayerPortraitCast[] getReadyPlayers = new GamePlayerPortraitCast[6];
+    private GamePlayerCast[] players = new GamePlayerCast[GameManager.PLAYERS_MAX];
+    private GamePlayerPortraitCast[] getReadyPlayers = new GamePlayerPortraitCast[GameManager.PLAYERS_MAX];
     private const float glowRotationSpeed = -0.125f;
     private const float toggleInfoDelay = 8f;
     private int currentPlayer;
@@ -84,7 +84,7 @@ public class GameScreenCast : BaseScreenCast
         // Players
         GameObject playerTemplate = transform.Find("player0").gameObject;
         GameObject getReadyPlayerTemplate = Get<RectTransform>("bkgGetReady/groupPlayers/ringPlayer0").gameObject;
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < GameManager.PLAYERS_MAX; i++)
         {
             GameObject go;
             GameObject getReadyGo;
@@ -114,7 +114,7 @@ public class GameScreenCast : BaseScreenCast
             getReadyPlayers[i] = new GamePlayerPortraitCast(getReadyGo);
         }
 
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < GameManager.PLAYERS_MAX; i++)
         {
             getReadyPlayers[i].gameObject.SetActive(false);
         }
@@ -293,7 +293,7 @@ public class GameScreenCast : BaseScreenCast
         Ticker timerTicker = Get<Ticker>("bkgGetReady/groupCountdown/bkgTimer");
         RectTransform trGroupCountdown = Get<RectTransform>("bkgGetReady/groupCountdown");
         TextMeshProUGUI getReadyText = Get<TextMeshProUGUI>("bkgGetReady/groupCountdown/txtTitle");
-        for (var i = 0; i < 6; ++i)
+        for (var i = 0; i < GameManager.PLAYERS_MAX; ++i)
         {
             // Slots past the player count are set up with null. This keeps all six portrait slots
             // in a defined state.
@@ -323,7 +323,7 @@ public class GameScreenCast : BaseScreenCast
             // before the overlay fades.
             DOVirtual.DelayedCall(16, () =>
             {
-                for (int i = 0; i < 6; i++)
+                for (int i = 0; i < GameManager.PLAYERS_MAX; i++)
                 {
                     getReadyPlayers[i].PlayPopout();
                 }
@@ -361,7 +361,7 @@ public class GameScreenCast : BaseScreenCast
             timerTicker.gameObject.SetActive(false);
             DOVirtual.DelayedCall(3, () =>
             {
-                for (int i = 0; i < 6; i++)
+                for (int i = 0; i < GameManager.PLAYERS_MAX; i++)
                 {
                     getReadyPlayers[i].PlayPopout();
                 }

@@ -83,7 +83,7 @@ public class NetworkManager
             // map settings; SetRoomAvailable opens it later.
             roomOptions.IsVisible = false;
             roomOptions.IsOpen = false;
-            roomOptions.MaxPlayers = 6;
+            roomOptions.MaxPlayers = GameManager.PLAYERS_MAX;
             roomOptions.CustomRoomProperties = GetRoomProperties(hostType);
             // Only the keys listed here are sent with the room list, so a key left out cannot be
             // read by GetRooms or matched by JoinRandomRoom in the lobby. The numbered order has
@@ -237,7 +237,7 @@ public class NetworkManager
             // The expected properties must match exactly, so the skill and mode sent here have to
             // be set the same way as in GetRoomProperties. Both are in the lobby key list, which
             // is what lets them be matched.
-            PhotonNetwork.JoinRandomRoom(expectedCustomRoomProperties, 6, MatchmakingMode.FillRoom, null, null, null);
+            PhotonNetwork.JoinRandomRoom(expectedCustomRoomProperties, GameManager.PLAYERS_MAX, MatchmakingMode.FillRoom, null, null, null);
         }
         else if (hostType == eHostType.friends || hostType == eHostType.others)
         {

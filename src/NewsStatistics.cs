@@ -14,7 +14,7 @@ public class NewsStatistics
     /// <summary>
     /// Sized for six players, one flag per player slot.
     /// </summary>
-    public static bool[] playersAttacked = new bool[6];
+    public static bool[] playersAttacked = new bool[GameManager.PLAYERS_MAX];
     public static bool fortiifedThisTurn = false;
     public static bool tradedCardsThisTurn = false;
     public static int alliancesBrokenThisTurn = 0;
@@ -27,7 +27,7 @@ public class NewsStatistics
         battleWinStreak = 0;
         battleLoseStreak = 0;
 
-        if (playersAttacked == null) playersAttacked = new bool[6];
+        if (playersAttacked == null) playersAttacked = new bool[GameManager.PLAYERS_MAX];
         for (int i = 0; i < playersAttacked.Length; i++)
         {
             playersAttacked[i] = false;

@@ -31,7 +31,7 @@ public class PlayerSelectScreen : BaseScreen
 
     private RectTransform _groupPlayers;
 
-    private PlayerSelectItem[] arrayUi = new PlayerSelectItem[6];
+    private PlayerSelectItem[] arrayUi = new PlayerSelectItem[GameManager.PLAYERS_MAX];
     public List<PlayerSelectInfo> listPlayers = new List<PlayerSelectInfo>();
     private bool setInitialHoverFocus = false;
 
@@ -952,7 +952,7 @@ public class PlayerSelectScreen : BaseScreen
     //Buttons
     private void Add(bool isRobot)
     {
-        if (listPlayers.Count >= 6)
+        if (listPlayers.Count >= GameManager.PLAYERS_MAX)
         {
             return;
         }
@@ -1149,7 +1149,7 @@ public class PlayerSelectScreen : BaseScreen
             }
         }
 
-        for (index = 0; index < 6; index++)
+        for (index = 0; index < GameManager.PLAYERS_MAX; index++)
         {
             PlayerSelectItem item = arrayUi[index];
             if (index < listPlayers.Count)
