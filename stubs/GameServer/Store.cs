@@ -308,9 +308,9 @@ public class ServerStore
 	{
 		switch (network)
 		{
-			case 3: return user.facebookId;
-			case 4: return user.googleId;
-			case 6: return user.appleId;
+			case SessionCalls.Facebook: return user.facebookId;
+			case SessionCalls.GooglePlay: return user.googleId;
+			case SessionCalls.GameCenter: return user.appleId;
 		}
 		return string.Empty;
 	}
@@ -328,9 +328,9 @@ public class ServerStore
 	{
 		switch (network)
 		{
-			case 3: return user.facebookName;
-			case 4: return user.googleName;
-			case 6: return user.appleAlias;
+			case SessionCalls.Facebook: return user.facebookName;
+			case SessionCalls.GooglePlay: return user.googleName;
+			case SessionCalls.GameCenter: return user.appleAlias;
 		}
 		return string.Empty;
 	}
