@@ -5,7 +5,7 @@ using Xunit;
 using static GameRun;
 
 /// <summary>
-/// The account, home and social jobs, each run from the start as a user types it, against the
+/// The account, home and social features, each run from the start as a user types it, against the
 /// server stand-in that the test hosts; other players act on that server straight away.
 /// </summary>
 public class AccountTests

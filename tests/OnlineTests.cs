@@ -9,9 +9,9 @@ using Xunit;
 using static GameRun;
 
 /// <summary>
-/// Online games (J7-J11): one game process per player, all against one server stand-in and one
-/// Photon relay stand-in that the test hosts. The players' scripts run at once, so their waits
-/// line them up. Each job is a class of its own, so that the jobs run side by side.
+/// Online games: one game process per player, all against one server stand-in and one Photon
+/// relay stand-in that the test hosts. The players' scripts run at once, so their waits line them
+/// up. Each kind of game is a class of its own, so that they run side by side.
 /// </summary>
 public abstract class OnlineTests : IDisposable
 {
