@@ -74,22 +74,22 @@ public class GameFooter : BaseModule
 		_cardsButton.onClick.AddListener(new UnityAction(OnCardsClick));
 		_cardsButton.hover.scaleHover = 1.25f;
 		_cardsButton.hover.scalePulse = 2.2f;
-		_cardsCountLabel = Get<TextMeshProUGUI>(((Component)_cardsButton).gameObject, "imgCards/txt");
+		_cardsCountLabel = Get<TextMeshProUGUI>(_cardsButton.gameObject, "imgCards/txt");
 		_settingsButton = Get<HoverButton>("btnMore");
 		_settingsButton.onClick.AddListener(new UnityAction(OnSettingsClick));
 		_settingsButton.hover.scaleHover = 1.25f;
 		_settingsButton.hover.scalePulse = 2.2f;
 		_emojiAlertImage = Get<Image>("emojiAlert");
-		_emojiAlertGroup = ((Component)_emojiAlertImage).GetComponent<CanvasGroup>();
-		_emojiIcon = Get<Image>(((Component)_emojiAlertImage).gameObject, "iconEmoji");
+		_emojiAlertGroup = _emojiAlertImage.GetComponent<CanvasGroup>();
+		_emojiIcon = Get<Image>(_emojiAlertImage.gameObject, "iconEmoji");
 		// Captured once so each emoji popup restarts from the same spot after the previous one
 		// drifted upward.
-		_emojiAlertRestPosition = ((Graphic)_emojiAlertImage).rectTransform.anchoredPosition;
+		_emojiAlertRestPosition = _emojiAlertImage.rectTransform.anchoredPosition;
 		_emojiAlertGroup.alpha = 0f;
-		((Component)_emojiAlertGroup).gameObject.SetActive(false);
-		_playerAlertImage = Get<Image>(((Component)_playersButton).gameObject, "playerAlert");
-		((Graphic)_playerAlertImage).Hide();
-		_playerAlertText = Get<TextMeshProUGUI>(((Component)_playerAlertImage).gameObject, "txtAlert");
+		_emojiAlertGroup.gameObject.SetActive(false);
+		_playerAlertImage = Get<Image>(_playersButton.gameObject, "playerAlert");
+		_playerAlertImage.Hide();
+		_playerAlertText = Get<TextMeshProUGUI>(_playerAlertImage.gameObject, "txtAlert");
 		_roundContainer = Get<RectTransform>("Round");
 		_roundLabel = Get<TextMeshProUGUI>(_roundContainer, "Value");
 		_roundLabel.text = "-/-";
@@ -105,10 +105,10 @@ public class GameFooter : BaseModule
 	public override void Enter()
 	{
 		base.Enter();
-		Navigation navigation = ((Selectable)_settingsButton).navigation;
+		Navigation navigation = _settingsButton.navigation;
 		// Moving up from settings leads to the overlay's help button, outside this footer.
-		navigation.selectOnUp = (Selectable)UIManager.overlay.btnHelp;
-		((Selectable)_settingsButton).navigation = navigation;
+		navigation.selectOnUp = UIManager.overlay.btnHelp;
+		_settingsButton.navigation = navigation;
 		_roundContainer.SetVisible(GameManager.gameMode == GameManager.eGameMode.rapidRound);
 		_percentageButton.SetVisible(GameManager.gameMode == GameManager.eGameMode.rapidPercentage);
 		// Alerts and emoji tweens from an earlier game are cleared on every entry.
@@ -153,7 +153,7 @@ public class GameFooter : BaseModule
 
 	public void OnUpdateState()
 	{
-		((UIBehaviour)_cardsButton).SetVisible(GameManager.game.devicePlayer != null);
+		_cardsButton.SetVisible(GameManager.game.devicePlayer != null);
 		if (GameManager.gameMode == GameManager.eGameMode.rapidRound)
 		{
 			UpdateRound();
@@ -179,12 +179,12 @@ public class GameFooter : BaseModule
 		{
 			// A new emoji cuts the previous popup short, so only one is on screen at a time.
 			KillEmojiTweeners();
-			((Component)_emojiAlertGroup).gameObject.SetActive(value: true);
+			_emojiAlertGroup.gameObject.SetActive(value: true);
 			Config.SetSpriteColor(_emojiAlertImage, player.idxColor);
 			_emojiIcon.sprite = Assets.Get<Sprite>("game_smiley_icon_" + emojiIndex);
 			_emojiAlertGroup.alpha = 1f;
-			RectTransform bg = ((Graphic)_emojiAlertImage).rectTransform;
-			((Transform)bg).localScale = new Vector3(0f, 0f, 1f);
+			RectTransform bg = _emojiAlertImage.rectTransform;
+			bg.localScale = new Vector3(0f, 0f, 1f);
 			bg.anchoredPosition = _emojiAlertRestPosition;
 			_emojiTweens.Add(bg.DOScaleX(1f, Data.ani.cast_popupAlert_in.duration).SetCurve(Data.ani.cast_popupAlert_in, "scaleX", 0f, false));
 			_emojiTweens.Add(bg.DOScaleY(1f, Data.ani.cast_popupAlert_in.duration).SetCurve(Data.ani.cast_popupAlert_in, "scaleY", 0f, false));
@@ -205,14 +205,14 @@ public class GameFooter : BaseModule
 		if (!UIManager.game.players.isTrayOpen && !_playerAlertsReceived.Contains(from))
 		{
 			_playerAlertsReceived.Add(from);
-			((Graphic)_playerAlertImage).Show();
+			_playerAlertImage.Show();
 			Config.SetSpriteColor(_playerAlertImage, from.idxColor);
 			if (_alertCounterTween != null)
 			{
 				_alertCounterTween.Kill(false);
 			}
-			((Transform)((Graphic)_playerAlertImage).rectTransform).localScale = new Vector3(0f, 0f, 1f);
-			_alertCounterTween = ((Transform)((Graphic)_playerAlertImage).rectTransform).DOScale(1f, Data.ani.game_playerAlertBubble.duration).SetCurve(Data.ani.game_playerAlertBubble, "scale", 0f, false);
+			_playerAlertImage.rectTransform.localScale = new Vector3(0f, 0f, 1f);
+			_alertCounterTween = _playerAlertImage.rectTransform.DOScale(1f, Data.ani.game_playerAlertBubble.duration).SetCurve(Data.ani.game_playerAlertBubble, "scale", 0f, false);
 			_playerAlertCount++;
 			_playerAlertText.text = _playerAlertCount.ToString();
 		}
@@ -230,7 +230,7 @@ public class GameFooter : BaseModule
 			// The looping pulse is created only once; later updates keep it running.
 			if (_roundTween == null)
 			{
-				_roundTween = ((Transform)_roundLabel.rectTransform).DOScale(new Vector3(0.9f, 0.9f, 1f), 1.5f).SetLoops(-1, LoopType.Yoyo).SetEase(Ease.OutQuad);
+				_roundTween = _roundLabel.rectTransform.DOScale(new Vector3(0.9f, 0.9f, 1f), 1.5f).SetLoops(-1, LoopType.Yoyo).SetEase(Ease.OutQuad);
 			}
 			return;
 		}
@@ -255,7 +255,7 @@ public class GameFooter : BaseModule
 			_percentageLabel.outlineColor = ((!flag) ? new Color32(151, 32, 42, byte.MaxValue) : new Color32(76, 112, 23, byte.MaxValue));
 			if (_percentageTween == null)
 			{
-				_percentageTween = ((Transform)_percentageLabel.rectTransform).DOScale(new Vector3(0.9f, 0.9f, 1f), 1.5f).SetLoops(-1, LoopType.Yoyo).SetEase(Ease.OutQuad);
+				_percentageTween = _percentageLabel.rectTransform.DOScale(new Vector3(0.9f, 0.9f, 1f), 1.5f).SetLoops(-1, LoopType.Yoyo).SetEase(Ease.OutQuad);
 			}
 			return;
 		}
@@ -288,7 +288,7 @@ public class GameFooter : BaseModule
 	private void ResetPlayersAlert()
 	{
 		_playerAlertCount = 0;
-		((Graphic)_playerAlertImage).Hide();
+		_playerAlertImage.Hide();
 		// Replaced rather than cleared, so anyone already counted can alert again.
 		_playerAlertsReceived = new List<Player>();
 	}

@@ -20,8 +20,8 @@ public class GameFooterContinentButton : MonoBehaviour, IPointerDownHandler, IEv
 		_isDown = false;
 		if (Platform.isTvOS)
 		{
-			Button component = ((Component)this).GetComponent<Button>();
-			((UnityEvent)((Button)component).onClick).AddListener(new UnityAction(OnTvOSClick));
+			Button component = GetComponent<Button>();
+			component.onClick.AddListener(new UnityAction(OnTvOSClick));
 		}
 	}
 

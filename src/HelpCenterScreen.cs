@@ -375,7 +375,7 @@ public class HelpCenterScreen : BaseScreen
     }
     else
     {
-      hoverManager.SetFocus((Selectable)UIManager.overlay.BtnBack);
+      hoverManager.SetFocus(UIManager.overlay.BtnBack);
     }
   }
 

@@ -182,7 +182,7 @@ public class OverlayTooltip : BaseModule
 		// there first.
 		if (UIManager.current != null && UIManager.current.hoverManager != null) {
 			UIManager.current.hoverManager.ClearFocus ();
-			UIManager.current.hoverManager.SetFocus((Selectable) tipContainer.GetComponent<Button>());
+			UIManager.current.hoverManager.SetFocus(tipContainer.GetComponent<Button>());
 		}
 
 		txtBody.enabled = true;
