@@ -448,7 +448,6 @@ public class GameAttackTray : BaseModule
             return;
         }
         Player player = countryAttacker.player;
-        _ = countryDefendent.player;
         UIManager.game.map.OnUpdateState();
         isAttackerLeft = UIManager.game.camera.IsAttackerLeft(countryAttacker.position, countryDefendent.position);
         if (isAttackerLeft)
@@ -662,8 +661,6 @@ public class GameAttackTray : BaseModule
             Vector3 position2 = countryDefendent.position;
             UIManager.game.action.TriggerExplosion(isMaster: true, Vector3.Lerp(position, position2, 0.5f), Color.white, isBig: true);
             Data.audio.sfx_GameBattleDiceBlitz.Play();
-            _ = countryAttacker.player;
-            _ = countryDefendent.player;
             // Blitz returns true when the battle ended in a conquest, with units still waiting to
             // be moved.
             if (GameManager.game.Blitz(countryAttacker, countryDefendent, OnConfirmUnitsIfWin))
