@@ -153,9 +153,7 @@ public class AIHelper
     // 0.6 average to 0.9, not 0.6.
     float enemyStrenghAverage = enemyStrensth / countValues;
 
-    float result = continentOwnership * enemyStrenghAverage;
-
-    return result; // High stats = bad (enemies are superiour)
+    return continentOwnership * enemyStrenghAverage; // High stats = bad (enemies are superiour)
   }
 
   public float GetChanceDefeatPlayer(Country[] enemyCountries)

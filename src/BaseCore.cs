@@ -137,9 +137,7 @@ public class BaseCore : MonoBehaviour {
 
 				Canvas canvas = parent.GetComponent<Canvas>();
 				float scale = ((RectTransform) canvas.transform).localScale.x;
-				Vector2 size = ((RectTransform) canvas.transform).sizeDelta * scale;
-
-				return size;
+				return ((RectTransform) canvas.transform).sizeDelta * scale;
 			}
 
 		}

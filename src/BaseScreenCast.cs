@@ -138,8 +138,7 @@ public class BaseScreenCast : MonoBehaviour {
 				float realscaleReference = area.localScale.x;
 
 				var sizeReference = (c.transform as RectTransform).sizeDelta;
-				Vector2 size = sizeReference * realscaleReference;
-				return size;
+				return sizeReference * realscaleReference;
 			}
 		}
 		return Vector2.one * 64;

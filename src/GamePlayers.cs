@@ -1211,8 +1211,7 @@ public class GamePlayers : BaseModule
     #region UTILS
     public Player GetPlayerAtCardIndex(int idxCard)
     {
-        var playerAtCardIndex = GameManager.players[idxCard];
-        return playerAtCardIndex;
+        return GameManager.players[idxCard];
     }
 
     public int GetPlayerCountriesOwnershipCount(Player player)

@@ -858,8 +858,7 @@ public class GameState{
 
 			array.Add(Pack(eVariable.lobby_players_idxColor,"idxColor", UIManager.settingsPlayers.listPlayers.ToArray()));
 
-			string arg = Package(array.ToArray());
-			return arg;
+			return Package(array.ToArray());
 		}
 		set {
 			if(UIManager.current.state != BaseScreen.eState.settingsPlayers){
@@ -931,8 +930,7 @@ public class GameState{
 			array.Add(Pack(eVariable.online_players_rank,playerRanks));
 			array.Add(Pack(eVariable.online_players_isAdult,playerAdult));
 
-			string arg = Package(array.ToArray());
-			return arg;
+			return Package(array.ToArray());
 		}
 		set {
 			if(GameManager.game == null){

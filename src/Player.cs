@@ -243,8 +243,7 @@ public class Player : PhotonUser {
 
             // A non-empty server session without a live connection means the player dropped, not
             // that they never joined.
-            bool s = serverSession != string.Empty && !isOnline;
-            return s;
+            return serverSession != string.Empty && !isOnline;
         }
     }
 
@@ -346,8 +345,7 @@ public class Player : PhotonUser {
             int n = PackManager.map.countries.Length;
             // Rounds up, so owning one of 42 countries shows 3%. Any ownership above zero shows at
             // least 1%.
-            int pct = countriesOwn.Length == 0 ? 0 : Mathf.CeilToInt((float)countriesOwn.Length / n * 100);
-            return pct;
+            return countriesOwn.Length == 0 ? 0 : Mathf.CeilToInt((float)countriesOwn.Length / n * 100);
         }
     }
 

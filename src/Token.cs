@@ -102,8 +102,7 @@ public class Token : MonoBehaviour
     {
         get
         {
-            bool validScreen = UIManager.current.state == BaseScreen.eState.welcomeTokens || UIManager.current.state == BaseScreen.eState.tokensRestored;
-            return validScreen;
+            return UIManager.current.state == BaseScreen.eState.welcomeTokens || UIManager.current.state == BaseScreen.eState.tokensRestored;
         }
     }
 
