@@ -58,8 +58,7 @@ public static class ProfileCalls
 	static Dictionary<string, object> SetName(Call call)
 	{
 		User user = call.RequireUser();
-		string name = ChosenName(call);
-		user.riskName = name;
+		user.riskName = ChosenName(call);
 		user.hasName = true;
 		if (user.nameSource == 0)
 		{
