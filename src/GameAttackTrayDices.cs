@@ -160,14 +160,8 @@ public class GameAttackTrayDices {
 			}else if(!visible && isVisbleDice[i]){
 				GameObject go = diceGameObjects[i];
 				isVisbleDice[i] = false;
-				// Copy of i captured by the closure so each OnComplete clears its own die's flag.
-				int idxVar = i;
-				// The die stays active at near-zero scale after scaling out; only the flag is
-				// cleared.
-				TweenerExtentions.SetCurve(diceGameObjects[i].transform.DOScale(Vector3.one*scaleMin, Data.ani.gameAttackTrayDiceOut.duration), Data.ani.gameAttackTrayDiceOut)
-					.OnComplete(()=>{
-					isVisbleDice[idxVar] = false;
-				});
+				// The die stays active at near-zero scale after scaling out.
+				TweenerExtentions.SetCurve(diceGameObjects[i].transform.DOScale(Vector3.one*scaleMin, Data.ani.gameAttackTrayDiceOut.duration), Data.ani.gameAttackTrayDiceOut);
 			}
 		}
 

@@ -94,7 +94,6 @@ public class SfxInstance : ISession
     public void Stop()
     {
         if (freeTween != null) freeTween.Kill();
-        freeTween = null;
         audioSource.Stop();
         OnComplete();
     }

@@ -449,17 +449,10 @@ public class UiModule_attackTray : UiModule
       else
       if (!isVisible && isVisbleDice[i])
       {
-        // The loop variable is copied so the completion callback clears this slot and not whatever
-        // i holds when the tween ends.
-        int idxVar = i;
         isVisbleDice[i] = false;
         // The flag is cleared at once, so a show request during the scale-out is not skipped, and
         // the GameObject is left active at near-zero scale rather than deactivated.
-        this.diceGameObjects[i].transform.DOScale(Vector3.one * sizeStart, Data.ani.gameAttackTrayDiceOut.duration).SetCurve(Data.ani.gameAttackTrayDiceOut, "scale").OnComplete(delegate
-        {
-          isVisbleDice[idxVar] = false;
-        }
-        );
+        this.diceGameObjects[i].transform.DOScale(Vector3.one * sizeStart, Data.ani.gameAttackTrayDiceOut.duration).SetCurve(Data.ani.gameAttackTrayDiceOut, "scale");
       }
     }
   }
