@@ -184,13 +184,21 @@ public sealed class JoinByShareKeyTests : OnlineTests
 public sealed class AutomatchTests : OnlineTests
 {
 	[Fact]
-	public void AutomatchStartsAGameWithThreePlayers()
+	public async Task AutomatchStartsAGameWithThreePlayers()
 	{
 		GameRun[] players = SignUp(3);
 		MayPlayStrangers();
-		// One after another: the first finds no room and hosts, the others join it.
-		string[] output = Together(players,
-			Automatch(0), Automatch(6), Automatch(12));
+		// One after another: the first finds no room and hosts, the others join it. Each starts
+		// once the server holds the room with every player before it, as a fixed wait may not.
+		Task<string>[] plays = new Task<string>[players.Length];
+		for (int i = 0; i < players.Length; i++)
+		{
+			while (i > 0 && Members() < i && !plays[0].IsCompleted) await Task.Delay(500);
+			GameRun player = players[i];
+			plays[i] = Task.Run(() => player.Play(Lines("wait 8", Online, "wait 3", No, "wait 3", "click multiplayerGames/btnAutomatch", "wait 2", Ok,
+				"until screen: game", "wait 3", Confirm, "wait 2", Confirm, "wait 5")));
+		}
+		string[] output = await Task.WhenAll(plays);
 
 		Assert.Contains("[NetworkRisk.Start] Host | Start Multiplayer | Total Players: 3", output[0]);
 		foreach (string one in output) Assert.Contains("screen: game", one);
@@ -199,10 +207,10 @@ public sealed class AutomatchTests : OnlineTests
 		Assert.Equal(3, game.members.Count);
 	}
 
-	static string[] Automatch(int delay)
+	int Members()
 	{
-		return Lines("wait 8", Online, "wait 3", No, "wait " + (3 + delay), "click multiplayerGames/btnAutomatch", "wait 2", Ok,
-			"until screen: game", "wait 3", Confirm, "wait 2", Confirm, "wait 5");
+		try { return server.store.games.Values.Sum(g => g.members.Count); }
+		catch (InvalidOperationException) { return 0; }
 	}
 }
 
