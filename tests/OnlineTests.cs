@@ -189,13 +189,15 @@ public sealed class AutomatchTests : OnlineTests
 		GameRun[] players = SignUp(3);
 		MayPlayStrangers();
 		// One after another: the first finds no room and hosts, the others join it. Each starts
-		// once the server holds the room with every player before it, as a fixed wait may not.
+		// once the server holds the room with every player before it, and goes online once home
+		// has the user's data from the server (its review check follows the stats), as a fixed
+		// wait may not.
 		Task<string>[] plays = new Task<string>[players.Length];
 		for (int i = 0; i < players.Length; i++)
 		{
 			while (i > 0 && Members() < i && !plays[0].IsCompleted) await Task.Delay(500);
 			GameRun player = players[i];
-			plays[i] = Task.Run(() => player.Play(Lines("wait 8", Online, "wait 3", No, "wait 3", "click multiplayerGames/btnAutomatch", "wait 2", Ok,
+			plays[i] = Task.Run(() => player.Play(Lines("until OPEN REVIEW POPUP?", "wait 6", Online, "wait 3", No, "wait 3", "click multiplayerGames/btnAutomatch", "wait 2", Ok,
 				"until screen: game", "wait 3", Confirm, "wait 2", Confirm, "wait 5")));
 		}
 		string[] output = await Task.WhenAll(plays);
