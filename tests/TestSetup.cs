@@ -23,5 +23,9 @@ static class TestSetup
 	{
 		Directory.CreateDirectory(DataDir);
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+		// Each game process that a test plays holds a pool thread until it quits, and the server
+		// stand-ins answer on pool threads: with enough threads from the start, no answer waits
+		// for the pool to grow while the first tests start at once.
+		System.Threading.ThreadPool.SetMinThreads(64, 64);
 	}
 }
