@@ -524,8 +524,10 @@ public class ServerSession
     {
         makeTheCall(call, callData);
 
+        DateTime giveUp = DateTime.UtcNow.AddSeconds(timeout);
         while (request != null && request.isDone == false)
         {
+            if (DateTime.UtcNow >= giveUp) clearRequest();
         }
 
         processTheCall();

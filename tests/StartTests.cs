@@ -1,3 +1,7 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 public class StartTests
@@ -21,6 +25,40 @@ public class StartTests
 
 			Assert.Contains("screen: age", output);
 			Assert.DoesNotContain("Exception", output);
+		}
+	}
+
+	[Fact]
+	public void AServerThatDropsTheNewSessionItAskedForLetsTheBootGoOnAfterTheTimeout()
+	{
+		// The server asks for a new session (error 32) and never answers that request: the game
+		// waits for it no longer than its timeout, then boots on to the age screen.
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		using (HttpListener server = new HttpListener())
+		using (GameRun run = new GameRun())
+		{
+			server.Prefixes.Add(url + "/");
+			server.Start();
+			int calls = 0;
+			Task.Run(() =>
+			{
+				while (server.IsListening)
+				{
+					HttpListenerContext call = server.GetContext();
+					if (Interlocked.Increment(ref calls) > 1) continue;
+					byte[] reply = System.Text.Encoding.UTF8.GetBytes("{\"error\":32}");
+					call.Response.OutputStream.Write(reply, 0, reply.Length);
+					call.Response.Close();
+				}
+			});
+			run.settings["GAME_SERVER_URL"] = url;
+			string output = run.Play("until screen: age");
+
+			Assert.Contains("screen: age", output);
+			Assert.True(calls >= 2, "the game did not ask for the new session");
 		}
 	}
 

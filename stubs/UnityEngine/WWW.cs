@@ -3,7 +3,8 @@
 // server address is pointed elsewhere by the setting GAME_SERVER_URL (environment variable, e.g.
 // http://127.0.0.1:5080): it replaces the scheme, host and port of every request to
 // api.boardgame.example; unset, requests go where they are addressed. While a request is in
-// flight, game time keeps to the wall clock (see Engine).
+// flight, game time keeps to the wall clock (see Engine). As in the engine, a request has no
+// timeout of its own: it waits until the server answers or the game disposes of it.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -16,7 +17,7 @@ namespace UnityEngine
 	public sealed class WWW : IDisposable
 	{
 		const string ServerHost = "api.boardgame.example";
-		static readonly HttpClient s_Client = new HttpClient();
+		static readonly HttpClient s_Client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
 		static readonly List<WWW> s_Pending = new List<WWW>();
 
 		readonly CancellationTokenSource m_Cancel = new CancellationTokenSource();
