@@ -29,8 +29,6 @@ public class ZombieHumanAIClaim : AIClaim
             {
                 continentOthers = Mathf.Max(continentOthers, _player.currentAI.helper.GetContinentOwnership(country.continent, player));
             }
-            // The loop stops after the first player, so only that player's ownership is compared.
-            break;
         }
 
         string description = "Continent Bot " + AIDebug.FormatP(continentOwnership) + ", ";

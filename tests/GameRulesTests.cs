@@ -139,4 +139,26 @@ public class GameRulesTests
 			.CreateDelegate(typeof(AIHelper.dGetValueCall<int>), bot.currentAI.attack);
 		Assert.Equal(1, bot.currentAI.helper.GetChoice("How many units to move if we win?", new object[] { 1, 1, start, target }, moveUnits, 1));
 	}
+
+	[Fact]
+	public void AZombieBotClaimingWeighsTheContinentsThatEveryOtherPlayerHolds()
+	{
+		Country[] countries = LoadClassicMap().countries;
+		Player bot = new Player("bot");
+		Player human = new Player("human");
+		bot.SetupAI(AI.Type.zombieHuman, AI.Difficulty.easy);
+		// The bot comes first, so the human's share is read only past the first player.
+		GameManager.players = new[] { bot, human };
+		Continent continent = countries[0].continent;
+		foreach (Country country in countries) country.player = null;
+		foreach (Country country in continent.countries) country.player = human;
+		Country open = continent.countries[0];
+		open.player = null;
+
+		// With the continents focus a claim scores 20 x the bot's share + 5 x the others' best + 1.
+		AIParam<Country> claim = (AIParam<Country>)typeof(ZombieHumanAIClaim)
+			.GetMethod("GetClaimCountry", BindingFlags.NonPublic | BindingFlags.Instance)
+			.Invoke(bot.currentAI.claim, new object[] { open, new object[0] });
+		Assert.Equal(5f * (continent.countries.Length - 1) / continent.countries.Length + 1f, claim.sort, 3);
+	}
 }
