@@ -63,8 +63,8 @@ public class TranslationComponent : MonoBehaviour {
             tmp = gameObject.GetComponentInChildren<TextMeshProUGUI>();
             if (tmp != null) {
                 tmp.text = v;
+                return;
             }
-            return;
         }
         InputField inputField = gameObject.GetComponent<InputField>();
         if (inputField != null) {
