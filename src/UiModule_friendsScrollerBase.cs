@@ -152,7 +152,8 @@ public abstract class UiModule_friendsScrollerBase : UiModule
 	{
 		// Width covers requests, friends and the add card at cardWidth+15 each, plus a 0.75-card
 		// margin.
-		cardContainer.width((RiskUser.friendRequests.Count + RiskUser.friends.Count + 1) * (cardWidth + 15) + (cardWidth * 0.75f));
+		if (RiskUser.friends != null && RiskUser.friendRequests != null)
+			cardContainer.width((RiskUser.friendRequests.Count + RiskUser.friends.Count + 1) * (cardWidth + 15) + (cardWidth * 0.75f));
 
 		if (RiskUser.friends == null || RiskUser.friendRequests == null)
 		{
