@@ -261,7 +261,7 @@ public class BaseTray : BaseError{
 		foreach (Tweener tween in tweenTraysClose) {
 			tween.Kill();
 		}
-		HoverManager.autoScrollPaused = autoscrolls;
+		HoverManager.autoScrollPaused = false;
 		if (currentTray != eTray.none && trayOnCloseGoto [currentTray] != eTray.none) {
 			OpenTray (trayOnCloseGoto [currentTray]);
 		}

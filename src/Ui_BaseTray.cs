@@ -316,9 +316,9 @@ public class Ui_BaseTray : Ui_BaseError
 		//Assumes instant close // anim out
 		//Clear closing (or animing out) tweenTrays
 		foreach (Tweener t in tweenTraysClose) { t.Kill (); }
-		// The flag is set the other way round from OpenTray. Autoscroll pauses while a tray is
-		// open and resumes once trays close.
-		HoverManager.autoScrollPaused = autoscrolls;
+		// OpenTray pauses autoscroll while a tray that does not autoscroll is open; it resumes
+		// once trays close.
+		HoverManager.autoScrollPaused = false;
 
 		if (currentTray != eTray.none && trayOnCloseGoto [currentTray] != eTray.none) {
 			OpenTray (trayOnCloseGoto [currentTray]);
